@@ -13,6 +13,11 @@ namespace ObmeVia
     internal class Finish
     {
         /// <summary>
+        /// The running game.
+        /// </summary>
+        private static ObmeVia Game { get { return ObmeVia.Game; } }
+
+        /// <summary>
         /// For physics collision.
         /// </summary>
         private Geom physicsGeometry;

@@ -222,7 +222,7 @@ namespace ObmeVia
         {
             base.Draw(gameTime);
 
-            ObmeVia.Game.SpriteBatch.Begin();
+            ObmeVia.Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             // sel a shorter reference to the presentation parameters
             PresentationParameters pp = ObmeVia.Game.GraphicsDevice.PresentationParameters;

@@ -20,6 +20,11 @@ namespace ObmeVia
 	/// </summary>
 	public class Gate
 	{
+		/// <summary>
+		/// The running game.
+		/// </summary>
+		private static ObmeVia Game { get { return ObmeVia.Game; } }
+
 		Geom physicsGeometry;
 		Vector2 position;
 		

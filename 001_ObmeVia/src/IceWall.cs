@@ -25,7 +25,7 @@ namespace ObmeVia
             // Create vertex declaration and buffer if this is the first instance of this class
             if (vertexDecl == null)
             {
-                vertexDecl = new VertexDeclaration(Game.GraphicsDevice, VertexPositionTexture.VertexElements);
+                vertexDecl = new VertexDeclaration(VertexPositionTexture.VertexElements);
                 
                 // Create vertexbuffer only with position values, texcoords are constant in all instances
                 vertices = new VertexPositionTexture[4];

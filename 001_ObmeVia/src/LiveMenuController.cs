@@ -225,7 +225,7 @@ namespace ObmeVia
         {
             base.Draw(gameTime);
 
-            Game.SpriteBatch.Begin();
+            Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             // Draw text
             Game.SpriteBatch.DrawString(menuFont, "Available games:", new Vector2(100, 100), Color.Yellow);

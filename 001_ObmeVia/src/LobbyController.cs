@@ -542,7 +542,7 @@ namespace ObmeVia
         {
             base.Draw(gameTime);
 
-            Game.SpriteBatch.Begin();
+            Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             if (endGameStat)
             {

@@ -233,7 +233,7 @@ namespace ObmeVia
         {
             // The base drawing runs first so the menu text is drawn on top of it.
             base.Draw(gameTime);
-            Game.SpriteBatch.Begin();
+            Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             // Title
             Game.SpriteBatch.DrawString(

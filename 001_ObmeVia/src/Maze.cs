@@ -19,6 +19,11 @@ namespace ObmeVia
     public class Maze
     {
         /// <summary>
+        /// The running game.
+        /// </summary>
+        private static ObmeVia Game { get { return ObmeVia.Game; } }
+
+        /// <summary>
         /// The atributes of the maze being delivered, such as dimensions and the map layout.
         /// </summary>
         public struct MazeLayout

@@ -10,6 +10,11 @@ namespace ObmeVia
 {
     public class NetworkController
     {
+        /// <summary>
+        /// The running game.
+        /// </summary>
+        private static ObmeVia Game { get { return ObmeVia.Game; } }
+
         private NetworkSession networkSession;
         private AsyncState searching = AsyncState.Idle;
         private int raceStartMap;
@@ -23,7 +28,7 @@ namespace ObmeVia
 
         List<Color> availableColors = new List<Color>();
 
-        public AsyncState IsSearching { get { return searching; } }
+        public bool IsSearching { get { return searching == AsyncState.Pending; } }
         public bool IsActive { get { return networkSession != null; } }
         public GamerCollection<NetworkGamer> Players { get { return networkSession.AllGamers; } }
         public LocalNetworkGamer LocalPlayer { get { return networkSession.LocalGamers[0]; } }

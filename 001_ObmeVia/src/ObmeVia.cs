@@ -132,6 +132,14 @@ namespace ObmeVia
 
         public List<ControlListener> controlListeners = new List<ControlListener>();
 
+        /// <summary>
+        /// Pixel size of one maze cell, for the gates and powerups placed in it.
+        /// </summary>
+        public int CellSize
+        {
+            get { return blockSize; }
+        }
+
         #region Texture Getters
 
         public SpriteBatch SpriteBatch
@@ -711,7 +719,7 @@ namespace ObmeVia
             spriteBatch = new SpriteBatch(GraphicsDevice);
 
             // 1×1 white texture that callers can stretch and tint to draw solid rectangles.
-            whitePixel = new Texture2D(GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            whitePixel = new Texture2D(GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
             whitePixel.SetData(new Color[] { Color.White });
 
             //Create block textures
@@ -735,7 +743,7 @@ namespace ObmeVia
             cornerTexture[0, 0, 0, 0] = null;
 
             //Create the ball texture
-            ballTexture = new Texture2D(GraphicsDevice, ballSize, ballSize, 1, TextureUsage.None, SurfaceFormat.Color);
+            ballTexture = new Texture2D(GraphicsDevice, ballSize, ballSize, false, SurfaceFormat.Color);
 
             // Round ball on a 32×32 grid centered at 15.5, so it sits exactly between the middle
             // pixels. Pixels within 14 of the center are white, those between 14 and 16 form a
@@ -760,7 +768,7 @@ namespace ObmeVia
             ballTexture.SetData(ballData);
 
             //Create gate texture
-            gateTexture = new Texture2D(GraphicsDevice, blockSize, blockSize, 1, TextureUsage.None, SurfaceFormat.Color);
+            gateTexture = new Texture2D(GraphicsDevice, blockSize, blockSize, false, SurfaceFormat.Color);
 
             // Gate bar: rows 0–8 and 28–35 are transparent, rows 9 and 27 plus columns 0 and 35
             // are the black outline, and the inside is white.
@@ -841,7 +849,7 @@ namespace ObmeVia
         /// </summary>
         private void CreateBlockTexture(bool left, bool top, bool right, bool bottom)
         {
-            Texture2D blockTex = new Texture2D(GraphicsDevice, blockSize, blockSize, 1, TextureUsage.Linear, SurfaceFormat.Color);
+            Texture2D blockTex = new Texture2D(GraphicsDevice, blockSize, blockSize, false, SurfaceFormat.Color);
             blockTexture[left ? 1 : 0, top ? 1 : 0, right ? 1 : 0, bottom ? 1 : 0] = blockTex;
 
             Color[] color = new Color[blockSize * blockSize];
@@ -865,7 +873,7 @@ namespace ObmeVia
         /// </summary>
         private void CreateCornerTexture(bool leftTop, bool rightTop, bool rightBottom, bool leftBottom)
         {
-            Texture2D blockTex = new Texture2D(GraphicsDevice, blockSize, blockSize, 1, TextureUsage.Linear, SurfaceFormat.Color);
+            Texture2D blockTex = new Texture2D(GraphicsDevice, blockSize, blockSize, false, SurfaceFormat.Color);
             cornerTexture[leftTop ? 1 : 0, rightTop ? 1 : 0, rightBottom ? 1 : 0, leftBottom ? 1 : 0] = blockTex;
 
             Color[] color = new Color[blockSize * blockSize];
@@ -907,7 +915,7 @@ namespace ObmeVia
                     if (controlListeners[i] is TitleScreenController)
                         i++;
                     else
-                        controlListeners[0].Dispose();
+                        controlListeners[i].Dispose();
                 }
                 if (controlListeners.Count == 0)
                 {
@@ -1054,7 +1062,7 @@ namespace ObmeVia
                 // Centered horizontally, 140 pixels from the top.
                 Vector2 messagePosition = new Vector2(pp.BackBufferWidth / 2 - messageLength.X / 2, 140);
 
-                spriteBatch.Begin();
+                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
                 spriteBatch.DrawString(recordMessageFont, recordMessage, messagePosition, Color.Yellow);
                 this.spriteBatch.End();
             }

@@ -230,7 +230,7 @@ namespace ObmeVia
 		{
 			base.Draw(gameTime);
 			
-			Game.SpriteBatch.Begin();
+			Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 			Game.SpriteBatch.DrawString(menuFont, "Options", new Vector2(100, 100), Color.Yellow);
 			
 			foreach(MenuItem item in menu)

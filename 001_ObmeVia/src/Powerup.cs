@@ -20,6 +20,11 @@ namespace ObmeVia
 	/// </summary>
 	public abstract class Powerup
 	{
+		/// <summary>
+		/// The running game.
+		/// </summary>
+		protected static ObmeVia Game { get { return ObmeVia.Game; } }
+
 		protected Geom physicsGeometry;
 		
 		protected Texture2D texture;

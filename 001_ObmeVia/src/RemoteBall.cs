@@ -6,6 +6,11 @@ namespace ObmeVia
 {
 	class RemoteBall
 	{
+		/// <summary>
+		/// The running game.
+		/// </summary>
+		private static ObmeVia Game { get { return ObmeVia.Game; } }
+
 		Vector2 position = new Vector2(100, 100);
 		float rotation;
 		float radius;
@@ -108,7 +113,7 @@ namespace ObmeVia
 				alpha /= 2;
 
 				int halfWidth = Game.IceOnBall.Width / 2;
-				Game.SpriteBatch.Draw(Game.IceOnBall, position, null, new Color(255, 255, 255, alpha), rotation,
+				Game.SpriteBatch.Draw(Game.IceOnBall, position, null, new Color(255, 255, 255, (int)alpha), rotation,
 					new Vector2(halfWidth, halfWidth), 1, SpriteEffects.None, 0);
 
 				Game.SpriteBatch.End();

@@ -15,6 +15,11 @@ namespace ObmeVia
     /// </summary>
     public class Scene : IDisposable
     {
+        /// <summary>
+        /// The running game.
+        /// </summary>
+        private static ObmeVia Game { get { return ObmeVia.Game; } }
+
         // Physics stuff
         PhysicsSimulator physicsSimulator;
         PhysicsProcessor physicsProcessor;
@@ -87,6 +92,12 @@ namespace ObmeVia
 
         static Random random = new Random();
 
+        /// <summary>
+        /// Powerup ids, as each powerup's ID() returns them.
+        /// </summary>
+        public const int PowerupHighGravity = 0, PowerupLowGravity = 1, PowerupRotateMap = 2, PowerupReflect = 3,
+            PowerupTeleport = 4, PowerupRestartLevel = 5, PowerupForceGravity = 6;
+
         public Ball PlayerBall { get { return ball; } }
         public float SceneRotation { get { return sceneRotation; } set { sceneRotation = value; } }
 
@@ -101,6 +112,7 @@ namespace ObmeVia
             physicsProcessor = new PhysicsProcessor(physicsSimulator);
             physicsThread = new Thread(physicsProcessor.StartThinking);
             physicsThread.Name = "PhysicsThread";
+            physicsThread.IsBackground = true;
             physicsThread.Start();
 
             maze = new Maze(physicsSimulator);
@@ -160,7 +172,7 @@ namespace ObmeVia
             flashControl[3].Add(new FlashControlPoint(0.9f, 255));
             flashControl[3].Add(new FlashControlPoint(1f, 0));
 
-            rainVertexDecl = new VertexDeclaration(Game.GraphicsDevice, VertexPositionColorTexture.VertexElements);
+            rainVertexDecl = new VertexDeclaration(VertexPositionColorTexture.VertexElements);
         }
 
         /// <summary>
@@ -236,7 +248,7 @@ namespace ObmeVia
         {
             // The clear uses alpha 0 so that later alpha blending starts from a transparent
             // target.
-            graphicsDevice.Clear(new Color(Color.CornflowerBlue.R, Color.CornflowerBlue.G, Color.CornflowerBlue.B, 0));
+            graphicsDevice.Clear(new Color(Color.CornflowerBlue.R, Color.CornflowerBlue.G, Color.CornflowerBlue.B, (byte)0));
 
             // Precalculate
             PresentationParameters parameters = Game.GraphicsDevice.PresentationParameters;
@@ -418,6 +430,7 @@ namespace ObmeVia
             // Draw uses these copies rather than the live body.
             localBallPosition = ball.Position;
             localBallRotation = ball.Rotation;
+            if (thinkCount % 30 == 0) System.Console.WriteLine("DBG ball " + localBallPosition + " rot " + sceneRotation + " pp " + Game.GraphicsDevice.PresentationParameters.BackBufferWidth + "x" + Game.GraphicsDevice.PresentationParameters.BackBufferHeight + " vp " + Game.GraphicsDevice.Viewport);
 
             PresentationParameters parameters = Game.GraphicsDevice.PresentationParameters;
             // A ball more than two back buffer widths outside the map is treated as lost and is
@@ -616,6 +629,11 @@ namespace ObmeVia
 
     class BallFireParticle
     {
+        /// <summary>
+        /// The running game.
+        /// </summary>
+        private static ObmeVia Game { get { return ObmeVia.Game; } }
+
         Vector2 position;
         float rotation;
         float rotationVelocity;
@@ -673,12 +691,17 @@ namespace ObmeVia
             float originOffset = Game.FireParticle.Width;
             // The particle alpha is divided by divider, so callers can dim whole groups of
             // particles.
-            Game.SpriteBatch.Draw(Game.FireParticle, position, null, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, (byte)(transparency / divider)),
+            Game.SpriteBatch.Draw(Game.FireParticle, position, null, new Color((byte)255, (byte)255, (byte)255, (byte)(transparency / divider)),
                 rotation, new Vector2(originOffset / 2, originOffset / 2), size, SpriteEffects.None, 0);
         }
     }
     class TeleportEffect
     {
+        /// <summary>
+        /// The running game.
+        /// </summary>
+        private static ObmeVia Game { get { return ObmeVia.Game; } }
+
         Random random = new Random();
 
         Spark[] sparks = new Spark[50];

@@ -15,6 +15,11 @@ namespace ObmeVia
     /// </summary>
     public class Settings
     {
+        /// <summary>
+        /// The running game.
+        /// </summary>
+        private static ObmeVia Game { get { return ObmeVia.Game; } }
+
         private int effectVolume = 10;
         public int EffectVolume
         {

@@ -124,12 +124,12 @@ namespace ObmeVia
 			// selection returns to 0.
 			while (record < 0 && selectedLevel > 0)
 			{
-				MapData currMapData = GameConfig.mapRotation[selectedLevel];
+				ObmeVia.MapData currMapData = GameConfig.mapRotation[selectedLevel];
 				record = Game.PlayerSettings.GetMapRecord(currMapData.Name);
 
 				if (record < 0 && selectedLevel > 0)
 				{
-					MapData prevMapData = GameConfig.mapRotation[selectedLevel - 1];
+					ObmeVia.MapData prevMapData = GameConfig.mapRotation[selectedLevel - 1];
 					record = Game.PlayerSettings.GetMapRecord(prevMapData.Name);
 				}
 
@@ -161,11 +161,11 @@ namespace ObmeVia
 		{
 			base.Draw(gameTime);
 			
-			Game.SpriteBatch.Begin();
+			Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 			Game.SpriteBatch.DrawString(menuFont, "Single player menu", new Vector2(100,100), Color.Yellow);
 			for(int i = 0; i < itemsPerPage && i+startingLevel < GameConfig.mapRotation.Length; i++)
 			{
-				MapData currMapData = GameConfig.mapRotation[i + startingLevel];
+				ObmeVia.MapData currMapData = GameConfig.mapRotation[i + startingLevel];
 
 				int record = Game.PlayerSettings.GetMapRecord(currMapData.Name);
 				bool completed = false;
@@ -177,7 +177,7 @@ namespace ObmeVia
 				}
 				else if(i+startingLevel > 0)
 				{
-					MapData prevMapData = GameConfig.mapRotation[i + startingLevel - 1];
+					ObmeVia.MapData prevMapData = GameConfig.mapRotation[i + startingLevel - 1];
 					if (Game.PlayerSettings.GetMapRecord(prevMapData.Name) > -1)
 					{
 						completed = true;

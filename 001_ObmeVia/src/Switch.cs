@@ -11,6 +11,11 @@ namespace ObmeVia
     /// </summary>
     public class Switch
     {
+        /// <summary>
+        /// The running game.
+        /// </summary>
+        private static ObmeVia Game { get { return ObmeVia.Game; } }
+
         private Geom physicsGeometry;
         private Vector2 position;
 

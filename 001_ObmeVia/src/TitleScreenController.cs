@@ -153,7 +153,7 @@ namespace ObmeVia
             // is a different string with a different width.
             Vector2 signInPosition = new Vector2(pp.BackBufferWidth / 2 - signInSize.X / 2, pp.BackBufferHeight / 2 - signInSize.Y / 2 - 100);
 
-            Game.SpriteBatch.Begin();
+            Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             if (signInTextTime > 0)
             {

@@ -17,6 +17,11 @@ namespace ObmeVia
     /// </summary>
     public class Wall
     {
+        /// <summary>
+        /// The running game.
+        /// </summary>
+        protected static ObmeVia Game { get { return ObmeVia.Game; } }
+
         protected Geom physicsGeometry;
 
         protected Texture2D wallTexture;

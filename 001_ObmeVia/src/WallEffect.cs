@@ -10,6 +10,11 @@ namespace ObmeVia
     class WallEffect
     {
         /// <summary>
+        /// The running game.
+        /// </summary>
+        private static ObmeVia Game { get { return ObmeVia.Game; } }
+
+        /// <summary>
         /// The entitiy type.
         /// </summary>
         public enum Type
@@ -169,7 +174,7 @@ namespace ObmeVia
                     Game.SpriteBatch.Draw(texture, // Texture to draw
                                           particle.position, // Position of particle
                                           null, // Which part of the texture
-                                          new Color(255, 255, 255, particle.transparency), // Color animation
+                                          new Color(255, 255, 255, (int)particle.transparency), // Color animation
                                           particle.rotation, // Rotation
                                           new Vector2(textureSize / 2.0f, textureSize / 2.0f), // Rotation Offset
                                           particle.size, // Size in the world

@@ -218,7 +218,7 @@ namespace BasicXNAProject
 
             // create the ripple normals target with the same format as the back buffer
             mRippleNormalTarget = new RenderTarget2D(mGraphics.GraphicsDevice, mGraphics.GraphicsDevice.PresentationParameters.BackBufferWidth,
-                mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight, 1, mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+                mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight, false, mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None);
         }
 
         public void StartGame()
@@ -511,7 +511,7 @@ namespace BasicXNAProject
                         }
                     }
 
-                    if (mInputController.wasKeyboardButtonPressed(Keys.S) || mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_B, lnController))
+                    if (mInputController.wasKeyboardButtonPressed(Keys.Z) || mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_B, lnController))
                     {
                         mNextSoundScape = EffectType.EffectTypeSpookyForest;
 
@@ -523,7 +523,7 @@ namespace BasicXNAProject
 
                     // Y is the only scene button gated by trial mode. In a trial it fires a static
                     // burst and leaves the scene unchanged.
-                    if (mInputController.wasKeyboardButtonPressed(Keys.Z) || mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_Y, lnController))
+                    if (mInputController.wasKeyboardButtonPressed(Keys.S) || mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_Y, lnController))
                     {
                         // only if not in trial mode
                         if (!Guide.IsTrialMode)
@@ -1169,7 +1169,7 @@ namespace BasicXNAProject
 
         void DrawButtons()
         {
-            mSpriteBatch.Begin();
+            mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             int lnOffset = 100;
 
@@ -1534,7 +1534,7 @@ namespace BasicXNAProject
             Vector2 lOrigin = lFont.MeasureString(lString) / 2;
 
             // draw shadow
-            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2.0f), new Color(0, 0, 0, (byte)(lCol.A / 2)), 0.0f, lOrigin, lrScale, SpriteEffects.None, 0.5f);
+            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2.0f), new Color(0, 0, 0, (int)(lCol.A / 2)), 0.0f, lOrigin, lrScale, SpriteEffects.None, 0.5f);
 
             // draw letters
             mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(0.0f), lCol, 0.0f, lOrigin, lrScale, SpriteEffects.None, 0.5f);

@@ -49,15 +49,15 @@ namespace BasicXNAProject
             Console.Out.WriteLine("Starting load thread");
             mLoadingThread = new Thread(LoadSequence);
             mLoadingThread.Start();
-            // If the game exits mid-load, the loading thread is aborted so it cannot keep the
+            // If the game exits mid-load, the loading thread turns background so it cannot keep the
             // process alive.
-            mGame.Exiting += delegate(object sender, EventArgs e)
+            mGame.Exiting += delegate(object sender, ExitingEventArgs e)
             {
                 // LoadSequence sets mLoadingThread to null when it finishes, so after a completed
                 // load there is nothing to abort.
                 if (mLoadingThread != null)//in case this delegate runs after it has already been destroyed
                 {
-                    mLoadingThread.Abort();
+                    mLoadingThread.IsBackground = true;
                 }
             };
         }

@@ -294,8 +294,8 @@ namespace BasicXNAProject
                 }
             }
 
-            // 0 means this player has no rating on the avatar.
-            return 0;
+            // -1 means this player has no rating on the avatar.
+            return -1;
         }
 
         public float GetAverageRating()

@@ -89,7 +89,7 @@ namespace BasicXNAProject
         public StorageDevice mDevice;
         public bool mNetworkSessionDisabled;
 
-        public bool mRequestSortList;
+        public volatile bool mRequestSortList;
 
         #region Incoming scores
 
@@ -146,11 +146,11 @@ namespace BasicXNAProject
             mPostSaveCallback = null;
             mPostLoadCallback = null;
 
-            game.Exiting += delegate(Object c, EventArgs d)
+            game.Exiting += delegate(Object c, ExitingEventArgs d)
             {
                 if (mScoreUpdateThread != null)
                 {
-                    mScoreUpdateThread.Abort();
+                    mScoreUpdateThread.IsBackground = true;
                 }
             };
         }

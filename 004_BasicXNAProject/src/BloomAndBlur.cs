@@ -47,28 +47,25 @@ namespace BasicXNAProject
                                                             mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight);
             mBloomTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferWidth,
                                                 mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight,
-                                               1,
+                                               false,
                                                 mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat,
-                                                mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleType,
-                                                mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+                                                DepthFormat.None);
 
             mHorizontalBlur = new Texture2D(mGame.mGraphics.GraphicsDevice, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferWidth,
                                             mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight);
             mHorizontalBlurTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferWidth,
                                                 mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight,
-                                               1,
+                                               false,
                                                 mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat,
-                                                mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleType,
-                                                mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+                                                DepthFormat.None);
 
             mBothBlur = new Texture2D(mGame.mGraphics.GraphicsDevice, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferWidth,
                                             mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight);
             mBothBlurTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferWidth,
                                                 mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight,
-                                               1,
+                                               false,
                                                 mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat,
-                                                mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleType,
-                                                mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+                                                DepthFormat.None);
         }
 
         public void ApplyBlur(Texture2D lSource)

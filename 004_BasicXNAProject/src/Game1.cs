@@ -131,7 +131,7 @@ namespace BasicXNAProject
 
             mGraphics.PreferredBackBufferWidth = mWindowWidth;
             mGraphics.PreferredBackBufferHeight = mWindowHeight;
-            mGraphics.PreferMultiSampling = true;
+            mGraphics.PreferMultiSampling = false;
 
             mStarRating = new StarRating(this);
             mStarRating.mPosition.Y = 580;
@@ -188,7 +188,7 @@ namespace BasicXNAProject
 
             // Create render targets
             mRippleNormalTarget = new RenderTarget2D(mGraphics.GraphicsDevice, mGraphics.GraphicsDevice.PresentationParameters.BackBufferWidth,
-                mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight, 0, mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+                mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight, false, mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None);
 
             mShadowManager = new ShadowManager(this, 256, mRenderObjects.mSmallGlow);
 
@@ -319,7 +319,7 @@ namespace BasicXNAProject
             mCancelRatingButton = new InfoButton(this, mRenderObjects.mBButtonTexture, "Cancel", new Vector2(720, 630));
             mBeginRatingButton = new InfoButton(this, mRenderObjects.mAButtonTexture, "Rate Avatar", new Vector2(315, 630));
             mPromptJoinButton = new InfoButton(this, mRenderObjects.mAButtonTexture, "Ask To Join", new Vector2(315, 630));
-            mNextUnratedButton = new InfoButton(this, mRenderObjects.mYButtonTexture, "Find Me", new Vector2(505, 630));
+            mNextUnratedButton = new InfoButton(this, mRenderObjects.mBackButtonTexture, "Find Me", new Vector2(505, 630));
             mFindMeButton = new InfoButton(this, mRenderObjects.mXButtonTexture, "Next Unrated", new Vector2(650, 630));
             mSortListButton = new InfoButton(this, mRenderObjects.mBButtonTexture, "View Top 10", new Vector2(850, 630));
             mQuitGameButton = new InfoButton(this, mRenderObjects.mBackButtonTexture, "Quit", new Vector2(150, 90));
@@ -405,7 +405,7 @@ namespace BasicXNAProject
                 // current sort mode.
                 if (GameState.mCurrentSortMode == GameState.eSortMode.sortAlphabetically)
                     mSortListButton.mTitle = ("View All");
-                else if(GameState.mCurrentSortMode == GameState.eSortMode.sortTopRated)
+                else if(GameState.mCurrentSortMode == GameState.eSortMode.sortHighToLow)
                     mSortListButton.mTitle = ("View Top Rated");
                 else if (GameState.mCurrentSortMode == GameState.eSortMode.sortLowToHigh)
                     mSortListButton.mTitle = ("View Worst Rated");
@@ -758,7 +758,7 @@ namespace BasicXNAProject
         {
             if(mLoadContentComplete)
             {
-                mSpriteBatch.Begin();
+                mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
                 mComfirmRatingButton.Render();
                 mCancelRatingButton.Render();
                 mBeginRatingButton.Render();
@@ -891,7 +891,7 @@ namespace BasicXNAProject
 
             // The shadow is offset down-right by twice the scale at half the text's alpha, and
             // drawn first so the text sits on top.
-            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale*2), new Color(0, 0, 0, (byte)(lCol.A / 2)), 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
+            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale*2), new Color(0, 0, 0, (int)(lCol.A / 2)), 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
             mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(0), lCol, 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
         }
 
@@ -900,7 +900,7 @@ namespace BasicXNAProject
             if (lString == null) return;
 
             // Same as the centred version, but the origin is zero, so lPos is the top-left corner.
-            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2), new Color(0, 0, 0, (byte)(lCol.A / 2)), 0, Vector2.Zero, lrScale, SpriteEffects.None, 0.5f);
+            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2), new Color(0, 0, 0, (int)(lCol.A / 2)), 0, Vector2.Zero, lrScale, SpriteEffects.None, 0.5f);
             mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(0), lCol, 0, Vector2.Zero, lrScale, SpriteEffects.None, 0.5f);
         }
 
@@ -911,7 +911,7 @@ namespace BasicXNAProject
             // corner of the text.
             lrStringCenter.Y = 0;
 
-            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2), new Color(0, 0, 0, (byte)(lCol.A / 2)), 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
+            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2), new Color(0, 0, 0, (int)(lCol.A / 2)), 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
             mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(0), lCol, 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
         }
 

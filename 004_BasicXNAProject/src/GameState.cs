@@ -664,9 +664,7 @@ namespace BasicXNAProject
 
             // Find next unrated avatar
             bool lbFound = false;
-            // This check stops one short of the count, so an unrated entry that is only in the
-            // last slot reads as "none found".
-            for (int i = 0; i < mGame.mAvatarRatings.getNumHighScores(0) - 1; i++)
+            for (int i = 0; i < mGame.mAvatarRatings.getNumHighScores(0); i++)
             {
                 AvatarRating lRating = mGame.mAvatarRatings.getHighScore(i, 0);
                 if (lRating.mPlayerHasRated == false || (lRating.mLastRatedRevision != lRating.mRevisionIndex))
@@ -1035,15 +1033,12 @@ namespace BasicXNAProject
             {
                 lName += "_";
             }
-            // The middle and final parts are indexed with the prefix list's count. The middle list
-            // is longer and the final list is longer still, so their later entries can never be
-            // picked.
-            lName += maNameMiddle[mGame.mRand.Next(0, maNamePrefix.Count)];
+            lName += maNameMiddle[mGame.mRand.Next(0, maNameMiddle.Count)];
             if (mGame.mRand.Next(0, 10) == 0)
             {
                 lName += "_";
             }
-            lName += maFinal[mGame.mRand.Next(0, maNamePrefix.Count)];
+            lName += maFinal[mGame.mRand.Next(0, maFinal.Count)];
             // mRandomAvatarsCreated is passed in the score slot, so each fake entry gets a
             // distinct value.
             mGame.mAvatarRatings.AddHighScore(lName, mRandomAvatarsCreated, 0, desc.Description, true);

@@ -41,14 +41,14 @@ namespace BasicXNAProject
             GenerateLevelVerts();
             mnUpdates = 0;
 
-            mDeclaration = new VertexDeclaration(mGame.GraphicsDevice, VertexPositionTexture.VertexElements);
+            mDeclaration = new VertexDeclaration(VertexPositionTexture.VertexElements);
             // Fixed 1280x720 target that takes the display format and multisample settings from
             // the current presentation parameters. If those change after construction, this target
             // is not recreated here.
-            mRenderTarget = new RenderTarget2D(mGame.GraphicsDevice, 1280, 720, 0, mGame.GraphicsDevice.DisplayMode.Format, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleType, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+            mRenderTarget = new RenderTarget2D(mGame.GraphicsDevice, 1280, 720, false, mGame.GraphicsDevice.DisplayMode.Format, DepthFormat.Depth24Stencil8);
             // The mip-mapped texture is the same size as mRenderTarget, so a copy between them
             // needs no scaling.
-            mRenderTargetTex = new Texture2D(mGame.GraphicsDevice, 1280, 720, 0, TextureUsage.AutoGenerateMipMap, mGame.GraphicsDevice.DisplayMode.Format);
+            mRenderTargetTex = new Texture2D(mGame.GraphicsDevice, 1280, 720, true, mGame.GraphicsDevice.DisplayMode.Format);
         }
 
         /// <summary>

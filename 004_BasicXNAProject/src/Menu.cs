@@ -149,7 +149,7 @@ namespace BasicXNAProject
         {
             // A 1x1 white texture stretched and tinted by SpriteBatch serves for every solid bar
             // and the black fade rectangle.
-            mOverlayTexture = new Texture2D(mGame.GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            mOverlayTexture = new Texture2D(mGame.GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
 
             Color[] c = new Color[1];
             c[0] = Color.White;
@@ -458,7 +458,7 @@ namespace BasicXNAProject
             }
             else
             {
-                this.mGame.mSpriteBatch.Begin();
+                this.mGame.mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
                 // Fades in over 0.3 seconds after enabling; once disabled, the fade-out from
                 // mTimeInactive takes priority.

@@ -203,11 +203,11 @@ namespace BasicXNAProject
 			// Aborts the loader if the game exits mid-load, so a half-finished load cannot keep
 			// running after Exit. The handler stays attached after loading ends and then does
 			// nothing because the field is null.
-			mGame.Exiting += delegate(object sender, System.EventArgs e)
+			mGame.Exiting += delegate(object sender, ExitingEventArgs e)
 			{
 				if (mLoadingThread != null)
 				{
-					mLoadingThread.Abort();
+					mLoadingThread.IsBackground = true;
 				}
 			};
 		}

@@ -31,7 +31,7 @@ namespace BasicXNAProject
             mnMaxShadows = lnMaxShadows;
             // Each shadow takes two triangles, so six vertices.
             shadowVerts = new VertexPositionColorTexture[mnMaxShadows * 6];
-            mDeclaration = new VertexDeclaration(mGame.GraphicsDevice, VertexPositionColorTexture.VertexElements);
+            mDeclaration = new VertexDeclaration(VertexPositionColorTexture.VertexElements);
             mTexture = lTexture;
         }
 

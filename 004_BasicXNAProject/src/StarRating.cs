@@ -102,12 +102,12 @@ namespace BasicXNAProject
         {
             // Both alphas scale with mFadeTimer / mMaxFadeTime, so the row is invisible at 0 and
             // full at 0.6 seconds.
-            Color slotColor = new Color(0, 0, 0, (byte)(127 * (mFadeTimer / mMaxFadeTime)));
-            Color activeColor = new Color(255, 255, 255, (byte)(255 * (mFadeTimer / mMaxFadeTime)));
+            Color slotColor = new Color(0, 0, 0, (int)(127 * (mFadeTimer / mMaxFadeTime)));
+            Color activeColor = new Color(255, 255, 255, (int)(255 * (mFadeTimer / mMaxFadeTime)));
             if (faded)
             {
                 // A faded row draws only dim slots; the lit and partial stars below are skipped.
-                slotColor = new Color(0, 0, 0, (byte)(40 * (mFadeTimer / mMaxFadeTime)));
+                slotColor = new Color(0, 0, 0, (int)(40 * (mFadeTimer / mMaxFadeTime)));
             }
             for (int i = 0; i < 5; i++)
             {

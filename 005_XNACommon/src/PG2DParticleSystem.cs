@@ -312,7 +312,7 @@ namespace XNACommon
         /// Draws at particle position plus mCamPos, with no scaling. It also frees particles that
         /// fall outside the padded view, so it changes pool state as well as drawing.
         /// </summary>
-        public void Render(SpriteBlendMode lBlend, SpriteSortMode lSort, float lrScale)
+        public void Render(SpriteBlendMode lBlend, SpriteSortMode lSort, float lrScale = 1.0f)
         {
             if (mSpriteBatch == null)
             {
@@ -408,9 +408,10 @@ namespace XNACommon
         /// Scaled variant. It recomputes alpha and color itself instead of using mDrawColor, and it
         /// also frees faded particles.
         /// </summary>
-        public void Render(SpriteBlendMode lBlend, float lrScale)
+        public void Render(SpriteBlendMode lBlend, float lrScale = 1.0f)
         {
             HoldUntilProcessingHasFinished();
+            if (mnUpdates % 60 == 0) { int n = 0; PG2DParticle q = null; for (int a = 0; a < V_NUM_PARTICLES; a++) if (maParticle[a].mbActive) { n++; q = maParticle[a]; } Console.WriteLine("DBG active " + n + " free " + mFreeParticles.Count + (q == null ? "" : " pos " + q.mPos + " scale " + q.mrScale + " col " + q.mColor + " delay " + q.mrDelay + " had " + q.mbHadUpdate)); }
             mSpriteBatch.Begin(lBlend, SpriteSortMode.Deferred, SaveStateMode.None);
 
             // This overwrites mCamPos in place, so calling it again before the next Update
@@ -565,7 +566,7 @@ namespace XNACommon
         /// <summary>
         /// lrDelay holds the particle back from drawing and culling until it has counted down.
         /// </summary>
-        public int AddDirectionalExpandingParticle(Vector2 lPos, Vector2 lMom, Texture2D lTexture, bool lbGravity, bool lbFriction, float lrScale, float lrLifeSpan, Vector4 lColor, float lrFadeAfter, float lrMaxScale, float lrScaleRate, float lrDelay)
+        public int AddDirectionalExpandingParticle(Vector2 lPos, Vector2 lMom, Texture2D lTexture, bool lbGravity, bool lbFriction, float lrScale, float lrLifeSpan, Vector4 lColor, float lrFadeAfter, float lrMaxScale, float lrScaleRate, float lrDelay = 0.0f)
         {
             if (lColor.X > 2.0f)
             {

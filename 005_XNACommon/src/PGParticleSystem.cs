@@ -49,7 +49,7 @@ namespace XNACommon
 
             for(int a  = 0; a < V_NUM_MODELS; a++)
             {
-                maModels[a] = new Model();
+                maModels[a] = new Model(((IGraphicsDeviceService)lContent.ServiceProvider.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice, new System.Collections.Generic.List<ModelBone>(), new System.Collections.Generic.List<ModelMesh>());
             }
 
             mRand = new Random();

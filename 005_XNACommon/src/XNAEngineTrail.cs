@@ -91,7 +91,7 @@ namespace XNACommon
                 verts[i].Position = new Vector3(lNode.X, lNode.Y, lNode.Z);
                 // Colour is fixed grey; mTrailColour is not used here, and only alpha carries the
                 // fade.
-                verts[i].Color = new Color(128, 128, 128, (byte)(lNode.A * 255));
+                verts[i].Color = new Color(128, 128, 128, (int)(byte)(lNode.A * 255));
             }
 
             // Needs at least three nodes even though two would make one line segment.

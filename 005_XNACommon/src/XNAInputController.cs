@@ -26,7 +26,20 @@ namespace XNACommon
                 BUMPER_RIGHT,
                 BUTTON_START,
                 BUTTON_BACK,
-                BUTTON_MAX
+                GUIDE,
+                BUTTON_MAX,
+                A = BUTTON_A,
+                B = BUTTON_B,
+                X = BUTTON_X,
+                Start = BUTTON_START,
+                Back = BUTTON_BACK,
+                Left = DPAD_LEFT,
+                Right = DPAD_RIGHT,
+                BUTTON_LEFT = DPAD_LEFT,
+                BUTTON_RIGHT = DPAD_RIGHT,
+                BUTTON_UP = DPAD_UP,
+                BUTTON_DOWN = DPAD_DOWN,
+                BUTTON_ROTATE_LEFT = BUTTON_B
             };
 
             public enum InputDataAnalogInputs
@@ -37,7 +50,12 @@ namespace XNACommon
                 RIGHT_ANALOG_Y,
                 LEFT_TRIGGER,
                 RIGHT_TRIGGER,
-                INPUT_MAX
+                INPUT_MAX,
+                Left_X = LEFT_ANALOG_X,
+                LeftX = LEFT_ANALOG_X,
+                ANALOGINPUT_LEFT_STICK_Y = LEFT_ANALOG_Y,
+                RIGHTTHUMBSTICK_X = RIGHT_ANALOG_X,
+                RIGHTTHUMBSTICK_Y = RIGHT_ANALOG_Y
             };
 
             /// <summary>
@@ -232,6 +250,7 @@ namespace XNACommon
 
                     this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.Escape, Buttons.Start, XNAInputData.InputDataButtons.BUTTON_START);
                     this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.F1, Buttons.Back, XNAInputData.InputDataButtons.BUTTON_BACK);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.F2, Buttons.BigButton, XNAInputData.InputDataButtons.GUIDE);
 
                     mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X] = pad1.ThumbSticks.Left.X;
                     mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_Y] = pad1.ThumbSticks.Left.Y;
@@ -297,7 +316,7 @@ namespace XNACommon
         /// Uses only accumulated time, so a threshold of 0 is true from the first frame of the
         /// press.
         /// </summary>
-        public bool wasButtonHeld(XNAInputData.InputDataButtons button, int playerIndex, float moreThanDuration)
+        public bool wasButtonHeld(XNAInputData.InputDataButtons button, int playerIndex, float moreThanDuration = 0.0f)
         {
             if (this.mbGamerServicesEnabled)
             {

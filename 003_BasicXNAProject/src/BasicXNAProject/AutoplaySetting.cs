@@ -43,8 +43,8 @@ namespace BasicXNAProject
             mLoops = loops;
 
             mHasFixedPosition = false;
-            minVolume += mGlobalVolumeIncrease;
-            maxVolume += mGlobalVolumeIncrease;
+            mMinVolume += mGlobalVolumeIncrease;
+            mMaxVolume += mGlobalVolumeIncrease;
         }
 
         // Same as above, but using the position in the game world
@@ -63,8 +63,8 @@ namespace BasicXNAProject
 
             mPosition = position;
             mHasFixedPosition = true;
-            minVolume += mGlobalVolumeIncrease;
-            maxVolume += mGlobalVolumeIncrease;
+            mMinVolume += mGlobalVolumeIncrease;
+            mMaxVolume += mGlobalVolumeIncrease;
         }
     }
 }

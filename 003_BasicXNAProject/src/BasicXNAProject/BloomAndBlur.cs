@@ -45,15 +45,15 @@ namespace BasicXNAProject
             mBloomTex = new Texture2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight);
             // Targets copy the back buffer format and multisampling so SetRenderTarget pairs them
             // with the default depth buffer settings.
-            mBloomTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight, 1, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleType, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+            mBloomTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight, false, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
             mHorizontalBlur = new Texture2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight);
-            mHorizontalBlurTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight, 1, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleType, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+            mHorizontalBlurTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight, false, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
             mBothBlur = new Texture2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight);
-            mBothBlurTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight, 1, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleType, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+            mBothBlurTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight, false, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
             mFadeBlur = new Texture2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight);
-            mFadeBlurTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight, 1, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleType, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+            mFadeBlurTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight, false, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
             mMedianCutTexture = new Texture2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight);
-            mMedianCutTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight, 1, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleType, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+            mMedianCutTarget = new RenderTarget2D(mGame.mGraphics.GraphicsDevice, mnWidth, mnHeight, false, mGame.mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None, mGame.mGraphics.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
         }
 
         public void ApplyBlur(Texture2D lSource)

@@ -222,7 +222,7 @@ namespace BasicXNAProject
                             mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight);
 
             mRippleNormalTarget = new RenderTarget2D(mGraphics.GraphicsDevice, mGraphics.GraphicsDevice.PresentationParameters.BackBufferWidth,
-                            mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight, 1, mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+                            mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight, false, mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None);
 
           
 
@@ -230,7 +230,7 @@ namespace BasicXNAProject
                             mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight / mnBlurSize);
 
             mBlurTarget = new RenderTarget2D(mGraphics.GraphicsDevice, mGraphics.GraphicsDevice.PresentationParameters.BackBufferWidth / mnBlurSize,
-                            mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight / mnBlurSize, 0, mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+                            mGraphics.GraphicsDevice.PresentationParameters.BackBufferHeight / mnBlurSize, false, mGraphics.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None);
         }
         //The start games callback. Doesn't do anything
         public void StartGame()
@@ -1222,7 +1222,7 @@ namespace BasicXNAProject
         private void DrawButtons(float timeStep)
         {
             
-            mSpriteBatch.Begin();
+            mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
             int lrButtonDist = 100;
             if (mLoadContentComplete)
             {

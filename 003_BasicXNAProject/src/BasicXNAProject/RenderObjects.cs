@@ -102,12 +102,12 @@ namespace BasicXNAProject
             mLoadingThread = new Thread(LoadSequence);
             mLoadingThread.Start();
             
-            // If the game exits while loading is still running, the loader thread is aborted.
+            // If the game exits while loading is still running, the loader turns background.
             // LoadSequence nulls mLoadingThread when it finishes, so a completed load is left
             // alone.
-            mGame.Exiting += delegate(Object a, EventArgs b)
+            mGame.Exiting += delegate(Object a, ExitingEventArgs b)
             {
-                if (mLoadingThread != null) mLoadingThread.Abort();
+                if (mLoadingThread != null) mLoadingThread.IsBackground = true;
             };
         }
 

@@ -34,10 +34,10 @@ namespace XNACommon.Particles
         // This needs to reflect the declaration
         public static VertexElement[] elements = new VertexElement[]
         {
-            new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
-            new VertexElement(0, lnFloatSize*3, VertexElementFormat.Single, VertexElementMethod.Default, VertexElementUsage.PointSize, 0),
-            new VertexElement(0, lnFloatSize*4, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.Color, 0),
-            new VertexElement(0, lnFloatSize*8, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.Position, 1),
+            new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+            new VertexElement(lnFloatSize*3, VertexElementFormat.Single, VertexElementUsage.PointSize, 0),
+            new VertexElement(lnFloatSize*4, VertexElementFormat.Vector4, VertexElementUsage.Color, 0),
+            new VertexElement(lnFloatSize*8, VertexElementFormat.Vector2, VertexElementUsage.Position, 1),
         };
         /// <summary>
         /// 10 floats x 4 bytes = 40 bytes per vertex, which must equal the last offset (32) plus 8.

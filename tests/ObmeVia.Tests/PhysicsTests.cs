@@ -1,0 +1,82 @@
+using System;
+using Microsoft.Xna.Framework;
+
+namespace ObmeVia.Tests
+{
+    /// <summary>
+    /// The contact rules the play rests on, through Maze's own walls, sensors and gates.
+    /// </summary>
+    public class PhysicsTests
+    {
+        [Fact]
+        public void FastBallDoesNotTunnelThroughAWall()
+        {
+            World world = new World("#####", "#...#", "#...#", "#####");
+            world.Ball.Position = Maps.Tile(2, 1);
+
+            // 100 ms steps at 3000 px/s would cross the one-tile floor 8 times over.
+            for (int i = 0; i < 10; i++)
+            {
+                world.Simulator.Gravity = new Vector2(0, 30000);
+                world.Simulator.Update(0.1f);
+            }
+
+            Assert.InRange(world.Ball.Position.Y, 17, 3 * 36 - 17 + 0.5f);
+        }
+
+        [Fact]
+        public void BallSlidesAlongATiltedFloor()
+        {
+            World world = new World("########", "#......#", "#......#", "########");
+            world.Ball.Position = Maps.Tile(1, 2);
+            world.Run(0.5f);
+
+            // The maze turned by 0.3 rad: gravity points down and to the right.
+            world.Run(1f, new Vector2((float)Math.Sin(0.3), (float)Math.Cos(0.3)) * 400);
+
+            Assert.True(world.Ball.Position.X > Maps.Tile(3, 2).X);
+            Assert.InRange(world.Ball.Position.Y, 3 * 36 - 17 - 1, 3 * 36 - 17 + 0.5f);
+        }
+
+        [Fact]
+        public void CornerTriangleActsAsASlope()
+        {
+            // The ^ under the ball has walls left and down: a slope falling to the right.
+            World world = new World("#####", "#...#", "#^..#", "#####");
+            world.Ball.Position = Maps.Tile(1, 1);
+            world.Run(1.5f);
+
+            Assert.True(world.Ball.Position.X > Maps.Tile(2, 2).X);
+        }
+
+        [Fact]
+        public void CheckpointLetsTheBallThroughAndBecomesTheRecoveryPoint()
+        {
+            World world = new World("###", "#.#", "#C#", "#.#", "#.#", "###");
+            world.Ball.Position = Maps.Tile(1, 1);
+            world.Run(1.5f);
+
+            Assert.True(world.Ball.Position.Y > Maps.Tile(1, 3).Y);
+
+            world.Ball.Recover(Vector2.Zero);
+            Assert.Equal(Maps.Tile(1, 2) + new Vector2(2, 2), world.Ball.Position);
+        }
+
+        [Fact]
+        public void OpenedGateStopsBlockingAfterItHasSlidOpen()
+        {
+            World world = new World("###", "#.#", "#1#", "#.#", "#.#", "###");
+            world.Ball.Position = Maps.Tile(1, 1);
+            world.Run(1f);
+            Assert.True(world.Ball.Position.Y < Maps.Tile(1, 2).Y - 17);
+
+            Gate gate = GameRun.Get<System.Collections.Generic.List<Gate>>(world.Maze, "gateList")[0];
+            gate.Open();
+            world.Run(0.5f);
+            Assert.True(world.Ball.Position.Y < Maps.Tile(1, 2).Y - 17);
+
+            world.Run(1.5f);
+            Assert.True(world.Ball.Position.Y > Maps.Tile(1, 3).Y);
+        }
+    }
+}
