@@ -430,7 +430,6 @@ namespace ObmeVia
             // Draw uses these copies rather than the live body.
             localBallPosition = ball.Position;
             localBallRotation = ball.Rotation;
-            if (thinkCount % 30 == 0) System.Console.WriteLine("DBG ball " + localBallPosition + " rot " + sceneRotation + " pp " + Game.GraphicsDevice.PresentationParameters.BackBufferWidth + "x" + Game.GraphicsDevice.PresentationParameters.BackBufferHeight + " vp " + Game.GraphicsDevice.Viewport);
 
             PresentationParameters parameters = Game.GraphicsDevice.PresentationParameters;
             // A ball more than two back buffer widths outside the map is treated as lost and is

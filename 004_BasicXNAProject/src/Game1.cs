@@ -122,6 +122,7 @@ namespace BasicXNAProject
             // Initialise gamer services
             GamerServicesComponent gamer_services = new GamerServicesComponent(this);
             this.Components.Add(gamer_services);
+            mInputController.mbGamerServicesEnabled = true;
             Console.Out.WriteLine("Initialising gamer services");
 
             mRand = new Random();

@@ -411,7 +411,6 @@ namespace XNACommon
         public void Render(SpriteBlendMode lBlend, float lrScale = 1.0f)
         {
             HoldUntilProcessingHasFinished();
-            if (mnUpdates % 60 == 0) { int n = 0; PG2DParticle q = null; for (int a = 0; a < V_NUM_PARTICLES; a++) if (maParticle[a].mbActive) { n++; q = maParticle[a]; } Console.WriteLine("DBG active " + n + " free " + mFreeParticles.Count + (q == null ? "" : " pos " + q.mPos + " scale " + q.mrScale + " col " + q.mColor + " delay " + q.mrDelay + " had " + q.mbHadUpdate)); }
             mSpriteBatch.Begin(lBlend, SpriteSortMode.Deferred, SaveStateMode.None);
 
             // This overwrites mCamPos in place, so calling it again before the next Update

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using BasicXNAProject;
@@ -29,22 +28,29 @@ namespace BasicXNAProject002.Tests
             Game1 game = new Game1();
             HeldKeys.Clear();
             game.RunOneFrame();
-            for (int i = 0; i < 1000 && !Get<bool>(game, "mLoadContentComplete"); i++)
+            // The load thread's textures are made on this thread, between frames.
+            for (int i = 0; i < 3000 && !Get<bool>(game, "mLoadContentComplete"); i++)
             {
-                Thread.Sleep(10);
+                Frames(game, 1);
             }
             Assert.True(Get<bool>(game, "mLoadContentComplete"));
             Frames(game, 2);
             return game;
         }
 
+        /// <summary>
+        /// One pass of MonoGame's run loop: a frame, then the work other threads left for this one.
+        /// </summary>
         public static void Frames(Game1 game, int count)
         {
             for (int i = 0; i < count; i++)
             {
                 game.RunOneFrame();
+                RunPending.Invoke(null, null);
             }
         }
+
+        static readonly MethodInfo RunPending = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 
         /// <summary>
         /// Calls the game's Update directly with a step of the given milliseconds (below 1000).
@@ -60,9 +66,9 @@ namespace BasicXNAProject002.Tests
         public static void Press(Game1 game, Keys key)
         {
             HeldKeys.Add(key);
-            game.RunOneFrame();
+            Frames(game, 1);
             HeldKeys.Remove(key);
-            game.RunOneFrame();
+            Frames(game, 1);
         }
     }
 }

@@ -12,10 +12,13 @@ namespace BasicXNAProject002.Tests
         [Fact]
         public void Look()
         {
+            var sw = System.Diagnostics.Stopwatch.StartNew();
             using Game1 game = GameRun.Start();
+            o.WriteLine("start " + sw.ElapsedMilliseconds);
             o.WriteLine("discard " + GraphicsDevice.DiscardColor + " pp usage " + game.GraphicsDevice.PresentationParameters.RenderTargetUsage);
             GameRun.Press(game, Keys.A);
             GameRun.Frames(game, 150);
+            o.WriteLine("150 frames " + sw.ElapsedMilliseconds);
             o.WriteLine("scape " + GameRun.Get<object>(game, "mCurrentSoundScape"));
             var rt = GameRun.Get<ResolveTexture2D>(game, "mResolveTex");
             Color[] c = new Color[rt.Width * rt.Height]; rt.GetData(c);

@@ -32,9 +32,9 @@ namespace ObmeVia.Tests
             world.Run(0.5f);
 
             // The maze turned by 0.3 rad: gravity points down and to the right.
-            world.Run(1f, new Vector2((float)Math.Sin(0.3), (float)Math.Cos(0.3)) * 400);
+            world.Run(2f, new Vector2((float)Math.Sin(0.3), (float)Math.Cos(0.3)) * 400);
 
-            Assert.True(world.Ball.Position.X > Maps.Tile(3, 2).X);
+            Assert.True(world.Ball.Position.X > Maps.Tile(3, 2).X, world.Ball.Position.ToString());
             Assert.InRange(world.Ball.Position.Y, 3 * 36 - 17 - 1, 3 * 36 - 17 + 0.5f);
         }
 

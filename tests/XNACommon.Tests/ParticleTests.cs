@@ -124,6 +124,24 @@ namespace XNACommon.Tests
         }
 
         [Fact]
+        public void ParticleThatShrinksAwayFreesItsSlotBeforeItsLifeEnds()
+        {
+            GraphicsThread.Run(gd =>
+            {
+                var ps = new PG2DParticleSystem();
+                ps.Init(16f / 9f, null, new SpriteBatch(gd), 2);
+                // 002's hell glow: scale 2 shrinking at 8 a second, 10 s life
+                ps.AddDirectionalExpandingParticle(new Vector2(100, 830), new Vector2(0, -130), WhiteTexture(gd), false, false, 2, 10, Vector4.One, -10, 9999, -8);
+
+                ps.Update(0.2f, Vector2.Zero);
+                Assert.Equal(1, ps.getNumUsedParticles());
+                ps.Update(0.2f, Vector2.Zero);
+                ps.Update(0.2f, Vector2.Zero);
+                Assert.Equal(0, ps.getNumUsedParticles());
+            });
+        }
+
+        [Fact]
         public void FullPoolReusesSlotZeroAndStillFreesEachSlotOnce()
         {
             GraphicsThread.Run(gd =>

@@ -6,6 +6,7 @@
 // on a later GamerServicesComponent update, on the main thread.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
@@ -108,10 +109,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         static void Close(MessageBox closed, int? choice)
         {
-            if (closed.SavedTitle != null)
-            {
-                GamerServicesComponent.CurrentGame.Window.Title = closed.SavedTitle;
-            }
+            GamerServicesComponent.CurrentGame.Window.Title = closed.SavedTitle;
             lock (sync)
             {
                 box = null;
@@ -191,15 +189,17 @@ namespace Microsoft.Xna.Framework.GamerServices
                 Console.WriteLine("[Guide]   {0}", text);
                 Console.WriteLine("[Guide]   Buttons: {0}  (D-pad/arrows move, A/Enter picks, B/Escape cancels)", ButtonLine());
                 SavedTitle = GamerServicesComponent.CurrentGame.Window.Title;
+                if (String.IsNullOrEmpty(SavedTitle))
+                {
+                    // MonoGame reports no title until one is set; its window shows the program's title.
+                    AssemblyTitleAttribute programTitle = Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyTitleAttribute>();
+                    SavedTitle = programTitle != null ? programTitle.Title : Assembly.GetEntryAssembly().GetName().Name;
+                }
                 ShowTitle();
             }
 
             void MoveFocus(int step)
             {
-                if (buttons.Count == 0)
-                {
-                    return;
-                }
                 focus = (focus + step + buttons.Count) % buttons.Count;
                 Console.WriteLine("[Guide]   Buttons: {0}", ButtonLine());
                 ShowTitle();
@@ -209,17 +209,15 @@ namespace Microsoft.Xna.Framework.GamerServices
             {
                 // The box stays visible for the rest of this update; it closes on the next one.
                 answered = true;
-                if (choice == null || buttons.Count == 0)
+                if (choice == null)
                 {
-                    choice = null;
                     Console.WriteLine("[Guide] {0}: cancelled", title);
                 }
                 else
                 {
                     Console.WriteLine("[Guide] {0}: answered {1} ({2})", title, choice, buttons[choice.Value]);
                 }
-                int? answer = choice;
-                GamerServicesComponent.Post(delegate { Close(this, answer); });
+                GamerServicesComponent.Post(delegate { Close(this, choice); });
             }
 
             void ShowTitle()
