@@ -57,8 +57,8 @@ namespace ObmeVia
             Vector2 textSize = menuFont.MeasureString(text);
 
             Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-            Game.SpriteBatch.DrawString(titleFont, title, new Vector2(pp.BackBufferWidth / 2 - titleSize.X / 2, 200), Color.Yellow);
-            Game.SpriteBatch.DrawString(menuFont, text, new Vector2(pp.BackBufferWidth / 2 - textSize.X / 2, 300), Color.White);
+            Game.SpriteBatch.DrawString(titleFont, title, new Vector2(pp.BackBufferWidth / 2 - titleSize.X / 2, 250), Color.Yellow);
+            Game.SpriteBatch.DrawString(menuFont, text, new Vector2(pp.BackBufferWidth / 2 - textSize.X / 2, 330), Color.White);
 
             Game.SpriteBatch.Draw(Game.ControllerButtons[1], new Vector2(100, 657), Color.White);
             Game.SpriteBatch.DrawString(menuFont, "back to main menu", new Vector2(140, 650), Color.Yellow);

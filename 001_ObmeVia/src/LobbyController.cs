@@ -200,6 +200,10 @@ namespace ObmeVia
                 return;
             }
 
+            // hosting or joining is in progress: there are no players yet
+            if (!Game.NetworkController.IsActive)
+                return;
+
             // set presence mode for remote users
             if (Game.NetworkController.Players.Count < 2)
             {

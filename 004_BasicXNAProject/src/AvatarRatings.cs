@@ -576,7 +576,6 @@ namespace BasicXNAProject
                                                         finishedSending = true;
 
 
-                                                        mSendNextPacket = false;
                                                         mPacketWriter.Write(holder.Name);
                                                         mPacketWriter.Write(holder.Score);
                                                         mPacketWriter.Write(holder.mRevisionIndex);
@@ -633,6 +632,7 @@ namespace BasicXNAProject
                                             }
                                         }
                                     }
+                                    mSendNextPacket = false;
                                 }
 
                                 #region read incoming scores
@@ -968,7 +968,7 @@ namespace BasicXNAProject
                     mListHasGrown = true;
                 }
             }
-            return (foundName);
+            return (!foundName);
         }
 
         private void ShowRatingOverlayIfRequired(string whoWasRated, string whoRated, int score)

@@ -118,6 +118,29 @@ namespace ObmeVia.Tests
             Assert.Equal("MainMenuController", Screen);
         }
 
+        public static Scene Scene => Get<Scene>(Game, "gameScene");
+
+        /// <summary>
+        /// From the main menu through the level select to the given level (its predecessor needs
+        /// a record, except for the first).
+        /// </summary>
+        public static Scene StartLevel(int level)
+        {
+            ToMainMenu();
+            Press(A);
+            Assert.Equal("SinglePlayerMenuController", Screen);
+            for (int i = 0; i < level; i++)
+            {
+                Press(Down);
+            }
+            Press(A);
+            Assert.Equal("GameplayController", Screen);
+            Assert.Equal(level, Game.ActiveMapIndex);
+            // The physics thread skips its first ten signals.
+            Step(12);
+            return Scene;
+        }
+
         /// <summary>
         /// Runs frames until the condition holds, or fails after the given frames.
         /// </summary>

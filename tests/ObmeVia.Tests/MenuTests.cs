@@ -24,6 +24,7 @@ namespace ObmeVia.Tests
             Assert.Equal("MainMenuController", GameRun.Screen);
             Assert.True(scene.SceneRotation > rotation);
             Assert.NotNull(GameRun.Game.LocalAvatarAnimation);
+            Assert.True(GameRun.Game.MusicCue.IsPlaying);
         }
 
         [Fact]
@@ -131,6 +132,20 @@ namespace ObmeVia.Tests
                 GameRun.Set(GameRun.Game, "activeMapIndex", 0);
                 GameRun.Game.LoadMenuMap();
             }
+        }
+
+        [Fact]
+        public void ReturnToTitleScreenKeepsOnlyTheTitleScreen()
+        {
+            GameRun.ToTitle();
+            TitleScreenController title = (TitleScreenController)GameRun.Game.controlListeners[0];
+            new MenuController();
+            new MenuController();
+
+            GameRun.Game.ReturnToTitleScreen();
+            GameRun.Step();
+            Assert.Single(GameRun.Game.controlListeners);
+            Assert.Same(title, GameRun.Game.controlListeners[0]);
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace ObmeVia.Tests
         }
 
         [Fact]
-        public void BallSlidesAlongATiltedFloor()
+        public void BallRollsAlongATiltedFloor()
         {
             World world = new World("########", "#......#", "#......#", "########");
             world.Ball.Position = Maps.Tile(1, 2);
@@ -36,6 +36,8 @@ namespace ObmeVia.Tests
 
             Assert.True(world.Ball.Position.X > Maps.Tile(3, 2).X, world.Ball.Position.ToString());
             Assert.InRange(world.Ball.Position.Y, 3 * 36 - 17 - 1, 3 * 36 - 17 + 0.5f);
+            // Turned clockwise by the floor, as a ball rolling to the right does on screen.
+            Assert.True(world.Ball.Rotation > 1, world.Ball.Rotation.ToString());
         }
 
         [Fact]
@@ -63,20 +65,44 @@ namespace ObmeVia.Tests
         }
 
         [Fact]
-        public void OpenedGateStopsBlockingAfterItHasSlidOpen()
+        public void SwitchOpensItsGateWhichStopsBlockingOnceSlidOpen()
         {
-            World world = new World("###", "#.#", "#1#", "#.#", "#.#", "###");
+            World world = new World("###", "#.#", "#a#", "#.#", "#1#", "#.#", "#.#", "###");
             world.Ball.Position = Maps.Tile(1, 1);
-            world.Run(1f);
-            Assert.True(world.Ball.Position.Y < Maps.Tile(1, 2).Y - 17);
-
-            Gate gate = GameRun.Get<System.Collections.Generic.List<Gate>>(world.Maze, "gateList")[0];
-            gate.Open();
-            world.Run(0.5f);
-            Assert.True(world.Ball.Position.Y < Maps.Tile(1, 2).Y - 17);
+            // The ball falls through the switch onto the gate, which is still sliding open.
+            world.Run(0.7f);
+            Assert.True(world.Ball.Position.Y < Maps.Tile(1, 4).Y - 17, world.Ball.Position.ToString());
 
             world.Run(1.5f);
-            Assert.True(world.Ball.Position.Y > Maps.Tile(1, 3).Y);
+            Assert.True(world.Ball.Position.Y > Maps.Tile(1, 5).Y, world.Ball.Position.ToString());
+        }
+
+        [Fact]
+        public void FireWallPushesTheBallAwayInFlames()
+        {
+            World world = new World("#####", "#...#", "#...#", "#YYY#", "#####");
+            world.Ball.Position = Maps.Tile(2, 2) + new Vector2(0, 1);
+            world.Simulator.Update(1 / 60f);
+            world.Ball.Think(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
+
+            Assert.True(world.Ball.LightUp);
+            Assert.True(world.Ball.Velocity.Y < -200, world.Ball.Velocity.ToString());
+        }
+
+        [Fact]
+        public void IceWallFreezesTheBallForTwoSeconds()
+        {
+            World world = new World("######", "#....#", "#I...#", "######");
+            world.Ball.Position = Maps.Tile(2, 1);
+            world.Run(0.3f, new Vector2(-400, 400));
+            Vector2 frozen = world.Ball.Position;
+            Assert.InRange(world.Ball.FreezeTime, 1500, 2000);
+
+            // Gravity to the right: the frozen ball stays, the thawed one rolls away.
+            world.Run(1.4f, new Vector2(400, 0));
+            Assert.Equal(frozen, world.Ball.Position);
+            world.Run(1.5f, new Vector2(400, 0));
+            Assert.True(world.Ball.Position.X > frozen.X + 36);
         }
     }
 }

@@ -285,25 +285,27 @@ namespace Microsoft.Xna.Framework.Net
             }
         }
 
+        /// <summary>As in XNA, the state changes and GameStarted is raised at the next Update, here as at the peers.</summary>
         public void StartGame()
         {
             lock (Sync)
             {
                 if (state == NetworkSessionState.Lobby)
                 {
-                    SetState(NetworkSessionState.Playing);
+                    inbox.Enqueue(new KeyValuePair<Connection, byte[]>(null, Frame(Start, null)));
                     Forward(Frame(Start, null), null, -1);
                 }
             }
         }
 
+        /// <summary>As in XNA, the state changes and GameEnded is raised at the next Update, here as at the peers.</summary>
         public void EndGame()
         {
             lock (Sync)
             {
                 if (state == NetworkSessionState.Playing)
                 {
-                    SetState(NetworkSessionState.Lobby);
+                    inbox.Enqueue(new KeyValuePair<Connection, byte[]>(null, Frame(End, null)));
                     Forward(Frame(End, null), null, -1);
                 }
             }
@@ -496,6 +498,10 @@ namespace Microsoft.Xna.Framework.Net
 
         void SetState(NetworkSessionState newState)
         {
+            if (state == newState)
+            {
+                return;
+            }
             state = newState;
             if (newState == NetworkSessionState.Playing)
             {
