@@ -333,7 +333,7 @@ namespace ObmeVia
             {
                 Game.ControlledPlayer = null;
             }
-            if (networkSession.RemoteGamers.Count < 1 && networkSession.SessionState == NetworkSessionState.Playing)
+            if (networkSession.RemoteGamers.Count < 1 && networkSession.SessionState == NetworkSessionState.Playing && Game.ActiveMapIndex > -1)
             {
                 Game.OnLastMapFinished();
             }
@@ -350,6 +350,7 @@ namespace ObmeVia
         {
             if (networkSession == null || !networkSession.LocalGamers[0].IsHost)
             {
+                e.Gamer.Tag = new PlayerInfo(null, Color.White);
                 return;
             }
             e.Gamer.Tag = new PlayerInfo(null, ReserveColor());

@@ -152,6 +152,8 @@ namespace BasicXNAProject
 
             mGraphics = new GraphicsDeviceManager(this);
             Content.RootDirectory = "Content";
+            // DoStatic reads the static button in Draw: one Update per Draw, so no press is lost.
+            IsFixedTimeStep = false;
 
             mRenderObjects = new RenderObjects(this);
 

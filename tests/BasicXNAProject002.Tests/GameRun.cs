@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using BasicXNAProject;
 
 namespace BasicXNAProject.Tests
 {
@@ -19,8 +18,6 @@ namespace BasicXNAProject.Tests
         static readonly MethodInfo RunPending = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 
         public static T Get<T>(object o, string name) => (T)o.GetType().GetField(name, Members).GetValue(o);
-
-        public static void Set(object o, string name, object value) => o.GetType().GetField(name, Members).SetValue(o, value);
 
         public static string Scene(Game1 game) => Get<object>(game, "mCurrentSoundScape").ToString();
 

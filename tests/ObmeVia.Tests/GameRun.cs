@@ -17,6 +17,7 @@ namespace ObmeVia.Tests
 
         // SDL scancodes of the stand-in's keys.
         public const int A = 40, B = 42, Start = 44, LB = 20, RB = 8, Up = 82, Down = 81, Left = 80, Right = 79;
+        public const int X = 27, Y = 28, LT = 30, RT = 32, RightStickUp = 26, RightStickLeft = 4, RightStickRight = 7;
 
         static ObmeVia game;
         static object platform;

@@ -25,6 +25,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         static readonly object sync = new object();
         static volatile bool simulateTrialMode = true;
         static volatile MessageBox box;
+        static volatile bool marketplaceShown;
 
         /// <summary>
         /// True (the stand-in has no purchase): only a test sets it to false, to run the full
@@ -38,8 +39,8 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static bool IsTrialMode { get { return simulateTrialMode; } }
 
-        /// <summary>True while a message box is open.</summary>
-        public static bool IsVisible { get { return box != null; } }
+        /// <summary>True while a message box or the marketplace screen is open.</summary>
+        public static bool IsVisible { get { return box != null || marketplaceShown; } }
 
         public static IAsyncResult BeginShowMessageBox(PlayerIndex player, string title, string text,
             IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state)
@@ -47,7 +48,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             GamerServicesAsyncResult result = new GamerServicesAsyncResult(callback, state);
             lock (sync)
             {
-                if (box != null)
+                if (IsVisible)
                 {
                     throw new InvalidOperationException("The Guide is already visible.");
                 }
@@ -80,8 +81,18 @@ namespace Microsoft.Xna.Framework.GamerServices
             return (StorageDevice)((GamerServicesAsyncResult)result).WaitForResult();
         }
 
+        /// <summary>The marketplace screen is open until the next update, and nothing is bought.</summary>
         public static void ShowMarketplace(PlayerIndex player)
         {
+            lock (sync)
+            {
+                if (IsVisible)
+                {
+                    throw new InvalidOperationException("The Guide is already visible.");
+                }
+                marketplaceShown = true;
+            }
+            GamerServicesComponent.Post(delegate { marketplaceShown = false; });
             Console.WriteLine("[Guide] Marketplace for {0}: this stand-in sells nothing; the game stays in trial mode.", player);
         }
 
