@@ -51,8 +51,10 @@ namespace BasicXNAProject004.Tests
         {
             mGame.StartFresh();
 
-            Assert.Equal(21, mGame.Do(g => g.mAvatarRatings.getNumHighScores(0)));
-            Assert.Equal(20, mGame.Do(g => Enumerable.Range(0, 21).Count(i => g.mAvatarRatings.getHighScore(i, 0).mIsFake)));
+            // Own avatar and 20 random fillers; two fillers whose random names meet share one entry.
+            int lnEntries = mGame.Do(g => g.mAvatarRatings.getNumHighScores(0));
+            Assert.InRange(lnEntries, 19, 21);
+            Assert.Equal(lnEntries - 1, mGame.Do(g => Enumerable.Range(0, lnEntries).Count(i => g.mAvatarRatings.getHighScore(i, 0).mIsFake)));
             Assert.Equal(GameFixture.Gamertag, Current().Name);
             Assert.Equal(5, mGame.Do(g => g.mAvatars.Count));
         }
@@ -62,7 +64,7 @@ namespace BasicXNAProject004.Tests
         {
             mGame.StartFresh();
             mGame.Press(Keys.Right);
-            Assert.Equal(20, mGame.Do(g => g.mGameState.mCurrentAvatarListIndex));
+            Assert.Equal(mGame.Do(g => g.mAvatarRatings.getNumHighScores(0)) - 1, mGame.Do(g => g.mGameState.mCurrentAvatarListIndex));
             mGame.Press(Keys.Left);
             Assert.Equal(0, mGame.Do(g => g.mGameState.mCurrentAvatarListIndex));
 

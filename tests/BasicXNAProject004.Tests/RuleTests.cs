@@ -62,16 +62,17 @@ namespace BasicXNAProject004.Tests
         public void XFindsTheLastEntryWhenOnlyItIsUnrated()
         {
             mGame.StartFresh();
+            int lnLast = mGame.Do(g => g.mAvatarRatings.getNumHighScores(0)) - 1;
             mGame.Do(g =>
             {
-                for (int i = 0; i < 20; i++)
+                for (int i = 0; i < lnLast; i++)
                 {
                     g.mAvatarRatings.getHighScore(i, 0).mPlayerHasRated = true;
                 }
             });
 
             mGame.Press(Keys.X);
-            Assert.Equal(20, mGame.Do(g => g.mGameState.mCurrentAvatarListIndex));
+            Assert.Equal(lnLast, mGame.Do(g => g.mGameState.mCurrentAvatarListIndex));
         }
     }
 }

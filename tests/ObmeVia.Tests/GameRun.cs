@@ -65,8 +65,9 @@ namespace ObmeVia.Tests
         public static object Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, Members).Invoke(o, args);
 
         /// <summary>
-        /// Runs frames of the given milliseconds: SDL's events (and with them the pad) first, then
-        /// the game's Update. A short sleep lets the physics thread take its step.
+        /// Runs frames of the given milliseconds: SDL's events (and with them the pad) and the
+        /// framework's dispatcher first, then the game's Update. A short sleep lets the physics
+        /// thread take its step.
         /// </summary>
         public static void Step(int frames = 1, int milliseconds = 16)
         {
@@ -74,6 +75,8 @@ namespace ObmeVia.Tests
             for (int i = 0; i < frames; i++)
             {
                 Call(platform, "SdlRunLoop");
+                // As Game.Tick does: among others it frees the sound instances that have stopped.
+                FrameworkDispatcher.Update();
                 total += TimeSpan.FromMilliseconds(milliseconds);
                 Call(g, "Update", new GameTime(total, TimeSpan.FromMilliseconds(milliseconds)));
                 Thread.Sleep(2);
