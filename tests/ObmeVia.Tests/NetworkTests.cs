@@ -59,7 +59,8 @@ namespace ObmeVia.Tests
             ToLiveMenu();
             GameRun.Press(GameRun.X);
             Assert.Equal("LobbyController", GameRun.Screen);
-            Until(() => Net.IsActive && !GameRun.Get<bool>(GameRun.Game.controlListeners[0], "networking"), "hosting");
+            // Hosted once the own player has had his GamerJoined (the session's first update).
+            Until(() => Net.IsActive && Net.Players[0].Tag != null, "hosting");
             Peer peer = Peer.Join("Peer", Me, () => GameRun.Step());
             Until(() => Net.Players.Count == 2 && peer.Last(3, p => p.ReadString() == "Peer") != null, "the peer in the lobby", peer);
             return peer;
@@ -267,7 +268,8 @@ namespace ObmeVia.Tests
                 Ball ball = GameRun.Scene.PlayerBall;
                 foreach (Point tile in new[] { new Point(3, 5), new Point(6, 5), new Point(12, 5), new Point(14, 5) })
                 {
-                    ball.Position = Maps.Tile(tile.X, tile.Y);
+                    // Touching it from half a tile above, clear of the finish below the last one.
+                    ball.Position = Maps.Tile(tile.X, tile.Y) - new Vector2(0, 18);
                     GameRun.Step(2);
                     // Out of the finish's way while it shrinks, into the closed room of the start.
                     ball.Position = Maps.Tile(1, 1);
@@ -385,7 +387,7 @@ namespace ObmeVia.Tests
                 GameRun.Scene.PlayerBall.Position = Maps.Tile(14, 6);
                 Until(() => GameRun.Screen == "LobbyController", "finished", peer);
                 int time = GameRun.Game.FinishDuration;
-                GameRun.Step(6, 500);
+                GameRun.Step(12, 500);
 
                 peer.Dispose();
                 Until(() => Net.Players.Count == 1, "the peer removed");
