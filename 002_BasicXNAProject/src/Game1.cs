@@ -161,6 +161,7 @@ namespace BasicXNAProject
             // used in Update.
             GamerServicesComponent gamerServices = new GamerServicesComponent(this);
             Components.Add(gamerServices);
+            mInputController.mbGamerServicesEnabled = true;
             System.Console.Out.WriteLine("Initialising gamer services");
 
             // Random Number Generator

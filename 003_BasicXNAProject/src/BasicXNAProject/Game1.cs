@@ -159,6 +159,7 @@ namespace BasicXNAProject
 
             GamerServicesComponent GamerServices = new GamerServicesComponent(this);
            this.Components.Add(GamerServices);
+            mInputController.mbGamerServicesEnabled = true;
 
             Console.Out.WriteLine("Initialising gamer services");
 
