@@ -871,6 +871,7 @@ namespace BasicXNAProject
         void DoStatic(float timeStep)
         {
             mrStaticDisplayTime -= timeStep;
+            mrTimeUntilNextStatic -= timeStep;
 
             for (int i = 0; i < 4; i++)
             {

@@ -200,9 +200,9 @@ namespace BasicXNAProject
 			System.Console.Out.WriteLine("Starting load thread");
 			mLoadingThread = new System.Threading.Thread(LoadSequence);
 			mLoadingThread.Start();
-			// Aborts the loader if the game exits mid-load, so a half-finished load cannot keep
-			// running after Exit. The handler stays attached after loading ends and then does
-			// nothing because the field is null.
+			// If the game exits mid-load, the loader turns into a background thread, so a
+			// half-finished load cannot keep the process alive after Exit. The handler stays
+			// attached after loading ends and then does nothing because the field is null.
 			mGame.Exiting += delegate(object sender, ExitingEventArgs e)
 			{
 				if (mLoadingThread != null)

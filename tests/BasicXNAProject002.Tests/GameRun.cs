@@ -63,12 +63,19 @@ namespace BasicXNAProject.Tests
         /// <summary>
         /// Calls the game's Update count times with a step of the given milliseconds (below 1000).
         /// </summary>
-        public static void Update(Game1 game, int milliseconds, int count = 1)
+        public static void Update(Game1 game, int milliseconds, int count = 1) => Call(game, "Update", milliseconds, count);
+
+        /// <summary>
+        /// Calls the game's Draw count times with a step of the given milliseconds (below 1000).
+        /// </summary>
+        public static void Draw(Game1 game, int milliseconds, int count = 1) => Call(game, "Draw", milliseconds, count);
+
+        static void Call(Game1 game, string method, int milliseconds, int count)
         {
-            MethodInfo update = typeof(Game1).GetMethod("Update", Members);
+            MethodInfo lMethod = typeof(Game1).GetMethod(method, Members);
             for (int i = 0; i < count; i++)
             {
-                update.Invoke(game, new object[] { new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(milliseconds)) });
+                lMethod.Invoke(game, new object[] { new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(milliseconds)) });
             }
         }
 

@@ -111,15 +111,28 @@ namespace BasicXNAProject.Tests
         }
 
         [Fact]
-        public void RightBumperFiresTheStatic()
+        public void StaticBurstsComeByThemselvesAndOnTheRightBumper()
         {
             Game1 game = GameRun.Start();
+            // The first automatic burst comes with the first frame and is over within 0.75 s.
             GameRun.Frames(game, 1);
+            GameRun.Draw(game, 800);
             Assert.False(game.mrStaticDisplayTime > 0.0f);
             GameRun.Hold(Keys.E);
             GameRun.Frames(game, 1);
             GameRun.Release(Keys.E);
             Assert.True(game.mrStaticDisplayTime > 0.0f);
+
+            // The next automatic one comes 22.5 to 25 s after the first.
+            GameRun.Frames(game, 1);
+            GameRun.Draw(game, 800);
+            int lSteps = 0;
+            while (!(game.mrStaticDisplayTime > 0.0f) && lSteps < 60)
+            {
+                GameRun.Draw(game, 500);
+                lSteps++;
+            }
+            Assert.InRange(lSteps * 0.5f, 20.5f, 25.0f);
         }
 
         [Fact]

@@ -14,7 +14,8 @@ namespace BasicXNAProject004.Tests
     /// <summary>
     /// Runs one Game1 on a thread of its own, as Program.Main does, with its save folder in a
     /// temporary directory. A test acts between two of its updates and presses keys through
-    /// MonoGame's own key list (the keyboard player of 005's input controller). The clock runs at
+    /// MonoGame's own key list (the keyboard player of 005's input controller), or the keys of the
+    /// gamepad stand-in, which is attached as pad One for what reads the pad itself. The clock runs at
     /// 200 updates a second so the timed intro passes quickly. Needs a display (Xvfb).
     /// </summary>
     public class GameFixture : IDisposable
@@ -27,6 +28,7 @@ namespace BasicXNAProject004.Tests
         readonly ManualResetEventSlim mStarted = new ManualResetEventSlim();
         Exception mStartError;
         Game1 mGame;
+        bool[] mPadKeys;
         int mnHoldUpdates;
         ManualResetEventSlim mHoldDone;
 
@@ -52,6 +54,9 @@ namespace BasicXNAProject004.Tests
         {
             try
             {
+                Assembly lHook = Assembly.Load("GamepadHook");
+                lHook.GetType("StartupHook").GetMethod("Initialize", BindingFlags.Static | BindingFlags.Public).Invoke(null, null);
+                mPadKeys = (bool[])lHook.GetType("GamepadHook.KeyboardPad").GetField("keyDown", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
                 mGame = new Game1();
                 mGame.TargetElapsedTime = TimeSpan.FromMilliseconds(5);
                 mGame.Components.Add(new Driver(this));
@@ -145,6 +150,12 @@ namespace BasicXNAProject004.Tests
             List<Keys> lKeys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             lKeys.Clear();
             lKeys.AddRange(laKeys);
+        }
+
+        /// <summary>Holds or releases a key of the gamepad stand-in (an SDL scancode).</summary>
+        public void HoldPad(int lnScancode, bool lbDown)
+        {
+            mPadKeys[lnScancode] = lbDown;
         }
 
         public void Press(Keys lKey)

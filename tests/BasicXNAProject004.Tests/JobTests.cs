@@ -97,6 +97,24 @@ namespace BasicXNAProject004.Tests
         }
 
         [Fact]
+        public void RightTriggerZoomsAndTheRightStickTurnsTheAvatar()
+        {
+            mGame.StartFresh();
+            Assert.True(mGame.Do(g => g.mRenderProperties.mFov) > 44);
+            float lrRot = mGame.Do(g => g.mAvatars[2].mrRot);
+
+            // The stand-in's 3 is the right trigger, L pushes the right stick right.
+            mGame.HoldPad(32, true);
+            mGame.HoldPad(15, true);
+            mGame.Frames(100);
+            mGame.HoldPad(32, false);
+            mGame.HoldPad(15, false);
+
+            Assert.InRange(mGame.Do(g => g.mRenderProperties.mFov), 20, 21);
+            Assert.True(mGame.Do(g => g.mAvatars[2].mrRot) > lrRot + 1);
+        }
+
+        [Fact]
         public void XFindsAnUnratedAvatarBackFindsMeAndBChangesHall()
         {
             mGame.StartFresh();

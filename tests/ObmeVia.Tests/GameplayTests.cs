@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 namespace ObmeVia.Tests
 {
     /// <summary>
-    /// Issue 6's jobs: single-player play from the level select to the last map, with records and
+    /// The single-player jobs: play from the level select to the last map, with records and
     /// settings; driven with the gamepad stand-in's keys, with the ball placed where a job needs it.
     /// </summary>
     public class GameplayTests

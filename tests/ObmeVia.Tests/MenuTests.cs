@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.GamerServices;
 namespace ObmeVia.Tests
 {
     /// <summary>
-    /// Issue 5's jobs: title screen, main menu, options, how to play, buy, return to the game
+    /// The menu jobs: title screen, main menu, options, how to play, buy, return to the game
     /// library, single player; driven with the gamepad stand-in's keys.
     /// </summary>
     public class MenuTests

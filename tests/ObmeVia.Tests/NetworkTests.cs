@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Net;
 namespace ObmeVia.Tests
 {
     /// <summary>
-    /// Issue 7's jobs: System Link sessions between this program and another one on this machine,
+    /// The multiplayer jobs: System Link sessions between this program and another one on this machine,
     /// the LIVE browser, the lobby and the race. The game is driven with the gamepad stand-in's
     /// keys; the other program is a Peer that speaks NetworkController's packets.
     /// </summary>

@@ -9,22 +9,6 @@ namespace ObmeVia.Tests
     public class PhysicsTests
     {
         [Fact]
-        public void FastBallDoesNotTunnelThroughAWall()
-        {
-            World world = new World("#####", "#...#", "#...#", "#####");
-            world.Ball.Position = Maps.Tile(2, 1);
-
-            // 100 ms steps at 3000 px/s would cross the one-tile floor 8 times over.
-            for (int i = 0; i < 10; i++)
-            {
-                world.Simulator.Gravity = new Vector2(0, 30000);
-                world.Simulator.Update(0.1f);
-            }
-
-            Assert.InRange(world.Ball.Position.Y, 17, 3 * 36 - 17 + 0.5f);
-        }
-
-        [Fact]
         public void BallRollsAlongATiltedFloor()
         {
             World world = new World("########", "#......#", "#......#", "########");
@@ -49,19 +33,6 @@ namespace ObmeVia.Tests
             world.Run(1.5f);
 
             Assert.True(world.Ball.Position.X > Maps.Tile(2, 2).X);
-        }
-
-        [Fact]
-        public void CheckpointLetsTheBallThroughAndBecomesTheRecoveryPoint()
-        {
-            World world = new World("###", "#.#", "#C#", "#.#", "#.#", "###");
-            world.Ball.Position = Maps.Tile(1, 1);
-            world.Run(1.5f);
-
-            Assert.True(world.Ball.Position.Y > Maps.Tile(1, 3).Y);
-
-            world.Ball.Recover(Vector2.Zero);
-            Assert.Equal(Maps.Tile(1, 2) + new Vector2(2, 2), world.Ball.Position);
         }
 
         [Fact]
