@@ -107,11 +107,11 @@ namespace BasicXNAProject004.Tests
             mGame.HoldPad(32, true);
             mGame.HoldPad(15, true);
             mGame.Frames(100);
-            mGame.HoldPad(32, false);
-            mGame.HoldPad(15, false);
 
             Assert.InRange(mGame.Do(g => g.mRenderProperties.mFov), 20, 21);
             Assert.True(mGame.Do(g => g.mAvatars[2].mrRot) > lrRot + 1);
+            mGame.HoldPad(32, false);
+            mGame.HoldPad(15, false);
         }
 
         [Fact]
