@@ -51,6 +51,7 @@ namespace ObmeVia
                 Dispose();
                 ObmeVia.Game.NetworkController.ExitGame();
                 new LobbyController(null);
+                return;
             }
 
             if (!ObmeVia.Game.NetworkController.IsActive)
@@ -109,9 +110,14 @@ namespace ObmeVia
                 if (!ObmeVia.Game.NetworkController.IsActive)
                 {
                     // Offline there is only one target, so A fires the powerup directly with index
-                    // 0.
+                    // 0, once A has been released after closing the menu.
                     if (gamePadState.Buttons.A == ButtonState.Pressed)
-                        UsePowerup(0);
+                    {
+                        if (aLocked == false)
+                            UsePowerup(0);
+                    }
+                    else
+                        aLocked = false;
                 }
                 else
                 {
@@ -168,8 +174,7 @@ namespace ObmeVia
                 
                 // The A lock stops a single held press from selecting an entry and then firing a
                 // powerup on the following ticks. Closing the menu sets the lock; the lock clears
-                // only when A is released, and that release happens in this menu branch. Until
-                // then, the unpaused branch does not act on A.
+                // only when A is released. Until then, the unpaused branch does not act on A.
                 if (gamePadState.Buttons.A == ButtonState.Pressed)
                 {
                     if (aLocked == false)

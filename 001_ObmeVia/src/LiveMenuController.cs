@@ -34,6 +34,7 @@ namespace ObmeVia
         bool yLocked = true;
 
         bool bLocked = true;
+        bool xLocked = true;
 
         private List<AvailableNetworkSession> sortedSessions = new List<AvailableNetworkSession>();
         private int selectedSession = -1;
@@ -163,6 +164,7 @@ namespace ObmeVia
                         Dispose();
                         LobbyController lc = new LobbyController(sortedSessions[selectedSession]);
                     }
+                    enterLocked = true;
                 }
             }
             else
@@ -208,11 +210,18 @@ namespace ObmeVia
             // Host game
             if (gamePadState.IsButtonDown(Buttons.X))
             {
-                Game.MenuSelectCue.Play();
+                if (!xLocked)
+                {
+                    Game.MenuSelectCue.Play();
 
-                Dispose();
-                Game.NetworkController.AbortFind();
-                LobbyController lc = new LobbyController(null);
+                    Dispose();
+                    Game.NetworkController.AbortFind();
+                    LobbyController lc = new LobbyController(null);
+                }
+            }
+            else
+            {
+                xLocked = false;
             }
         }
 

@@ -64,18 +64,17 @@ namespace ObmeVia
             }
             else if (session == null)
             {
-                // start a new network session on live
-                Game.NetworkController.StartHostingGame(OnHostingFinished);
-                // The flag is set after the async start. This relies on the callback not finishing
-                // before this line; otherwise networking would be left true.
+                // start a new network session on live; the flag is set before the async start, so a
+                // callback that finishes at once clears it.
                 networking = true;
                 host = true;
+                Game.NetworkController.StartHostingGame(OnHostingFinished);
             }
             else
             {
                 // join game from live search
-                Game.NetworkController.StartJoiningGame(session, OnJoiningFinished);
                 networking = true;
+                Game.NetworkController.StartJoiningGame(session, OnJoiningFinished);
             }
 
             // init textures

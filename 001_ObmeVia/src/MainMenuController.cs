@@ -159,13 +159,14 @@ namespace ObmeVia
                 downLocked = false;
             }
 
-            // Selection fires while A is held, but only after it has been seen released at least
-            // once since this screen opened.
+            // Selection fires once a press, and only after A has been seen released at least once
+            // since this screen opened.
             if (state.IsButtonDown(Buttons.A))
             {
                 if (!enterLocked)
                 {
                     SelectMenuItem();
+                    enterLocked = true;
                 }
             }
             else

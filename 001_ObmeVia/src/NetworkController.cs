@@ -353,7 +353,7 @@ namespace ObmeVia
                 e.Gamer.Tag = new PlayerInfo(null, Color.White);
                 return;
             }
-            e.Gamer.Tag = new PlayerInfo(null, ReserveColor());
+            e.Gamer.Tag = new PlayerInfo(null, e.Gamer.IsLocal ? localPlayerColor : ReserveColor());
             SendColorProperties();
             SendMatchProperties();
         }
@@ -723,7 +723,7 @@ namespace ObmeVia
             byte type = (byte)8;
             packetWriter.Write(type);
             packetWriter.Write(avatarDescription.Description);
-            networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.Chat);
+            networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.ReliableInOrder);
 
             foreach (NetworkGamer gamer in Players)
             {

@@ -955,9 +955,12 @@ namespace ObmeVia
                 //Let the gamer respond to the current contents of the screen
                 try
                 {
+                    // A copy: a listener may dispose itself or start another while thinking; one
+                    // that has left the list meanwhile does not think.
                     if (gameScene != null)
-                        foreach (ControlListener l in controlListeners)
-                            l.Think(gameScene, gameTime);
+                        foreach (ControlListener l in controlListeners.ToArray())
+                            if (controlListeners.Contains(l))
+                                l.Think(gameScene, gameTime);
                 }
                 catch (Exception e)
                 {
@@ -1475,8 +1478,7 @@ namespace ObmeVia
                 MathHelper.ToRadians(45.0f), avatarViewport.AspectRatio, 0.01f, 200);
             // The camera sits 3 units in front at head height (Y = 1) and looks back at the face.
             renderer.View = Matrix.CreateLookAt(new Vector3(0, 1, -3), new Vector3(0, 1, 0), Vector3.Up);
-            renderer.LightDirection = new Vector3(-1, -1, 1);
-            renderer.LightDirection.Normalize();
+            renderer.LightDirection = Vector3.Normalize(new Vector3(-1, -1, 1));
 
             renderer.Draw(bones, expression);
 

@@ -120,12 +120,15 @@ namespace ObmeVia
 				downLocked = false;
 			}
 			
-			// enterLocked only clears on release and is never set again, so holding A calls
-			// SelectMenuItem on every frame.
+			// enterLocked clears on release and is set again by a press, so holding A calls
+			// SelectMenuItem once.
 			if (gamepad.IsButtonDown(Buttons.A))
 			{
 				if (!enterLocked)
+				{
 					SelectMenuItem();
+					enterLocked = true;
+				}
 			}
 			else
 			{

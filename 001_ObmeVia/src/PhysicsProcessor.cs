@@ -93,6 +93,7 @@ namespace ObmeVia
                 else
                 {
                     this.waitCycles--;
+                    idleEvent.Set();
                 }
             }
         }
@@ -108,6 +109,8 @@ namespace ObmeVia
             // The struct is written without a lock; the step uses whatever value is present when
             // it reads the fields.
             this.iterateParam = new IterateParam(gameTime, sceneRotation, gravityModifier);
+            // Busy from here on, so a BlockUntilIdle right after this call waits for the step.
+            idleEvent.Reset();
             processEvent.Set();
         }
 
@@ -132,7 +135,7 @@ namespace ObmeVia
             this.physicsSimulator.Gravity = new Vector2((float)Math.Sin(this.iterateParam.SceneRotation), (float)Math.Cos(this.iterateParam.SceneRotation)) * GameConfig.gravity * this.iterateParam.GravityModifier;
 
             // elapsed game loop time since previous call to Update (limit the effect of a long loop to 100ms)
-            float deltaTime = Math.Min(this.iterateParam.GameTime.ElapsedGameTime.Milliseconds, 100) * 0.001f;
+            float deltaTime = (float)Math.Min(this.iterateParam.GameTime.ElapsedGameTime.TotalMilliseconds, 100) * 0.001f;
 
             // this is where the actual physics is updated
             this.physicsSimulator.Update(deltaTime);

@@ -55,9 +55,9 @@ namespace ObmeVia
 		
 		bool HandleCollision(Geom g1, Geom g2, ContactList contactList)
 		{
-			// Pickup starts only when the inventory is empty. Inventory stays null until the
-			// animation ends, so repeat contacts during the shrink fire OnPickup again.
-			if(Game.Inventory == null) {
+			// Pickup starts only when the inventory is empty, and once: repeat contacts during the
+			// shrink do nothing.
+			if(Game.Inventory == null && !pickingUp) {
 				pickingUp = true; // Pickup animation
 				OnPickup();
 			}
@@ -98,11 +98,17 @@ namespace ObmeVia
 			if(pickingUp) // Pickup animation
 			{
 				if (pickingScale > 0)
-					pickingScale -= (float)gameTime.ElapsedGameTime.Milliseconds / 1000;
+					pickingScale -= (float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000;
 
+				// Another power-up reached the inventory first: this one comes back.
+				if (pickingScale <= 0 && physicsGeometry != null && Game.Inventory != null)
+				{
+					pickingUp = false;
+					pickingScale = 1;
+				}
 				// The null check makes this block run once: it disposes the geometry, hands the
 				// power-up to the inventory and clamps the scale to 0.
-				if (pickingScale <= 0 && physicsGeometry != null)
+				else if (pickingScale <= 0 && physicsGeometry != null)
 				{
 					physicsGeometry.Dispose();
 					physicsGeometry = null;

@@ -194,6 +194,8 @@ namespace ObmeVia
             // disposed first, before the wait.
             physicsThread.Join();
             physicsThread = null;
+
+            rainVertexDecl.Dispose();
         }
 
         /// <summary>
@@ -305,6 +307,7 @@ namespace ObmeVia
                     // The extra 2000 ms matches the 2 second flash length, so a new flash never
                     // starts while one is still playing.
                     timeToNextFlash = random.Next(GameConfig.minThunderTime, GameConfig.maxThunderTime) + 2000;
+                    flashFunction = random.Next(flashControl.Length);
                     Game.ThunderCue.Play();
                 }
 

@@ -100,11 +100,11 @@ namespace ObmeVia
         {
             try
             {
-                StorageContainer container = storageDevice.OpenContainer("ObmeVia");
+                using StorageContainer container = storageDevice.OpenContainer("ObmeVia");
                 string filePath = Path.Combine(container.Path, "settings.dat");
 
-                // Load settings
-                FileStream f = File.Open(filePath, FileMode.Open);
+                // Load settings; the file and the container close also when this throws
+                using FileStream f = File.Open(filePath, FileMode.Open);
                 XmlSerializer xs = new XmlSerializer(typeof(SettingsFile));
                 // Settings are applied only after the whole file deserializes, so a bad file
                 // leaves all defaults intact.
@@ -146,11 +146,11 @@ namespace ObmeVia
             {
                 // Before a device has been chosen, storageDevice is null. The exception is caught
                 // and nothing is written.
-                StorageContainer container = storageDevice.OpenContainer("ObmeVia");
+                using StorageContainer container = storageDevice.OpenContainer("ObmeVia");
                 string filePath = Path.Combine(container.Path, "settings.dat");
 
-                // Save settings
-                FileStream f = File.Open(filePath, FileMode.Create);
+                // Save settings; the file and the container close also when this throws
+                using FileStream f = File.Open(filePath, FileMode.Create);
                 SettingsFile file = new SettingsFile();
                 file.effectVolume = EffectVolume;
                 file.musicVolume = MusicVolume;

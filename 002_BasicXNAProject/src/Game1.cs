@@ -205,8 +205,8 @@ namespace BasicXNAProject
             mRenderObjects.StartLoad();
 
             // Init the particle systems
-            mNormalParticleSystem.Init((float)(mWindowWidth / mWindowHeight), Content, mSpriteBatch, 4096);
-            mParticleSystem.Init((float)(mWindowWidth / mWindowHeight), Content, mSpriteBatch, 4096);
+            mNormalParticleSystem.Init((float)mWindowWidth / mWindowHeight, Content, mSpriteBatch, 4096);
+            mParticleSystem.Init((float)mWindowWidth / mWindowHeight, Content, mSpriteBatch, 4096);
 
             // Load The Menu
             mMenu.LoadContent();
@@ -442,10 +442,8 @@ namespace BasicXNAProject
             // spawn the particles for the current environment
             DoParticles();
 
-            // ElapsedGameTime.Milliseconds is only the millisecond part of the elapsed time, so
-            // whole seconds in a long frame are dropped. A normal 60 fps frame gives about 16 ms,
-            // which becomes 0.016.
-            float lrTimeStep = (float)(gameTime.ElapsedGameTime.Milliseconds) / 1000.0f;
+            // The whole elapsed time in seconds: a normal 60 fps frame gives about 0.0167.
+            float lrTimeStep = (float)(gameTime.ElapsedGameTime.TotalMilliseconds) / 1000.0f;
             mUpdates++;
 
             // update all physics and particle systems
@@ -835,7 +833,7 @@ namespace BasicXNAProject
 
         protected override void Draw(GameTime gameTime)
         {
-            float lrTimeStep = (float)gameTime.ElapsedGameTime.Milliseconds / 1000f;
+            float lrTimeStep = (float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000f;
 
             // Begin Drawing
             GraphicsDevice.Clear(Color.Black);
@@ -930,7 +928,7 @@ namespace BasicXNAProject
                 {
                     lrVol = 1.0f;
                 }
-                mStaticSFX.Volume = 1.0f;
+                mStaticSFX.Volume = lrVol;
             }
             else
             {
@@ -967,8 +965,6 @@ namespace BasicXNAProject
             mrTime += timeStep;
 
             Texture2D lTex = null;
-
-            mZoomPoint = new Vector2(640.0f, 360.0f);
 
             // lrAmount is the fraction of the picture period that has passed, clamped to 0..1 and
             // then squared. Halfway through a 15 second period it is 0.25, so the cross-fade

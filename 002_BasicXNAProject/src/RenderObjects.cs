@@ -54,10 +54,11 @@ namespace BasicXNAProject
             mGame.Exiting += delegate(object sender, ExitingEventArgs e)
             {
                 // LoadSequence sets mLoadingThread to null when it finishes, so after a completed
-                // load there is nothing to abort.
-                if (mLoadingThread != null)//in case this delegate runs after it has already been destroyed
+                // load there is nothing to abort; the field is read once, as that may happen now.
+                Thread lLoadingThread = mLoadingThread;
+                if (lLoadingThread != null)//in case this delegate runs after it has already been destroyed
                 {
-                    mLoadingThread.IsBackground = true;
+                    lLoadingThread.IsBackground = true;
                 }
             };
         }

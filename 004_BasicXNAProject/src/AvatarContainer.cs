@@ -54,7 +54,9 @@ namespace BasicXNAProject
         public void SetRandomAvatar()
         {
             avatarDescription = AvatarDescription.CreateRandom();
-            // The old renderer is dropped and a new one always built from the fresh description.
+            // The old renderer is disposed and a new one always built from the fresh description.
+            if (avatarRenderer != null)
+                avatarRenderer.Dispose();
             avatarRenderer = null;
             if (avatarRenderer == null)
             {
@@ -65,6 +67,8 @@ namespace BasicXNAProject
         public void SetAvatarDescription(AvatarDescription lDesc)
         {
             avatarDescription = lDesc;
+            if (avatarRenderer != null)
+                avatarRenderer.Dispose();
             avatarRenderer = null;
             // A null description leaves the avatar with no renderer, so Update and Render3d do
             // nothing.

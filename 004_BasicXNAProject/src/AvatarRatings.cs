@@ -22,7 +22,7 @@ namespace BasicXNAProject
         public bool HighEndian
         {
             get { return mHighEndian; }
-            set { mHighEndian = false; }
+            set { mHighEndian = value; }
         }
 
         public void RequestSortList(bool sortHighToLow)
@@ -139,10 +139,11 @@ namespace BasicXNAProject
             this.mPacketWriter = new PacketWriter();
             this.mPacketReader = new PacketReader();
 
+            mGame = game;
+
             this.mScoreUpdateThread = new Thread(this.Update);
             this.mScoreUpdateThread.Start();
 
-            mGame = game;
             mPostSaveCallback = null;
             mPostLoadCallback = null;
 
@@ -186,7 +187,7 @@ namespace BasicXNAProject
         {
             if (mDevice != null && mDevice.IsConnected)
             {
-                StorageContainer container = mDevice.OpenContainer(mUniqueGameName);
+                using StorageContainer container = mDevice.OpenContainer(mUniqueGameName);
 
                 string filepath = Path.Combine(container.Path, "highscores.sav");
 
@@ -203,7 +204,7 @@ namespace BasicXNAProject
         {
             try
             {
-                StorageContainer container = device.OpenContainer(mUniqueGameName);
+                using StorageContainer container = device.OpenContainer(mUniqueGameName);
 
                 string filepath = Path.Combine(container.Path, "highscores.sav");
 
@@ -220,13 +221,14 @@ namespace BasicXNAProject
 
         private void saveHighScores(StorageDevice device)
         {
+            StorageContainer container = null;
+            Stream highScoreFile = null;
+
             try
             {
-                StorageContainer container = device.OpenContainer(mUniqueGameName);
+                container = device.OpenContainer(mUniqueGameName);
 
                 string filepath = Path.Combine(container.Path, "highscores.sav");
-
-                Stream highScoreFile;
 
                 if (File.Exists(filepath))
                 {
@@ -256,6 +258,16 @@ namespace BasicXNAProject
             catch (Exception e)
             {
                 StoreExceptionStrings(e, "saveHighScores");
+
+                if (highScoreFile != null)
+                {
+                    highScoreFile.Close();
+                }
+
+                if (container != null)
+                {
+                    container.Dispose();
+                }
             }
         }
 
@@ -310,8 +322,10 @@ namespace BasicXNAProject
                     mPostLoadCallback();
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                StoreExceptionStrings(e, "loadHighScores");
+
                 if (highScoreFile != null)
                 {
                     highScoreFile.Close();
@@ -619,9 +633,12 @@ namespace BasicXNAProject
                                                     }
                                                     mCurrentScoreSendIndex++;
 
+                                                    // At the end of the table the round ends, also
+                                                    // when no entry in it could be sent.
                                                     if (mCurrentScoreSendIndex >= mLocalScoreLists[mCurrentScoreTableIndex].mList.Count)
                                                     {
                                                         mCurrentScoreSendIndex = 0;
+                                                        finishedSending = true;
                                                     }
                                                 }
                                                 else
@@ -1035,7 +1052,7 @@ namespace BasicXNAProject
                 || (GameState.mLastSortMode == GameState.eSortMode.sortLowToHigh)
                 || (GameState.mLastSortMode == GameState.eSortMode.sortTopRaters))
             {
-                return (10);
+                return (Math.Min(10, mLocalScoreLists[tableIndex].mList.Count));
             }
 
             else if (GameState.mLastSortMode == GameState.eSortMode.sortFriends)
@@ -1079,7 +1096,7 @@ namespace BasicXNAProject
                     }
                 }
             }
-            return (0);
+            return (mLocalScoreLists[tableIndex].mList.Count);
         }
 
         public int GetGlobalPosition(string name, int tableIndex)

@@ -73,7 +73,7 @@ namespace BasicXNAProject
 			Vector2 lBodyPos = mBody.Position - lCameraPos;
 
             // Pan maps screen X 0 to 1280 onto 0 to 1, clamped at the edges.
-            mrPan = lBodyPos.X;
+            mrPan = lBodyPos.X * lrScale;
             mrPan /= 1280.0f;
             if (mrPan < 0.0f)
             {
@@ -86,8 +86,8 @@ namespace BasicXNAProject
             Vector2 lArmPos = Vector2.Zero;
             // Distance is measured from the center of a 1280x720 screen, so volume falls to zero
             // 1280 pixels away and goes negative beyond.
-            lArmPos.X = 640.0f - lBodyPos.X;
-            lArmPos.Y = 360.0f - lBodyPos.Y;
+            lArmPos.X = 640.0f - lBodyPos.X * lrScale;
+            lArmPos.Y = 360.0f - lBodyPos.Y * lrScale;
             mrVolAtten = 1.0f - (lArmPos.Length() / 1280.0f);
 			
 			// Pan and volume are still worked out when auto rendering is off, so sound works for

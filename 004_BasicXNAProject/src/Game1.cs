@@ -174,8 +174,8 @@ namespace BasicXNAProject
             mRenderObjects.Preload();
             mRenderObjects.StartLoad();
 
-            mParticleSystem.Init((float)(mWindowWidth / mWindowHeight), Content, mSpriteBatch, 4096);
-            mNormalParticleSystem.Init((float)(mWindowWidth / mWindowHeight), Content, mSpriteBatch, 4096);
+            mParticleSystem.Init((float)mWindowWidth / mWindowHeight, Content, mSpriteBatch, 4096);
+            mNormalParticleSystem.Init((float)mWindowWidth / mWindowHeight, Content, mSpriteBatch, 4096);
 
             mMenu.LoadContent();
 
@@ -359,9 +359,8 @@ namespace BasicXNAProject
 
         protected override void Update(GameTime gameTime)
         {
-            // ElapsedGameTime.Milliseconds is the whole-millisecond part of the span, so a 16 ms
-            // frame gives a step of 0.016 seconds.
-            float lrStep = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+            // The whole elapsed time in seconds, so a 16.7 ms frame gives a step of 0.0167.
+            float lrStep = (float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0f;
 
             mUpdates++;
 
@@ -488,7 +487,7 @@ namespace BasicXNAProject
 
         protected override void Draw(GameTime gameTime)
         {
-            float lrStep = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+            float lrStep = (float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0f;
 
             GraphicsDevice.Clear(Color.Black);
 

@@ -1781,9 +1781,7 @@ namespace BasicXNAProject
 
 					ScrollLeft(true);
 
-                    // Scrolling left releases the mutex before the tooltip reads the list, while
-                    // scrolling right holds it through the tooltip.
-                    mGame.mAvatarRatings.mMutex.ReleaseMutex();
+                    // As scrolling right, the mutex is held while the tooltip reads the list.
                     // Display rating text
                     if (mLastSortMode == eSortMode.sortTopRaters)
                     {
@@ -1793,6 +1791,8 @@ namespace BasicXNAProject
                     {
                         mGame.mTooltip.Deactivate();
                     }
+
+                    mGame.mAvatarRatings.mMutex.ReleaseMutex();
 					
 
                     mrDebounce = 0.95f;
@@ -2301,9 +2301,9 @@ namespace BasicXNAProject
                                 // If we deleted one, then step back so that we can check the i'th index again - it will now be deleted, but will have been shunted one back
                                 lNumAvatars = mGame.mAvatarRatings.getNumHighScores(0);
                                 lNumToClear--;
-                                // Deleting shifts the list, so the scan restarts from the front
+                                // Deleting shifts the list, so the same index is checked again
                                 // with the new count.
-                                i = 0;
+                                i--;
                             }
                         }
                     }

@@ -205,9 +205,10 @@ namespace BasicXNAProject
 			// attached after loading ends and then does nothing because the field is null.
 			mGame.Exiting += delegate(object sender, ExitingEventArgs e)
 			{
-				if (mLoadingThread != null)
+				System.Threading.Thread lLoadingThread = mLoadingThread;
+				if (lLoadingThread != null)
 				{
-					mLoadingThread.IsBackground = true;
+					lLoadingThread.IsBackground = true;
 				}
 			};
 		}

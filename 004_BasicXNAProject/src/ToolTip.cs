@@ -126,8 +126,9 @@ namespace BasicXNAProject
 
             float startHeight = 130;
 
-            // A zero height means the box is fully closed, so the batch is never begun.
-            if (heightOffset == 0)
+            // A zero height means the box is fully closed, so the batch is never begun; a hidden
+            // box is not drawn either.
+            if (heightOffset == 0 || mbHidden)
             {
                 return;
             }

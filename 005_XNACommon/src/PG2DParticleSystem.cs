@@ -190,7 +190,7 @@ namespace XNACommon
         {
             // The count goes negative if a particle has been enqueued more than once.
             int n = V_NUM_PARTICLES - mFreeParticles.Count;
-            if (n < -1)
+            if (n < 0)
             {
                 Console.Write("!");
             }
@@ -318,6 +318,9 @@ namespace XNACommon
             {
                 return;
             }
+
+            // Culling frees particles into the queue, so a running threaded update is waited for.
+            HoldUntilProcessingHasFinished();
 
             if (mnUpdates == 0)
             {

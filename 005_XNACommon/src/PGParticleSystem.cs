@@ -59,7 +59,7 @@ namespace XNACommon
         #region Updating and particle control
         public void Load()
         {
-            SpriteBatchEffect = mContent.Load<Effect>("AdditiveSpriteShader.fx");
+            SpriteBatchEffect = mContent.Load<Effect>("AdditiveSpriteShader");
 
             // Only slot 0 is loaded. The other model slots keep the empty Model instances made in
             // Init.

@@ -37,8 +37,8 @@ namespace XNACommon
         /// </summary>
         public float mFadeFactor;
         /// <summary>
-        /// Defaults to zero, and repeated multiplication by a positive factor below 1 only reaches
-        /// zero through float underflow.
+        /// Nodes at or below it are removed. Defaults to zero, which repeated multiplication by a
+        /// positive factor below 1 reaches through float underflow.
         /// </summary>
         public float mFadeoutThreshold;
         public XNARenderProperties mRenderProperties;
@@ -74,7 +74,7 @@ namespace XNACommon
                 XNAEngineTrailNode lNode = mNodes[i];
                 lNode.A *= mFadeFactor;
 
-                if(lNode.A < mFadeoutThreshold)
+                if(lNode.A <= mFadeoutThreshold)
                 {
                     mNodes.Remove(lNode);
                     --i;
@@ -94,8 +94,8 @@ namespace XNACommon
                 verts[i].Color = new Color(128, 128, 128, (int)(byte)(lNode.A * 255));
             }
 
-            // Needs at least three nodes even though two would make one line segment.
-            if (verts.Length > 2) {
+            // Two nodes make one line segment.
+            if (verts.Length > 1) {
                 // A line strip of n points has n - 1 segments.
                 mRenderProperties.mGraphics.GraphicsDevice.DrawUserPrimitives(PrimitiveType.LineStrip, verts, 0, verts.Length - 1);
             }

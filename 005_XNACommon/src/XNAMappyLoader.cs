@@ -64,9 +64,9 @@ namespace XNACommon
             mnTileY = 32;	// may get over-written if file found
 
             // Paths are relative to the title's install folder; a missing file throws from
-            // FileStream.
+            // FileStream. The file closes when Load returns or throws.
             lLevelName = Path.Combine(StorageContainer.TitleLocation, lLevelName);
-            mFileStream = new BinaryReader(new FileStream(lLevelName, FileMode.Open, FileAccess.Read));
+            using BinaryReader lFile = mFileStream = new BinaryReader(new FileStream(lLevelName, FileMode.Open, FileAccess.Read));
 
             // Read in map dimensions
             mnMapX = mFileStream.ReadInt32();
@@ -130,10 +130,10 @@ namespace XNACommon
         /// </summary>
         public int GetZeroBasedTileIndex(int x, int y, int lnMapLevel)
         {
-            if (x < 0) return 0;
-            if (y < 0) return 0;
-            if (x >= mnMapX) return 0;
-            if (y >= mnMapY) return 0;
+            if (x < 0) return -1;
+            if (y < 0) return -1;
+            if (x >= mnMapX) return -1;
+            if (y >= mnMapY) return -1;
             return maTile[x, y, lnMapLevel, 0] - 1;
         }
 

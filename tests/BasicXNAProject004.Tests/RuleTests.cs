@@ -59,6 +59,25 @@ namespace BasicXNAProject004.Tests
         }
 
         [Fact]
+        public void AHallOfFewerThanTenCountsItsEntriesAndALowestScoreRanksLast()
+        {
+            mGame.StartFresh();
+            mGame.Do(g =>
+            {
+                while (g.mAvatarRatings.getNumHighScores(0) > 5)
+                {
+                    g.mAvatarRatings.DeleteHighScore(5, 0);
+                }
+            });
+
+            mGame.Press(Keys.Z);
+            mGame.WaitUntil(g => GameState.mLastSortMode == GameState.eSortMode.sortHighToLow);
+            mGame.Frames(20);
+            Assert.Equal(5, mGame.Do(g => g.mAvatarRatings.getNumHighScores(0)));
+            Assert.Equal(5, mGame.Do(g => g.mAvatarRatings.GetGlobalPosition(int.MinValue, 0)));
+        }
+
+        [Fact]
         public void XFindsTheLastEntryWhenOnlyItIsUnrated()
         {
             mGame.StartFresh();

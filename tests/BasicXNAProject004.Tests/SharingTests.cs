@@ -100,6 +100,41 @@ namespace BasicXNAProject004.Tests
         }
 
         [Fact]
+        public void WithNoEntryToSendTheRatingsThreadGoesOn()
+        {
+            mGame.StartFresh();
+            mGame.Do(g =>
+            {
+                for (int i = 0; i < g.mAvatarRatings.getNumHighScores(0); i++)
+                {
+                    g.mAvatarRatings.getHighScore(i, 0).mIsFake = true;
+                }
+            });
+            Guide.SimulateTrialMode = false;
+            NetworkSession lPeer = NetworkSession.EndCreate(NetworkSession.BeginCreate(NetworkSessionType.PlayerMatch, 1, 31, null, null));
+            try
+            {
+                DateTime lEnd = DateTime.Now.AddSeconds(60);
+                while (lPeer.RemoteGamers.Count == 0 && DateTime.Now < lEnd)
+                {
+                    lPeer.Update();
+                    System.Threading.Thread.Sleep(20);
+                }
+                Assert.Single(lPeer.RemoteGamers);
+
+                // A round of sending ends even when nothing could be sent.
+                mGame.Do(g => g.mAvatarRatings.mSendNextPacket = true);
+                mGame.WaitUntil(g => !g.mAvatarRatings.mSendNextPacket, 20);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+                mGame.Do(g => g.mAvatarRatings.mForceRestartSearch = true);
+                lPeer.Dispose();
+            }
+        }
+
+        [Fact]
         public void EveryRemoteGamerGetsTheEntries()
         {
             mGame.StartFresh();

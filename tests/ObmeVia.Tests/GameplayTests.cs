@@ -87,11 +87,38 @@ namespace ObmeVia.Tests
             GameRun.Until(() => GameRun.Game.Inventory != null, 200, "picked up after its shrink");
             Assert.Equal(0, GameRun.Game.Inventory.ID());
 
+            // A held on Resume of the pause menu does not use it as well.
+            GameRun.Press(GameRun.Start);
+            GameRun.Press(GameRun.A, 5);
+            Assert.False(GameRun.Game.IsPaused);
+            Assert.NotNull(GameRun.Game.Inventory);
+
             GameRun.Press(GameRun.A);
             Assert.Null(GameRun.Game.Inventory);
             Assert.Equal(2f, GameRun.Get<float>(scene, "gravityModifier"));
             GameRun.Step(12, 500);
             Assert.Equal(1f, GameRun.Get<float>(scene, "gravityModifier"));
+        }
+
+        [Fact]
+        public void AnAcceptedInviteEndsTheRaceBeforeAHeldAUsesThePowerup()
+        {
+            GameRun.StartLevel(0);
+            GameRun.Game.Inventory = (Powerup)Activator.CreateInstance(typeof(Powerup).Assembly.GetType("ObmeVia.HighGravity"));
+            GameRun.Set(GameRun.Game.NetworkController, "invitedGamerList", new System.Collections.Generic.List<SignedInGamer> { Gamer.SignedInGamers[0] });
+            GameRun.Hold(GameRun.A, true);
+            try
+            {
+                GameRun.Step(2);
+                Assert.NotEqual("GameplayController", GameRun.Screen);
+                Assert.NotNull(GameRun.Game.Inventory);
+            }
+            finally
+            {
+                GameRun.Hold(GameRun.A, false);
+                GameRun.Game.Inventory = null;
+                GameRun.ToTitle();
+            }
         }
 
         [Fact]
@@ -219,6 +246,14 @@ namespace ObmeVia.Tests
                 GameRun.Step(3);
                 Assert.Equal(music, GameRun.Game.PlayerSettings.MusicVolume);
                 Assert.Equal(42, GameRun.Game.PlayerSettings.GetMapRecord("level02"));
+
+                // A corrupt file leaves the defaults and is closed again.
+                File.WriteAllText(file, "<SettingsFile>");
+                GameRun.Set(GameRun.Game, "settings", new Settings());
+                GameRun.ToMainMenu();
+                GameRun.Step(3);
+                Assert.Equal(new Settings().MusicVolume, GameRun.Game.PlayerSettings.MusicVolume);
+                Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => new FileInfo(fd).LinkTarget == file);
             }
             finally
             {

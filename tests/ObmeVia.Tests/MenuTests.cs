@@ -90,16 +90,16 @@ namespace ObmeVia.Tests
             Console.SetOut(console);
             try
             {
-                // Up from the first item wraps to the last one: Buy, in trial.
+                // Up from the first item wraps to the last one: Buy, in trial. A held opens it once.
                 GameRun.Press(GameRun.Up);
-                GameRun.Press(GameRun.A);
+                GameRun.Press(GameRun.A, 5);
             }
             finally
             {
                 Console.SetOut(output);
             }
 
-            Assert.Contains("Marketplace", console.ToString());
+            Assert.Single(console.ToString().Split('\n'), line => line.Contains("Marketplace"));
             Assert.True(Guide.IsTrialMode);
             Assert.Equal("MainMenuController", GameRun.Screen);
         }

@@ -119,7 +119,7 @@ namespace ObmeVia.Tests
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(output);
-            Peer peer = null;
+            Peer peer = null, third = null, fourth = null;
             try
             {
                 peer = HostedAndJoined();
@@ -131,10 +131,18 @@ namespace ObmeVia.Tests
                 Assert.Equal(own.ToVector4(), ReadColour(peer.Last(3, p => p.ReadString() == Me)));
                 Assert.Equal(other.ToVector4(), ReadColour(peer.Last(3, p => p.ReadString() == "Peer")));
                 Assert.True(peer.Gamer(Me).IsHost);
+
+                // Two more fill the session: four players, four colours.
+                third = Peer.Join("Third", Me, () => { peer.Update(); GameRun.Step(); });
+                fourth = Peer.Join("Fourth", Me, () => { peer.Update(); third.Update(); GameRun.Step(); });
+                Until(() => Net.Players.Count == 4 && Info("Fourth") != null, "four players", peer, third, fourth);
+                Assert.Equal(4, new HashSet<Color> { own, other, Info<Color>("Third", "color"), Info<Color>("Fourth", "color") }.Count);
             }
             finally
             {
                 Console.SetOut(console);
+                third?.Dispose();
+                fourth?.Dispose();
                 Leave(peer);
             }
         }

@@ -61,6 +61,34 @@ namespace ObmeVia.Tests
         }
 
         [Fact]
+        public void OfTwoPowerupsTouchedTogetherOneIsTakenAndTheOtherStays()
+        {
+            GameRun.Game.Inventory = null;
+            try
+            {
+                World world = new World("#####", "#...#", "#HL.#", "#####");
+                world.Ball.Position = new Vector2(2 * 36, 2 * 36 + 18);
+                world.Run(1.5f);
+
+                Assert.Equal("HighGravity", GameRun.Game.Inventory.GetType().Name);
+                Powerup other = GameRun.Get<System.Collections.Generic.List<Powerup>>(world.Maze, "powerupList")[1];
+                Assert.NotNull(GameRun.Get<object>(other, "physicsGeometry"));
+            }
+            finally
+            {
+                GameRun.Game.Inventory = null;
+            }
+        }
+
+        [Fact]
+        public void MaxScaleShortensALongerVectorToTheScale()
+        {
+            Vector2 value = new Vector2(0, 10 / 0.9f);
+            global::ObmeVia.Physics.Vector2Ex.MaxScale(ref value, 10);
+            Assert.Equal(10, value.Length(), 3);
+        }
+
+        [Fact]
         public void IceWallFreezesTheBallForTwoSeconds()
         {
             World world = new World("######", "#....#", "#I...#", "######");

@@ -36,8 +36,7 @@ namespace ObmeVia.Physics
         }
 
         /// <summary>
-        /// Changes the vector only when it is longer than scale; in that case the SmoothStep amount
-        /// scale/valueScale is below 1.
+        /// Changes the vector only when it is longer than scale; then it is shortened to scale.
         /// </summary>
         public static void MaxScale( ref Vector2 value, float scale )
         {
@@ -46,7 +45,7 @@ namespace ObmeVia.Physics
             if (valueScale > scale)
             {
                 Vector2 zero = new Vector2();
-                Vector2.SmoothStep( ref zero, ref value, scale / valueScale, out value);
+                Vector2.Lerp( ref zero, ref value, scale / valueScale, out value);
             }
         }
     }

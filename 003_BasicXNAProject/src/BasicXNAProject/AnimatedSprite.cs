@@ -55,7 +55,8 @@ namespace BasicXNAProject
             mSpriteSheet = mGame.Content.Load<Texture2D>(mFolderName + "//SpriteSheet");
             // Reads from the Content folder relative to the working directory, not through the
             // content pipeline.
-            XmlTextReader xmlReader = new XmlTextReader("Content//"+mFolderName+"//Animdata.xml");
+            // The reader and its file close when Load returns or throws.
+            using XmlTextReader xmlReader = new XmlTextReader("Content//"+mFolderName+"//Animdata.xml");
             // A null resolver keeps external DTDs and entities from being fetched.
             xmlReader.XmlResolver = null;
 

@@ -59,11 +59,11 @@ namespace BasicXNAProject
         public void ApplyBlur(Texture2D lSource)
         {
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, mHorizontalBlurTarget);
+            // Additive blending adds onto what the target holds, so it is cleared first.
+            mGame.mGraphics.GraphicsDevice.Clear(Color.Black);
             // A texel step of 1/width offsets samples horizontally only; the vertical pass below
             // uses 1/height.
             SetBlurEffectParameters(1.0f / (float)(mHorizontalBlur.Width), 0);
-            // Additive blending adds onto whatever the target holds from before, since the blur
-            // targets are not cleared.
             mGame.mSpriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Deferred, SaveStateMode.None);
 
             mGame.mRenderObjects.mGaussianBlurShader.Begin();
@@ -78,6 +78,7 @@ namespace BasicXNAProject
             // using a shader that applies a vertical gaussian blur filter.
 
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, mBothBlurTarget);
+            mGame.mGraphics.GraphicsDevice.Clear(Color.Black);
             // The horizontal result must be fetched only after switching targets, because XNA 3.1
             // resolves a target when it is unbound.
             mHorizontalBlur = (Texture2D)mHorizontalBlurTarget.GetTexture();
@@ -181,6 +182,7 @@ namespace BasicXNAProject
             // Pass 1: draw from rendertarget, using a shader to
             // apply horizontal gaussian blur filter.
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, mHorizontalBlurTarget);
+            mGame.mGraphics.GraphicsDevice.Clear(Color.Black);
             SetBlurEffectParameters(1.0f / (float)(mHorizontalBlur.Width), 0);
             mGame.mSpriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Deferred, SaveStateMode.None);
 
@@ -197,6 +199,7 @@ namespace BasicXNAProject
             // using a shader that applies a vertical gaussian blur filter.
 
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, mBothBlurTarget);
+            mGame.mGraphics.GraphicsDevice.Clear(Color.Black);
             mHorizontalBlur = (Texture2D)mHorizontalBlurTarget.GetTexture();
             SetBlurEffectParameters(0, 1.0f / (float)(mHorizontalBlur.Height));
             mGame.mSpriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Deferred, SaveStateMode.None);

@@ -211,8 +211,8 @@ namespace BasicXNAProject
 
             mRenderObjects.StartLoad();
 
-            mNormalParticleSystem.Init((float)(mWindowWidth / mWindowHeight), Content, mSpriteBatch, 4096);
-            mParticleSystem.Init((float)(mWindowWidth / mWindowHeight), Content, mSpriteBatch, 4096);
+            mNormalParticleSystem.Init((float)mWindowWidth / mWindowHeight, Content, mSpriteBatch, 4096);
+            mParticleSystem.Init((float)mWindowWidth / mWindowHeight, Content, mSpriteBatch, 4096);
 
             mMenu.LoadContent();
 
@@ -493,10 +493,8 @@ namespace BasicXNAProject
         {
 
             DoParticles();
-            // ElapsedGameTime.Milliseconds is only the millisecond part of the TimeSpan, not the
-            // total. A frame longer than one second loses its whole seconds, so a 1.2 second stall
-            // gives a step of 0.2.
-            float timestep = (float)gameTime.ElapsedGameTime.Milliseconds / 1000f;
+            // The whole elapsed time, so a 1.2 second stall gives a step of 1.2.
+            float timestep = (float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000f;
             mUpdates++;
             UpdateParticles(timestep);
 
@@ -771,17 +769,17 @@ namespace BasicXNAProject
                 lrLateralInput += mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, i);
                 lrLateralInput += mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_X, i);
 
-                lrVerticalInput += mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_Y, i);
-                lrVerticalInput += mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_Y, i);
-                // The Y flip is applied to the running total, not just this pad's input. An
-                // inverted player on pad 1 also negates pad 0's share already added.
+                float lrPadVerticalInput = mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_Y, i);
+                lrPadVerticalInput += mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_Y, i);
+                // The Y flip applies to this pad's input only.
                 for (int j = 0; j < Gamer.SignedInGamers.Count; j++)
                 {
                     if ((int)Gamer.SignedInGamers[j].PlayerIndex==i && Gamer.SignedInGamers[j].GameDefaults.InvertYAxis)
                     {
-                        lrVerticalInput *= -1.0f;
+                        lrPadVerticalInput *= -1.0f;
                     }
                 }
+                lrVerticalInput += lrPadVerticalInput;
                 // The right trigger narrows the field of view and the left trigger widens it. In
                 // manual mode the target field of view is 60 ± 25 degrees.
                 lrForwardInput -= mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHT_TRIGGER, i);
@@ -1060,7 +1058,7 @@ namespace BasicXNAProject
         {
           
 
-            float timestep = (float)gameTime.ElapsedGameTime.Milliseconds / 1000f;
+            float timestep = (float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000f;
 
             mrTime += timestep;
 

@@ -104,10 +104,11 @@ namespace BasicXNAProject
             
             // If the game exits while loading is still running, the loader turns background.
             // LoadSequence nulls mLoadingThread when it finishes, so a completed load is left
-            // alone.
+            // alone; the field is read once, as the loader may null it meanwhile.
             mGame.Exiting += delegate(Object a, ExitingEventArgs b)
             {
-                if (mLoadingThread != null) mLoadingThread.IsBackground = true;
+                Thread lLoadingThread = mLoadingThread;
+                if (lLoadingThread != null) lLoadingThread.IsBackground = true;
             };
         }
 

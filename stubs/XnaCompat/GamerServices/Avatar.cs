@@ -97,7 +97,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
     }
 
-    public class AvatarRenderer
+    public class AvatarRenderer : IDisposable
     {
         public const int MaxBones = 71;
         public const int NoParentBone = -1;
@@ -131,6 +131,11 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         /// <summary>Draws nothing, as XNA on Windows did.</summary>
         public void Draw(System.Collections.Generic.IList<Matrix> bones, AvatarExpression expression)
+        {
+        }
+
+        /// <summary>Holds no graphics resources to release.</summary>
+        public void Dispose()
         {
         }
     }
