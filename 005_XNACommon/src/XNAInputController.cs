@@ -231,35 +231,35 @@ namespace XNACommon
                     // from the previous Update.
                     updateLastFrameValues(playerIndex);
 
-                    GamePadState pad1 = GamePad.GetState((PlayerIndex)playerIndex);
-                    mPadState[playerIndex] = pad1;
+                    GamePadState pad = GamePad.GetState((PlayerIndex)playerIndex);
+                    mPadState[playerIndex] = pad;
 
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.Left, Buttons.DPadLeft, XNAInputData.InputDataButtons.DPAD_LEFT);
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.Right, Buttons.DPadRight, XNAInputData.InputDataButtons.DPAD_RIGHT);
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.Up, Buttons.DPadUp, XNAInputData.InputDataButtons.DPAD_UP);
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.Down, Buttons.DPadDown, XNAInputData.InputDataButtons.DPAD_DOWN);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.Left, Buttons.DPadLeft, XNAInputData.InputDataButtons.DPAD_LEFT);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.Right, Buttons.DPadRight, XNAInputData.InputDataButtons.DPAD_RIGHT);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.Up, Buttons.DPadUp, XNAInputData.InputDataButtons.DPAD_UP);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.Down, Buttons.DPadDown, XNAInputData.InputDataButtons.DPAD_DOWN);
 
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.A, Buttons.A, XNAInputData.InputDataButtons.BUTTON_A);
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.X, Buttons.X, XNAInputData.InputDataButtons.BUTTON_X);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.A, Buttons.A, XNAInputData.InputDataButtons.BUTTON_A);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.X, Buttons.X, XNAInputData.InputDataButtons.BUTTON_X);
                     // Z and S map to B and Y, unlike A and X, which use matching keys.
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.Z, Buttons.B, XNAInputData.InputDataButtons.BUTTON_B);
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.S, Buttons.Y, XNAInputData.InputDataButtons.BUTTON_Y);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.Z, Buttons.B, XNAInputData.InputDataButtons.BUTTON_B);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.S, Buttons.Y, XNAInputData.InputDataButtons.BUTTON_Y);
 
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.Q, Buttons.LeftShoulder, XNAInputData.InputDataButtons.BUMPER_LEFT);
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.E, Buttons.RightShoulder, XNAInputData.InputDataButtons.BUMPER_RIGHT);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.Q, Buttons.LeftShoulder, XNAInputData.InputDataButtons.BUMPER_LEFT);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.E, Buttons.RightShoulder, XNAInputData.InputDataButtons.BUMPER_RIGHT);
 
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.Escape, Buttons.Start, XNAInputData.InputDataButtons.BUTTON_START);
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.F1, Buttons.Back, XNAInputData.InputDataButtons.BUTTON_BACK);
-                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad1, Keys.F2, Buttons.BigButton, XNAInputData.InputDataButtons.GUIDE);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.Escape, Buttons.Start, XNAInputData.InputDataButtons.BUTTON_START);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.F1, Buttons.Back, XNAInputData.InputDataButtons.BUTTON_BACK);
+                    this.UpdateButton(timeStep, playerIndex, mKeyboardState, pad, Keys.F2, Buttons.BigButton, XNAInputData.InputDataButtons.GUIDE);
 
-                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X] = pad1.ThumbSticks.Left.X;
-                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_Y] = pad1.ThumbSticks.Left.Y;
+                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X] = pad.ThumbSticks.Left.X;
+                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_Y] = pad.ThumbSticks.Left.Y;
 
-                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_X] = pad1.ThumbSticks.Right.X;
-                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_Y] = pad1.ThumbSticks.Right.Y;
+                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_X] = pad.ThumbSticks.Right.X;
+                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_Y] = pad.ThumbSticks.Right.Y;
 
-                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.LEFT_TRIGGER] = pad1.Triggers.Left;
-                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.RIGHT_TRIGGER] = pad1.Triggers.Right;
+                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.LEFT_TRIGGER] = pad.Triggers.Left;
+                    mPlayerInputDataThisFrame[playerIndex].mAnalogValues[(int)XNAInputData.InputDataAnalogInputs.RIGHT_TRIGGER] = pad.Triggers.Right;
 
                     // Rumble advances with the same time step as input, so durations passed to
                     // RumblePad are in those units.
