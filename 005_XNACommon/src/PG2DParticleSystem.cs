@@ -423,7 +423,7 @@ namespace XNACommon
 
             PG2DParticle lParticle = null;
 
-            Vector2 ldp;
+            Vector2 lDispPos;
             Color lDrawColor;
 
             for (int a = 0; a < V_NUM_PARTICLES; a++)
@@ -442,14 +442,14 @@ namespace XNACommon
                     //particle state mid-frame, so just wait
                     if (lParticle.mbHadUpdate)
                     {
-                        ldp = new Vector2(lParticle.mPos.X, lParticle.mPos.Y);
-                        ldp.X *= lrScale;
-                        ldp.Y *= lrScale;
-                        ldp += mCamPos;
+                        lDispPos = new Vector2(lParticle.mPos.X, lParticle.mPos.Y);
+                        lDispPos.X *= lrScale;
+                        lDispPos.Y *= lrScale;
+                        lDispPos += mCamPos;
 
                         // The cull test runs after scaling, in screen space, so the 512 margin is
                         // in scaled pixels.
-                        if (ldp.X < -512 || ldp.Y < -512 || ldp.X > mCurrentViewportWidth + 512 || ldp.Y > mCurrentViewportHeight + 512)
+                        if (lDispPos.X < -512 || lDispPos.Y < -512 || lDispPos.X > mCurrentViewportWidth + 512 || lDispPos.Y > mCurrentViewportHeight + 512)
                         {
                             lParticle.mbActive = false;
                             mFreeParticles.Enqueue(lParticle);
@@ -475,7 +475,7 @@ namespace XNACommon
 
                         mSpriteBatch.Draw(
                                 lParticle.mSpriteTexture,
-                                ldp,
+                                lDispPos,
                                 lParticle.mSourceRectangle,
                                 lDrawColor,
                                 lParticle.mrRotation,
@@ -640,17 +640,17 @@ namespace XNACommon
                 ppg = maParticle[a];
                 if (ppg.mbActive)
                 {
-                    Vector2 ParticleFromCenter = new Vector2(ppg.mPos.X, ppg.mPos.Y);
+                    Vector2 particlePos = new Vector2(ppg.mPos.X, ppg.mPos.Y);
                     // This points from center out to the particle, so a positive force pushes it
                     // away. A particle exactly at center normalizes a zero vector.
-                    Vector2 toCenter = ParticleFromCenter - center;
-                    toCenter.Normalize();
+                    Vector2 fromCenter = particlePos - center;
+                    fromCenter.Normalize();
 
                     float perc = (float)mRand.NextDouble();
 
                     float rForceAmt = minVel + (maxVel - minVel) * perc;
 
-                    Vector2 finalForce = toCenter * rForceAmt;
+                    Vector2 finalForce = fromCenter * rForceAmt;
 
                     // Z is set to 1, not 0, unlike the 2D add methods.
                     ppg.mMomentum = new Vector3(finalForce,1.0f);
@@ -667,15 +667,15 @@ namespace XNACommon
                 ppg = maParticle[a];
                 if (ppg.mbActive)
                 {
-                    Vector2 ParticleFromCenter = new Vector2(ppg.mPos.X, ppg.mPos.Y);
-                    Vector2 toCenter = ParticleFromCenter - center;
-                    toCenter.Normalize();
+                    Vector2 particlePos = new Vector2(ppg.mPos.X, ppg.mPos.Y);
+                    Vector2 fromCenter = particlePos - center;
+                    fromCenter.Normalize();
 
                     float perc = (float)mRand.NextDouble();
 
                     float rForceAmt = minVel + (maxVel - minVel) * perc;
 
-                    Vector2 finalForce = toCenter * rForceAmt;
+                    Vector2 finalForce = fromCenter * rForceAmt;
 
                     ppg.mGravityDir = new Vector3(finalForce, 1.0f);
                     ppg.mbGravity = true;          

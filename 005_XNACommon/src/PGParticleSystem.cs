@@ -83,9 +83,9 @@ namespace XNACommon
                 Vector3 m = new Vector3(mRand.Next(-15, 15), mRand.Next(11, 14), mRand.Next(-15, 15));
 
 
-                int l = GetFreeParticleSlot();
-                maParticle[l].Activate(p, m, true, true, 10.0f, maModels[0]);
-                maParticle[l].mbBounceOffZeroY = true;
+                int id = GetFreeParticleSlot();
+                maParticle[id].Activate(p, m, true, true, 10.0f, maModels[0]);
+                maParticle[id].mbBounceOffZeroY = true;
             }
 
             float et = (float)gameTime.ElapsedGameTime.TotalSeconds;
@@ -134,8 +134,8 @@ namespace XNACommon
 
         public void DrawModel(Model m, Vector3 lPos, Vector3 lRot, BasicEffect lEffect)
         {
-            Matrix[] mb = new Matrix[m.Bones.Count];
-            m.CopyAbsoluteBoneTransformsTo(mb);
+            Matrix[] transforms = new Matrix[m.Bones.Count];
+            m.CopyAbsoluteBoneTransformsTo(transforms);
 
             // The projection and view are rebuilt for every model drawn, using the camera from the
             // last Update.
@@ -156,7 +156,7 @@ namespace XNACommon
                     effect.Projection = proj;
                     // Local rotation is applied first, then the bone transform, then the world
                     // translation.
-                    effect.World = lOrientation * mb[mesh.ParentBone.Index] * Matrix.CreateTranslation(lPos);
+                    effect.World = lOrientation * transforms[mesh.ParentBone.Index] * Matrix.CreateTranslation(lPos);
                 }
                 mesh.Draw();
             }

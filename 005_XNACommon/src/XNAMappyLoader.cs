@@ -85,18 +85,18 @@ namespace XNACommon
 
             // Layer is the outermost loop and y the innermost among positions, so the file stores
             // each layer column by column.
-            for (int j = 0; j < lnLayers; ++j)
+            for (int layer = 0; layer < lnLayers; ++layer)
             {
                 for (int x = 0; x < mnMapX; ++x)
                 {
                     for (int y = 0; y < mnMapY; ++y)
                     {
-                        for (int kk = 0; kk < lnDataFields; ++kk)
+                        for (int field = 0; field < lnDataFields; ++field)
                         {
-                            maTile[x, y, j, kk] = mFileStream.ReadInt32();
+                            maTile[x, y, layer, field] = mFileStream.ReadInt32();
 
                             // Sanity check
-                            if ((kk == (int)eFormatIndex.eTileIndex) && (maTile[x, y, j, kk] < 0))
+                            if ((field == (int)eFormatIndex.eTileIndex) && (maTile[x, y, layer, field] < 0))
                                 throw new Exception("Corrupted map file");
                         }
                     }
@@ -109,7 +109,7 @@ namespace XNACommon
 
         public void SetTileIndex(int x, int y, int lnMapLevel, int lnValue)
         {
-            maTile[x, y, lnMapLevel, 0] = lnValue;
+            maTile[x, y, lnMapLevel, (int)eFormatIndex.eTileIndex] = lnValue;
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace XNACommon
             if (y < 0) return 0;
             if (x >= mnMapX) return 0;
             if (y >= mnMapY) return 0;
-            return maTile[x, y, lnMapLevel, 0];	// zero = first DataField = tile index!
+            return maTile[x, y, lnMapLevel, (int)eFormatIndex.eTileIndex];
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace XNACommon
             if (y < 0) return -1;
             if (x >= mnMapX) return -1;
             if (y >= mnMapY) return -1;
-            return maTile[x, y, lnMapLevel, 0] - 1;
+            return maTile[x, y, lnMapLevel, (int)eFormatIndex.eTileIndex] - 1;
         }
 
         /// <summary>
