@@ -34,7 +34,7 @@ namespace BasicXNAProject
         {
             // Index before this frame's input, compared at the end to tell whether the value
             // changed.
-            int sonmePlaceholder = mCurrentOptionIndex;
+            int originalOptionIndex = mCurrentOptionIndex;
 
             // Uses the selection state from the previous frame, because base.Update only stores
             // the new one at the end.
@@ -79,7 +79,7 @@ namespace BasicXNAProject
 
                 // onItemChange runs only on a real change, so pressing against a clamped end sends
                 // no callback.
-                if (mCurrentOptionIndex != sonmePlaceholder)
+                if (mCurrentOptionIndex != originalOptionIndex)
                 {
                     mTimeSinceHorzontalStateChange = 0.0f;
                     onItemChange();
