@@ -1355,7 +1355,7 @@ namespace BasicXNAProject
                 mSpriteBatch.Draw(mMenu.mOverlayTexture, lCreditsSize, lCreditsCol);
 
                 // The credits are centred 35 pixels into the strip that starts at y 650.
-                Vector2 lCreditsPos = new Vector2((float)mWindowWidth / 2, (float)650 + 35);
+                Vector2 lCreditsPos = new Vector2((float)mWindowWidth / 2, 650 + 35);
 
                 // Credits follow the current index, not the previous one, so they change as soon
                 // as a new picture starts fading in.
@@ -1534,7 +1534,7 @@ namespace BasicXNAProject
             Vector2 lOrigin = lFont.MeasureString(lString) / 2;
 
             // draw shadow
-            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2.0f), new Color(0, 0, 0, (int)(lCol.A / 2)), 0.0f, lOrigin, lrScale, SpriteEffects.None, 0.5f);
+            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2.0f), new Color(0, 0, 0, lCol.A / 2), 0.0f, lOrigin, lrScale, SpriteEffects.None, 0.5f);
 
             // draw letters
             mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(0.0f), lCol, 0.0f, lOrigin, lrScale, SpriteEffects.None, 0.5f);

@@ -368,10 +368,10 @@ namespace BasicXNAProject
             int x, y;
             if (!mHorizontalSelect)
             {
-                x = (int)mGame.mGraphics.PreferredBackBufferWidth / 2;
+                x = mGame.mGraphics.PreferredBackBufferWidth / 2;
                 // Integer division centers the list on the middle row; for example 4 items at 70
                 // spacing start 140 pixels above center.
-                y = (int)mGame.mGraphics.PreferredBackBufferHeight / 2 - maMenuItems.Count / 2 * mItemSpacing;
+                y = mGame.mGraphics.PreferredBackBufferHeight / 2 - maMenuItems.Count / 2 * mItemSpacing;
 
                 foreach (MenuItem item in maMenuItems)
                 {
@@ -381,8 +381,8 @@ namespace BasicXNAProject
             }
             else // If we're centering the menu horizontally...
             {
-                x = (int)mGame.mGraphics.PreferredBackBufferWidth / 2 - maMenuItems.Count / 2 * mItemSpacing;
-                y = (int)mGame.mGraphics.PreferredBackBufferHeight - (int)mGame.mGraphics.PreferredBackBufferHeight / 6;
+                x = mGame.mGraphics.PreferredBackBufferWidth / 2 - maMenuItems.Count / 2 * mItemSpacing;
+                y = mGame.mGraphics.PreferredBackBufferHeight - mGame.mGraphics.PreferredBackBufferHeight / 6;
 
                 foreach (MenuItem item in maMenuItems)
                 {
