@@ -999,15 +999,15 @@ namespace BasicXNAProject
 
             // The two opacities always sum to one. The new picture gets 1 - amount and the old one
             // gets amount, passed to the shader as xFadeOut.
-            float lrOpacity = 1.0f - lrAmount;
-            float lrOpacity2 = lrAmount;
+            float lrNewOpacity = 1.0f - lrAmount;
+            float lrOldOpacity = lrAmount;
 
             // draw new image
             lTex = GetTextureFromPicture(mPictureIndex);
 
             if (lTex != null)
             {
-                mRenderObjects.mEffectFade.Parameters["xFadeOut"].SetValue(lrOpacity);
+                mRenderObjects.mEffectFade.Parameters["xFadeOut"].SetValue(lrNewOpacity);
                 mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
 
                 mRenderObjects.mEffectFade.Begin();
@@ -1029,7 +1029,7 @@ namespace BasicXNAProject
                 // The outgoing picture uses the carried-over zoom, not the scale computed for the
                 // current picture.
                 lrScale = mrCurrentZoom;
-                mRenderObjects.mEffectFade.Parameters["xFadeOut"].SetValue(lrOpacity2);
+                mRenderObjects.mEffectFade.Parameters["xFadeOut"].SetValue(lrOldOpacity);
                 mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
 
                 mRenderObjects.mEffectFade.Begin();
