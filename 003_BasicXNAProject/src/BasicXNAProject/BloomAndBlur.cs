@@ -81,7 +81,7 @@ namespace BasicXNAProject
             mGame.mGraphics.GraphicsDevice.Clear(Color.Black);
             // The horizontal result must be fetched only after switching targets, because XNA 3.1
             // resolves a target when it is unbound.
-            mHorizontalBlur = (Texture2D)mHorizontalBlurTarget.GetTexture();
+            mHorizontalBlur = mHorizontalBlurTarget.GetTexture();
             SetBlurEffectParameters(0, 1.0f / (float)(mHorizontalBlur.Height));
             mGame.mSpriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Deferred, SaveStateMode.None);
 
@@ -97,7 +97,7 @@ namespace BasicXNAProject
             // vertical blur.
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, null);
 
-            mBothBlur = (Texture2D)mBothBlurTarget.GetTexture();
+            mBothBlur = mBothBlurTarget.GetTexture();
         }
         public void ApplyBloom(Texture2D lSource)
         {
@@ -118,7 +118,7 @@ namespace BasicXNAProject
 
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, null);
 
-            mBloomTex = (Texture2D)mBloomTarget.GetTexture();
+            mBloomTex = mBloomTarget.GetTexture();
             // Bloom output is then blurred both ways and lands in mBothBlur, the same texture
             // ApplyBlur fills, so the later call wins.
             DoBloom();
@@ -200,7 +200,7 @@ namespace BasicXNAProject
 
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, mBothBlurTarget);
             mGame.mGraphics.GraphicsDevice.Clear(Color.Black);
-            mHorizontalBlur = (Texture2D)mHorizontalBlurTarget.GetTexture();
+            mHorizontalBlur = mHorizontalBlurTarget.GetTexture();
             SetBlurEffectParameters(0, 1.0f / (float)(mHorizontalBlur.Height));
             mGame.mSpriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Deferred, SaveStateMode.None);
 
@@ -215,7 +215,7 @@ namespace BasicXNAProject
 
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, null);
 
-            mBothBlur = (Texture2D)mBothBlurTarget.GetTexture();
+            mBothBlur = mBothBlurTarget.GetTexture();
         }
 
         public void DoMedianCut(Texture2D lSource)
@@ -236,7 +236,7 @@ namespace BasicXNAProject
             mGame.mRenderObjects.mMedianCut.CurrentTechnique.Passes[0].End();
             mGame.mRenderObjects.mMedianCut.End();
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, null);
-            mMedianCutTexture = (Texture2D)mMedianCutTarget.GetTexture();
+            mMedianCutTexture = mMedianCutTarget.GetTexture();
 
         }
     }

@@ -938,8 +938,8 @@ namespace BasicXNAProject
             Vector3 lrTargetPos = Vector3.Zero;
             // The target lies on a circle of radius 256. The height clamp of ±180 stays below 256,
             // so the look direction never goes fully vertical.
-            lrTargetPos.X = (float)Math.Sin((double)lrSpin) * 256;
-            lrTargetPos.Z = (float)Math.Cos((double)lrSpin) * 256;
+            lrTargetPos.X = (float)Math.Sin(lrSpin) * 256;
+            lrTargetPos.Z = (float)Math.Cos(lrSpin) * 256;
 
             lrViewHeight += lrVerticalInput * 10.0f;
             if (lrViewHeight > 180.0f)
@@ -1418,7 +1418,7 @@ namespace BasicXNAProject
                 lrColourWhiteOut.A = (byte)(160.0f * (mButtonInfoTimer / mButtonInfoFadeTime));
                 mSpriteBatch.Draw(mMenu.mOverlayTexture, lrWhiteOutRect, lrColourWhiteOut);
 
-                Vector2 creditsPos = new Vector2((float)(mWindowWidth / 2), (float)(650));
+                Vector2 creditsPos = new Vector2(mWindowWidth / 2, 650);
                 if (mCurrentSoundScape != EffectType.EffectTypeNone)
                 {
                     DrawStringWithShadow(mRenderObjects.mFont, creditsPos, "images by photo_user01", lrColourFadeIn, 1.0f);
@@ -1602,7 +1602,7 @@ namespace BasicXNAProject
         }
         public float VectorToAngle(Vector2 vector)
         {
-            return (float)Math.Atan2((double)vector.Y, (double)vector.X);
+            return (float)Math.Atan2(vector.Y, vector.X);
         }
         public void ShakeCamera(float time)
         {
