@@ -74,7 +74,7 @@ namespace BasicXNAProject
             mGame.mRenderObjects.mGaussianBlurShader.CurrentTechnique.Passes[0].End();
             mGame.mRenderObjects.mGaussianBlurShader.End();
 
-            // Pass 2: draw from rendertarget 1 into rendertarget2,
+            // Pass 2: draw from mHorizontalBlurTarget into mBothBlurTarget,
             // using a shader that applies a vertical gaussian blur filter.
 
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, mBothBlurTarget);
@@ -179,7 +179,7 @@ namespace BasicXNAProject
         }
         private void DoBloom()
         {
-            // Pass 1: draw from rendertarget, using a shader to
+            // Pass 1: draw from mBloomTex into mHorizontalBlurTarget, using a shader to
             // apply horizontal gaussian blur filter.
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, mHorizontalBlurTarget);
             mGame.mGraphics.GraphicsDevice.Clear(Color.Black);
@@ -195,7 +195,7 @@ namespace BasicXNAProject
             mGame.mRenderObjects.mGaussianBlurShader.CurrentTechnique.Passes[0].End();
             mGame.mRenderObjects.mGaussianBlurShader.End();
 
-            // Pass 2: draw from rendertarget 1 into rendertarget2,
+            // Pass 2: draw from mHorizontalBlurTarget into mBothBlurTarget,
             // using a shader that applies a vertical gaussian blur filter.
 
             mGame.mGraphics.GraphicsDevice.SetRenderTarget(0, mBothBlurTarget);
