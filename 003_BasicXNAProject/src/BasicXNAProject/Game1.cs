@@ -926,8 +926,7 @@ namespace BasicXNAProject
                 lrCurrentFovValue += ((lrTargFov - lrCurrentFovValue) * 0.05f);
 
 
-                float setFov = lrCurrentFovValue;
-                mRenderProperties.mFov = setFov;
+                mRenderProperties.mFov = lrCurrentFovValue;
 
 
             }
