@@ -96,7 +96,7 @@ namespace BasicXNAProject
         private float mTrialTimer;
         private bool mTimedout;
 
-        private float lrCurrentFovValue = 60f;
+        private float mrCurrentFovValue = 60f;
 
 
         private float mrCurrentZoom;
@@ -124,10 +124,10 @@ namespace BasicXNAProject
 
         SoundEffectInstance mStaticSFX;
 
-        float lrSpin;
-        float lrViewHeight;
+        float mrSpin;
+        float mrViewHeight;
 
-        float lrCurrentTriggerValue;
+        float mrCurrentTriggerValue;
 
         float mrScreenSaverTimerOut;
         float mrChangeXTimer;
@@ -894,9 +894,9 @@ namespace BasicXNAProject
 
                 mrSlewX *= 0.9975f;
 
-                lrSpin += mrSlewX * lrStep;
-                lrViewHeight += mrSlewY * lrStep;
-                if (lrViewHeight < -90.0f || lrViewHeight > 90.0f)
+                mrSpin += mrSlewX * lrStep;
+                mrViewHeight += mrSlewY * lrStep;
+                if (mrViewHeight < -90.0f || mrViewHeight > 90.0f)
                 {
                     mrChangeYTimer = 0.0f;
                 }
@@ -911,9 +911,9 @@ namespace BasicXNAProject
                     mrSlewFov = -mrSlewFov;
                 }
                 mRenderProperties.mFov += mrSlewFov * lrStep;
-                // lrCurrentFovValue follows the drift, so when input returns the manual easing
+                // mrCurrentFovValue follows the drift, so when input returns the manual easing
                 // starts from the current field of view with no jump.
-                lrCurrentFovValue = mRenderProperties.mFov;
+                mrCurrentFovValue = mRenderProperties.mFov;
             }
 
             else
@@ -923,34 +923,34 @@ namespace BasicXNAProject
 
                 // This eases 5% of the gap each frame, so it depends on frame rate. From 60 toward
                 // 85 the first frame moves 1.25 degrees.
-                lrCurrentFovValue += ((lrTargFov - lrCurrentFovValue) * 0.05f);
+                mrCurrentFovValue += ((lrTargFov - mrCurrentFovValue) * 0.05f);
 
 
-                mRenderProperties.mFov = lrCurrentFovValue;
+                mRenderProperties.mFov = mrCurrentFovValue;
 
 
             }
             // This spin is added every frame with no time step, so the turn speed is tied to frame
             // rate. A full stick gives 1/15 radian per frame.
-            lrSpin += (-1.0f * lrLateralInput) / 15.0f;
+            mrSpin += (-1.0f * lrLateralInput) / 15.0f;
 
             Vector3 lrTargetPos = Vector3.Zero;
             // The target lies on a circle of radius 256. The height clamp of ±180 stays below 256,
             // so the look direction never goes fully vertical.
-            lrTargetPos.X = (float)Math.Sin(lrSpin) * 256;
-            lrTargetPos.Z = (float)Math.Cos(lrSpin) * 256;
+            lrTargetPos.X = (float)Math.Sin(mrSpin) * 256;
+            lrTargetPos.Z = (float)Math.Cos(mrSpin) * 256;
 
-            lrViewHeight += lrVerticalInput * 10.0f;
-            if (lrViewHeight > 180.0f)
+            mrViewHeight += lrVerticalInput * 10.0f;
+            if (mrViewHeight > 180.0f)
             {
-                lrViewHeight = 180.0f;
+                mrViewHeight = 180.0f;
             }
-            if (lrViewHeight < -180.0f)
+            if (mrViewHeight < -180.0f)
             {
-                lrViewHeight = -180.0f;
+                mrViewHeight = -180.0f;
             }
 
-            lrTargetPos.Y = lrViewHeight;
+            lrTargetPos.Y = mrViewHeight;
 
             mRenderProperties.SetCameraTarget(lrTargetPos);
             mRenderProperties.UpdateViewAndProjection();
