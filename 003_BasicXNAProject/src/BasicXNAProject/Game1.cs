@@ -1169,11 +1169,11 @@ namespace BasicXNAProject
         }
 
         //A very useful piece of code to render a basic model
-        public void DrawBatchedModel(Model mModel, Vector3 lPos, Matrix ObjectRot, Vector3 mScale, Texture2D lDiffuseTexture, Texture2D lAnimTexture, Vector4 lCol)
+        public void DrawBatchedModel(Model lModel, Vector3 lPos, Matrix ObjectRot, Vector3 lScale, Texture2D lDiffuseTexture, Texture2D lAnimTexture, Vector4 lCol)
         {
 
             Matrix lMat;
-            lMat = Matrix.CreateScale(mScale);
+            lMat = Matrix.CreateScale(lScale);
 
             Matrix lWorld;
             lWorld = lMat * ObjectRot * Matrix.CreateTranslation(lPos);
@@ -1197,7 +1197,7 @@ namespace BasicXNAProject
             
 
 
-            RenderModel(mModel);
+            RenderModel(lModel);
         }
         public void RenderModel(Model lModel)
         {
