@@ -1412,10 +1412,10 @@ namespace BasicXNAProject
                     DrawStringWithShadow(mRenderObjects.mFont, new Vector2(680, 100), "Quit", lrColourFadeIn, 0.7f);
                     mSpriteBatch.Draw(mRenderObjects.mXboxButtonBack, new Vector2(580, 60), null, lrColourFadeIn, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0);
                 }
-                Rectangle lrWhiteOutRect = new Rectangle(0, 600, mWindowWidth, 200);
-                Color lrColourWhiteOut = Color.Black;
-                lrColourWhiteOut.A = (byte)(160.0f * (mButtonInfoTimer / mButtonInfoFadeTime));
-                mSpriteBatch.Draw(mMenu.mOverlayTexture, lrWhiteOutRect, lrColourWhiteOut);
+                Rectangle lrCreditsRect = new Rectangle(0, 600, mWindowWidth, 200);
+                Color lrColourCredits = Color.Black;
+                lrColourCredits.A = (byte)(160.0f * (mButtonInfoTimer / mButtonInfoFadeTime));
+                mSpriteBatch.Draw(mMenu.mOverlayTexture, lrCreditsRect, lrColourCredits);
 
                 Vector2 creditsPos = new Vector2(mWindowWidth / 2, 650);
                 if (mCurrentSoundScape != EffectType.EffectTypeNone)
