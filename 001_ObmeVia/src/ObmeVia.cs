@@ -883,8 +883,8 @@ namespace ObmeVia
 
                 if (leftTop && i % blockSize <= borderWidth && i < borderWidth * blockSize) color[i] = Color.Black;
                 if (rightTop && i % blockSize >= blockSize - borderWidth && i < borderWidth * blockSize) color[i] = Color.Black;
-                if (rightBottom && i % blockSize >= blockSize - borderWidth && i >= (blockSize - 3) * blockSize) color[i] = Color.Black;
-                if (leftBottom && i % blockSize <= borderWidth && i >= (blockSize - 3) * blockSize) color[i] = Color.Black;
+                if (rightBottom && i % blockSize >= blockSize - borderWidth && i >= (blockSize - borderWidth) * blockSize) color[i] = Color.Black;
+                if (leftBottom && i % blockSize <= borderWidth && i >= (blockSize - borderWidth) * blockSize) color[i] = Color.Black;
             }
             blockTex.SetData(color);
         }
