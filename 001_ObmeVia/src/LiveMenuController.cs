@@ -296,20 +296,20 @@ namespace ObmeVia
             Color searchColor = Game.NetworkController.IsSearching == true ? Color.Gray : Color.White;
             Color refreshColor = Game.NetworkController.IsSearching == true ? Color.Gray : Color.Yellow;
 
-            int xpos0 = Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
-            int xpos1 = 100;
+            int screenWidth = Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
+            int hostX = 100;
             // The right-hand hint is set 390 pixels in from the back buffer's right edge and the
             // middle one halfway between, so the layout follows screen width.
-            int xpos2 = xpos0 - 390;
-            int xpos15 = (xpos1 + xpos2) / 2;
+            int backX = screenWidth - 390;
+            int refreshX = (hostX + backX) / 2;
 
-            Game.SpriteBatch.Draw(Game.ControllerButtons[2], new Vector2(xpos1, 657), Color.White);
-            Game.SpriteBatch.Draw(Game.ControllerButtons[3], new Vector2(xpos15, 657), searchColor);
-            Game.SpriteBatch.Draw(Game.ControllerButtons[1], new Vector2(xpos2, 657), Color.White);
+            Game.SpriteBatch.Draw(Game.ControllerButtons[2], new Vector2(hostX, 657), Color.White);
+            Game.SpriteBatch.Draw(Game.ControllerButtons[3], new Vector2(refreshX, 657), searchColor);
+            Game.SpriteBatch.Draw(Game.ControllerButtons[1], new Vector2(backX, 657), Color.White);
 
-            Game.SpriteBatch.DrawString(menuFont, "host new game", new Vector2(xpos1 + 40, 653), Color.Yellow);
-            Game.SpriteBatch.DrawString(menuFont, "refersh list", new Vector2(xpos15 + 40, 653), refreshColor);
-            Game.SpriteBatch.DrawString(menuFont, "back to main menu", new Vector2(xpos2 + 40, 653), Color.Yellow);
+            Game.SpriteBatch.DrawString(menuFont, "host new game", new Vector2(hostX + 40, 653), Color.Yellow);
+            Game.SpriteBatch.DrawString(menuFont, "refersh list", new Vector2(refreshX + 40, 653), refreshColor);
+            Game.SpriteBatch.DrawString(menuFont, "back to main menu", new Vector2(backX + 40, 653), Color.Yellow);
 
             Game.SpriteBatch.End();
         }
