@@ -645,9 +645,9 @@ namespace ObmeVia
                     int mapId = Game.NetworkController.RaceStartMap;
 
                     // labels
-                    string s2 = "";
-                    s2 += Game.NetworkController.RaceLength;
-                    string s3 = "Force storm mode is ";
+                    string raceLengthText = "";
+                    raceLengthText += Game.NetworkController.RaceLength;
+                    string stormLabel = "Force storm mode is ";
 
                     // start map name
                     Game.SpriteBatch.DrawString(menuFont, "Starting map:", new Vector2(xPos + 80, 150), Color.Yellow);
@@ -656,11 +656,11 @@ namespace ObmeVia
                     Game.SpriteBatch.DrawString(menuFont, GameConfig.mapRotation[mapId].PublicName, new Vector2(xPos + 265, 150), Color.White);
                     // total number of maps
                     Game.SpriteBatch.DrawString(menuFont, "Number of maps:", new Vector2(xPos + 80, 200), Color.Yellow);
-                    Game.SpriteBatch.DrawString(menuFont, s2, new Vector2(xPos + 300, 200), Color.White);
+                    Game.SpriteBatch.DrawString(menuFont, raceLengthText, new Vector2(xPos + 300, 200), Color.White);
                     // darkness mode
-                    Game.SpriteBatch.DrawString(menuFont, s3, new Vector2(xPos + 80, 250), Color.Yellow);
+                    Game.SpriteBatch.DrawString(menuFont, stormLabel, new Vector2(xPos + 80, 250), Color.Yellow);
                     Game.SpriteBatch.DrawString(menuFont, Game.NetworkController.ForceDarkness ? "on." : "off.",
-                        new Vector2(xPos + 80 + menuFont.MeasureString(s3).X, 250), Color.White);
+                        new Vector2(xPos + 80 + menuFont.MeasureString(stormLabel).X, 250), Color.White);
 
                     // Button hints for changing settings are shown only to the host, the only one
                     // whose presses take effect.
