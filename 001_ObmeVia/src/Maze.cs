@@ -482,22 +482,22 @@ namespace ObmeVia
             // and finally anything that's left
             for (int i = 0; i < wallList.Count; i++)
             {
-                Wall w1 = wallList[i];
-                if (!w1.HasPhysics())
+                Wall topWall = wallList[i];
+                if (!topWall.HasPhysics())
                 {
-                    wallSegment.Add(w1);
+                    wallSegment.Add(topWall);
                     for (int j = i + 1; j < wallList.Count; j++)
                     {
-                        Wall w2 = wallList[j];
-                        if (!w2.HasPhysics())
+                        Wall nextWall = wallList[j];
+                        if (!nextWall.HasPhysics())
                         {
                             // Scan order is row by row, so tiles in other columns appear between
                             // vertical neighbours and are simply skipped.
-                            if (w2.Position.Y == wallSegment[wallSegment.Count - 1].Position.Y + GameConfig.tileTextureSize && w2.Position.X == w1.Position.X && w1.GetType() == w2.GetType())
+                            if (nextWall.Position.Y == wallSegment[wallSegment.Count - 1].Position.Y + GameConfig.tileTextureSize && nextWall.Position.X == topWall.Position.X && topWall.GetType() == nextWall.GetType())
                             {
-                                wallSegment.Add(w2);
+                                wallSegment.Add(nextWall);
                             }
-                            else if (w2.Position.Y > wallSegment[wallSegment.Count - 1].Position.Y + GameConfig.tileTextureSize)
+                            else if (nextWall.Position.Y > wallSegment[wallSegment.Count - 1].Position.Y + GameConfig.tileTextureSize)
                             {
                                 BuildVerticalWall(physicsSimulator, ref wallSegment);
                                 break;
