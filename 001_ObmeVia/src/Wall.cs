@@ -34,7 +34,7 @@ namespace ObmeVia
         }
 
         /// <summary>
-        /// -1 means a rounded rectangle. Values 0 to 3 choose which right-triangle corner piece
+        /// -1 means a rectangle. Values 0 to 3 choose which right-triangle corner piece
         /// this wall is.
         /// </summary>
         private int angle = -1;
@@ -70,13 +70,13 @@ namespace ObmeVia
         {
             if (angle < 0)
             {
-                float r = Math.Min(width, height);
-                // Half of the shorter side rounds the short ends fully. For example, a 36x12 wall
-                // gets a 6-unit radius.
-                float cornerRadius = r / 2;
+                float shorterSide = Math.Min(width, height);
+                // Half of the shorter side is the collision grid cell size. For example, a 36x12
+                // wall gets a 6-unit cell.
+                float collisionGridCellSize = shorterSide / 2;
                 // The geometry is placed by its center, so half the size is added to the top-left
                 // position.
-                physicsGeometry = GeomFactory.Instance.CreateRectangleGeom(physicsSimulator, physicsBody, width, height, new Vector2(position.X + width / 2, position.Y + height / 2), 0, cornerRadius);
+                physicsGeometry = GeomFactory.Instance.CreateRectangleGeom(physicsSimulator, physicsBody, width, height, new Vector2(position.X + width / 2, position.Y + height / 2), 0, collisionGridCellSize);
 
             }
             else
