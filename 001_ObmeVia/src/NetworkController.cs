@@ -383,7 +383,7 @@ namespace ObmeVia
                 return;
             }
 
-            byte type = (byte)0;
+            byte type = 0;
             packetWriter.Write(type);
             packetWriter.Write(ball.Position);
             packetWriter.Write(ball.Rotation);
@@ -400,7 +400,7 @@ namespace ObmeVia
                 return;
             }
 
-            byte type = (byte)1;
+            byte type = 1;
             packetWriter.Write(type);
             packetWriter.Write(seconds);
             networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.ReliableInOrder);
@@ -530,7 +530,7 @@ namespace ObmeVia
                 return;
             }
 
-            byte type = (byte)2;
+            byte type = 2;
             packetWriter.Write(type);
             packetWriter.Write(raceStartMap);
             packetWriter.Write(raceLength);
@@ -548,7 +548,7 @@ namespace ObmeVia
             byte type;
             foreach (NetworkGamer gamer in Players)
             {
-                type = (byte)3;
+                type = 3;
                 packetWriter.Write(type);
                 packetWriter.Write(gamer.Gamertag);
                 if (gamer.IsLocal)
@@ -613,7 +613,7 @@ namespace ObmeVia
             }
             else
             {
-                byte type = (byte)4;
+                byte type = 4;
                 packetWriter.Write(type);
                 packetWriter.Write(powerup.ID());
                 networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.ReliableInOrder, targetGamer);
@@ -704,7 +704,7 @@ namespace ObmeVia
 
         public void ControlGamer(float sceneRotation, NetworkGamer controlledGamer)
         {
-            byte type = (byte)5;
+            byte type = 5;
             packetWriter.Write(type);
             packetWriter.Write(sceneRotation);
             networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.None, controlledGamer);
@@ -712,7 +712,7 @@ namespace ObmeVia
 
         public void AddTeleportEffect(Vector2 position)
         {
-            byte type = (byte)6;
+            byte type = 6;
             packetWriter.Write(type);
             packetWriter.Write(position);
             networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.None);
@@ -720,7 +720,7 @@ namespace ObmeVia
 
         public void SendAvatarDescription(AvatarDescription avatarDescription)
         {
-            byte type = (byte)8;
+            byte type = 8;
             packetWriter.Write(type);
             packetWriter.Write(avatarDescription.Description);
             networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.ReliableInOrder);
@@ -754,7 +754,7 @@ namespace ObmeVia
 
         public void SendAvatarAnim(AvatarAnimationPreset animation)
         {
-            byte type = (byte)9;
+            byte type = 9;
             packetWriter.Write(type);
             packetWriter.Write((int)animation);
             networkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.None);
