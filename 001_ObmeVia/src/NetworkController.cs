@@ -635,45 +635,45 @@ namespace ObmeVia
             Powerup powerup = null;
             switch (id)
             {
-                case 0:
+                case Scene.PowerupHighGravity:
                     powerup = new HighGravity();
                     if (!Game.HasProtection)
                     {
                         Game.ChangeLocalPlayerAvatarAnimation(AvatarAnimationPreset.MaleIdleStretch);
                     }
                     break;
-                case 1:
+                case Scene.PowerupLowGravity:
                     powerup = new LowGravity();
                     if (!Game.HasProtection)
                     {
                         Game.ChangeLocalPlayerAvatarAnimation(AvatarAnimationPreset.MaleLaugh);
                     }
                     break;
-                case 2:
+                case Scene.PowerupRotateMap:
                     powerup = new RotateMap();
                     if (!Game.HasProtection)
                     {
                         Game.ChangeLocalPlayerAvatarAnimation(AvatarAnimationPreset.MaleIdleCheckHand);
                     }
                     break;
-                case 3:
+                case Scene.PowerupReflect:
                     powerup = new Reflect();
                     break;
-                case 4:
+                case Scene.PowerupTeleport:
                     powerup = new Teleport();
                     if (!Game.HasProtection)
                     {
                         Game.ChangeLocalPlayerAvatarAnimation(AvatarAnimationPreset.MaleCry);
                     }
                     break;
-                case 5:
+                case Scene.PowerupRestartLevel:
                     powerup = new RestartLevel();
                     if (!Game.HasProtection)
                     {
                         Game.ChangeLocalPlayerAvatarAnimation(AvatarAnimationPreset.MaleIdleShiftWeight);
                     }
                     break;
-                case 6:
+                case Scene.PowerupForceGravity:
                     powerup = new ForceGravity();
                     if (!Game.HasProtection)
                     {
