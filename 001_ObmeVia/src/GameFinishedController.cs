@@ -60,7 +60,7 @@ namespace ObmeVia
             Game.SpriteBatch.DrawString(titleFont, title, new Vector2(pp.BackBufferWidth / 2 - titleSize.X / 2, 250), Color.Yellow);
             Game.SpriteBatch.DrawString(menuFont, text, new Vector2(pp.BackBufferWidth / 2 - textSize.X / 2, 330), Color.White);
 
-            Game.SpriteBatch.Draw(Game.ControllerButtons[1], new Vector2(100, 657), Color.White);
+            Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.B], new Vector2(100, 657), Color.White);
             Game.SpriteBatch.DrawString(menuFont, "back to main menu", new Vector2(140, 650), Color.Yellow);
             Game.SpriteBatch.End();
         }

@@ -247,9 +247,9 @@ namespace ObmeVia
                 // Worked example: a 40 pixel wide "Use" is placed at x - 20 + 16, which is 4
                 // pixels left of center and just right of the 32 pixel button image.
                 ObmeVia.Game.SpriteBatch.DrawString(powerupFont, message, pos + new Vector2(-textSize.X / 2 + 16, radius + 22), Color.White);
-                // Online shows the right stick image, index 11, to match diagonal targeting;
-                // offline shows the A button, index 0.
-                ObmeVia.Game.SpriteBatch.Draw(ObmeVia.Game.ControllerButtons[ObmeVia.Game.NetworkController.IsActive ? 11 : 0], pos + new Vector2(-32, radius + 20), Color.White);
+                // Online shows the right stick image, to match diagonal targeting; offline shows
+                // the A button.
+                ObmeVia.Game.SpriteBatch.Draw(ObmeVia.Game.ControllerButtons[(int)(ObmeVia.Game.NetworkController.IsActive ? ObmeVia.ControllerButtonIds.RStick : ObmeVia.ControllerButtonIds.A)], pos + new Vector2(-32, radius + 20), Color.White);
             }
 
             // show the menu if needed
@@ -263,7 +263,7 @@ namespace ObmeVia
                 {
                     // Only the highlighted entry gets the button icon and the selected font, and
                     // it is shifted 50 pixels right to make room for the icon.
-                    ObmeVia.Game.SpriteBatch.Draw(ObmeVia.Game.ControllerButtons[0], new Rectangle(150, 150, 48, 48), Color.White);
+                    ObmeVia.Game.SpriteBatch.Draw(ObmeVia.Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.A], new Rectangle(150, 150, 48, 48), Color.White);
                     ObmeVia.Game.SpriteBatch.DrawString(selectedMenuFont, "Resume game", new Vector2(200, 150), Color.White);
 
                     ObmeVia.Game.SpriteBatch.DrawString(menuFont, "Restart level", new Vector2(150, 200), Color.White);
@@ -273,7 +273,7 @@ namespace ObmeVia
                 {
                     ObmeVia.Game.SpriteBatch.DrawString(menuFont, "Resume game", new Vector2(150, 150), Color.White);
 
-                    ObmeVia.Game.SpriteBatch.Draw(ObmeVia.Game.ControllerButtons[0], new Rectangle(150, 200, 48, 48), Color.White);
+                    ObmeVia.Game.SpriteBatch.Draw(ObmeVia.Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.A], new Rectangle(150, 200, 48, 48), Color.White);
                     ObmeVia.Game.SpriteBatch.DrawString(selectedMenuFont, "Restart level", new Vector2(200, 200), Color.White);
                     
                     ObmeVia.Game.SpriteBatch.DrawString(menuFont, "Exit game", new Vector2(150, 250), Color.White);
@@ -283,7 +283,7 @@ namespace ObmeVia
                     ObmeVia.Game.SpriteBatch.DrawString(menuFont, "Resume game", new Vector2(150, 150), Color.White);
                     ObmeVia.Game.SpriteBatch.DrawString(menuFont, "Restart level", new Vector2(150, 200), Color.White);
                     
-                    ObmeVia.Game.SpriteBatch.Draw(ObmeVia.Game.ControllerButtons[0], new Rectangle(150, 250, 48, 48), Color.White);
+                    ObmeVia.Game.SpriteBatch.Draw(ObmeVia.Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.A], new Rectangle(150, 250, 48, 48), Color.White);
                     ObmeVia.Game.SpriteBatch.DrawString(selectedMenuFont, "Exit game", new Vector2(200, 250), Color.White);
                 }
             }

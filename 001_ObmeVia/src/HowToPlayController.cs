@@ -61,7 +61,7 @@ namespace ObmeVia
                 Game.SpriteBatch.DrawString(menuFont, instructions[i], new Vector2(150, 150 + i * 45), Color.White);
             }
 
-            Game.SpriteBatch.Draw(Game.ControllerButtons[1], new Vector2(100, 657), Color.White);
+            Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.B], new Vector2(100, 657), Color.White);
             Game.SpriteBatch.DrawString(menuFont, "back to main menu", new Vector2(140, 650), Color.Yellow);
             Game.SpriteBatch.End();
         }

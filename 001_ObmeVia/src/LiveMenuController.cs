@@ -274,7 +274,7 @@ namespace ObmeVia
                     if (index == selectedSession)
                     {
                         Rectangle padRect = new Rectangle((int)pos.X, (int)pos.Y, 48, 48);
-                        Game.SpriteBatch.Draw(Game.ControllerButtons[0], padRect, Color.White);
+                        Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.A], padRect, Color.White);
                         Game.SpriteBatch.DrawString(selectedMenuFont, ans.HostGamertag, pos + new Vector2(50, 0), ping);
                     }
                     else
@@ -303,9 +303,9 @@ namespace ObmeVia
             int backX = screenWidth - 390;
             int refreshX = (hostX + backX) / 2;
 
-            Game.SpriteBatch.Draw(Game.ControllerButtons[2], new Vector2(hostX, 657), Color.White);
-            Game.SpriteBatch.Draw(Game.ControllerButtons[3], new Vector2(refreshX, 657), searchColor);
-            Game.SpriteBatch.Draw(Game.ControllerButtons[1], new Vector2(backX, 657), Color.White);
+            Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.X], new Vector2(hostX, 657), Color.White);
+            Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.Y], new Vector2(refreshX, 657), searchColor);
+            Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.B], new Vector2(backX, 657), Color.White);
 
             Game.SpriteBatch.DrawString(menuFont, "host new game", new Vector2(hostX + 40, 653), Color.Yellow);
             Game.SpriteBatch.DrawString(menuFont, "refersh list", new Vector2(refreshX + 40, 653), refreshColor);

@@ -594,7 +594,7 @@ namespace ObmeVia
                         // highlighted player entry
                         Rectangle rectButton = new Rectangle((int)position.X, (int)position.Y, 48, 48);
 
-                        Game.SpriteBatch.Draw(Game.ControllerButtons[0], rectButton, Color.White);
+                        Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.A], rectButton, Color.White);
 
                         Game.SpriteBatch.DrawString(selectedMenuFont, networkGamer.Gamertag, position + new Vector2(50, 0), color);
                     }
@@ -667,11 +667,11 @@ namespace ObmeVia
                     if (Game.NetworkController.LocalPlayer.IsHost)
                     {
                         // draw controls
-                        Game.SpriteBatch.Draw(Game.ControllerButtons[4], new Vector2(xPos, 157), Color.White);
-                        Game.SpriteBatch.Draw(Game.ControllerButtons[5], new Vector2(xPos + 40, 157), Color.White);
-                        Game.SpriteBatch.Draw(Game.ControllerButtons[6], new Vector2(xPos, 202), Color.White);
-                        Game.SpriteBatch.Draw(Game.ControllerButtons[7], new Vector2(xPos + 40, 202), Color.White);
-                        Game.SpriteBatch.Draw(Game.ControllerButtons[3], new Vector2(xPos + 40, 255), Color.White);
+                        Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.LB], new Vector2(xPos, 157), Color.White);
+                        Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.RB], new Vector2(xPos + 40, 157), Color.White);
+                        Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.LT], new Vector2(xPos, 202), Color.White);
+                        Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.RT], new Vector2(xPos + 40, 202), Color.White);
+                        Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.Y], new Vector2(xPos + 40, 255), Color.White);
                     }
                 }                
             }                                    
@@ -701,8 +701,8 @@ namespace ObmeVia
             }
 
             // draw input method icons
-            Game.SpriteBatch.Draw(Game.ControllerButtons[2], new Vector2(row1X, 657), buttonColor);
-            Game.SpriteBatch.Draw(Game.ControllerButtons[1], new Vector2(row2X, 657), buttonColor);
+            Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.X], new Vector2(row1X, 657), buttonColor);
+            Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.B], new Vector2(row2X, 657), buttonColor);
             // Greyed until EndGame returns the session to the lobby.
             if (endGameStat)
             {
@@ -720,8 +720,8 @@ namespace ObmeVia
             {
                 // ready control
                 Game.SpriteBatch.DrawString(menuFont, "toggle ready", new Vector2(row1X + 40, 653), textColor);
-                Game.SpriteBatch.Draw(Game.ControllerButtons[9], new Vector2(row3X, row5Y), buttonColor);
-                Game.SpriteBatch.Draw(Game.ControllerButtons[8], new Vector2(row4X, row5Y), buttonColor);
+                Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.Back], new Vector2(row3X, row5Y), buttonColor);
+                Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.Start], new Vector2(row4X, row5Y), buttonColor);
                 Game.SpriteBatch.DrawString(menuFont, "invite players", new Vector2(row3X + 40, row5Y - 4), textColor);
                 Game.SpriteBatch.DrawString(menuFont, "invite party", new Vector2(row4X + 40, row5Y - 4), textColor);
             }

@@ -272,7 +272,7 @@ namespace ObmeVia
                             48, 48);
                         // The selected row gets a 48x48 button icon at the item position, and its
                         // text is shifted 50 pixels right to clear the icon.
-                        Game.SpriteBatch.Draw(Game.ControllerButtons[0], pos, color);
+                        Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.A], pos, color);
 
                         // Draw selected menu item
                         Game.SpriteBatch.DrawString(

@@ -272,14 +272,14 @@ namespace ObmeVia
 					if (addText.Length > 0)
 					{
 						Game.SpriteBatch.DrawString(selectedMenuFont, item.title, item.position, Color.White);
-						Game.SpriteBatch.Draw(Game.ControllerButtons[4], item.position + new Vector2(400, 7), Color.White);
+						Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.LB], item.position + new Vector2(400, 7), Color.White);
 						Game.SpriteBatch.DrawString(selectedMenuFont, addText, item.position + new Vector2(450, 0), Color.White);
-						Game.SpriteBatch.Draw(Game.ControllerButtons[5], item.position + new Vector2(605, 7), Color.White);
+						Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.RB], item.position + new Vector2(605, 7), Color.White);
 					}
 					else
 					{
 						Rectangle rec = new Rectangle((int)item.position.X, (int)item.position.Y, 48, 48);
-						Game.SpriteBatch.Draw(Game.ControllerButtons[0], rec, Color.White);
+						Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.A], rec, Color.White);
 						Game.SpriteBatch.DrawString(selectedMenuFont, item.title, item.position + new Vector2(50, 0), Color.White);
 					}
 				}
@@ -290,7 +290,7 @@ namespace ObmeVia
 				}
 			}
 			
-			Game.SpriteBatch.Draw(Game.ControllerButtons[1], new Vector2(100, 657), Color.White);
+			Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.B], new Vector2(100, 657), Color.White);
 			Game.SpriteBatch.DrawString(titleFont, "back to main menu", new Vector2(140, 650), Color.Yellow);
 			Game.SpriteBatch.End();
 		}

@@ -190,7 +190,7 @@ namespace ObmeVia
 				if(i+startingLevel == selectedLevel)
 				{
 					Rectangle rec = new Rectangle((int)pos.X, (int)pos.Y, 48, 48);
-					Game.SpriteBatch.Draw(Game.ControllerButtons[0], rec, Color.White);
+					Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.A], rec, Color.White);
 					Game.SpriteBatch.DrawString(selectedMenuFont, currMapData.PublicName, pos + new Vector2(50,0), color);
 				}
 				else
@@ -212,7 +212,7 @@ namespace ObmeVia
 				}
 			}
 			
-			Game.SpriteBatch.Draw(Game.ControllerButtons[1], new Vector2(100, 657), Color.White);
+			Game.SpriteBatch.Draw(Game.ControllerButtons[(int)ObmeVia.ControllerButtonIds.B], new Vector2(100, 657), Color.White);
 			Game.SpriteBatch.DrawString(menuFont, "back to main menu", new Vector2(140, 650), Color.Yellow);
 			Game.SpriteBatch.End();
 		}
