@@ -19,8 +19,8 @@ namespace ObmeVia
 		SpriteFont selectedMenuFont;
 		SpriteFont titleFont;
 		
-		enum MenuItems { EffecttVolume, MusicVolume, ControllerSensitivity, InvertRotation, Back };
-		MenuItems activeMenuItem = MenuItems.EffecttVolume;
+		enum MenuItems { EffectVolume, MusicVolume, ControllerSensitivity, InvertRotation, Back };
+		MenuItems activeMenuItem = MenuItems.EffectVolume;
 		
 		struct MenuItem
 		{
@@ -50,7 +50,7 @@ namespace ObmeVia
 			selectedMenuFont = Game.Content.Load<SpriteFont>(@"Font\SelectedMenuFont");
 			titleFont = Game.Content.Load<SpriteFont>(@"Font\MenuFont");
 			
-			menu[0].itemID = MenuItems.EffecttVolume;
+			menu[0].itemID = MenuItems.EffectVolume;
 			menu[1].itemID = MenuItems.MusicVolume;
 			menu[2].itemID = MenuItems.ControllerSensitivity;
 			menu[3].itemID = MenuItems.InvertRotation;
@@ -110,7 +110,7 @@ namespace ObmeVia
 					if (activeMenuItem < MenuItems.InvertRotation)
 						activeMenuItem = activeMenuItem + 1;
 					else
-						activeMenuItem = MenuItems.EffecttVolume;
+						activeMenuItem = MenuItems.EffectVolume;
 						
 					downLocked = true;
 				}
@@ -178,7 +178,7 @@ namespace ObmeVia
 			
 			switch(activeMenuItem)
 			{
-				case MenuItems.EffecttVolume:
+				case MenuItems.EffectVolume:
 					break;
 				case MenuItems.MusicVolume:
 					break;
@@ -195,7 +195,7 @@ namespace ObmeVia
 			
 			switch(activeMenuItem)
 			{
-				case MenuItems.EffecttVolume:
+				case MenuItems.EffectVolume:
 					// Both volumes are clamped to 0..10. Sensitivity is clamped to 1..10, so it
 					// never reaches 0.
 					if (inc && Game.PlayerSettings.EffectVolume < 10)
@@ -244,7 +244,7 @@ namespace ObmeVia
 				
 				switch(item.itemID)
 				{
-					case MenuItems.EffecttVolume:
+					case MenuItems.EffectVolume:
 						addText = addText + Game.PlayerSettings.EffectVolume;
 						break;
 						
