@@ -238,7 +238,6 @@ namespace ObmeVia
 			
 			foreach(MenuItem item in menu)
 			{
-				MenuItem currMenuItem = item;
 				// The five spaces pad numeric values; rotation text replaces the padding.
 				String addText = "     ";
 				
