@@ -168,23 +168,23 @@ namespace ObmeVia
 				ObmeVia.MapData currMapData = GameConfig.mapRotation[i + startingLevel];
 
 				int record = Game.PlayerSettings.GetMapRecord(currMapData.Name);
-				bool completed = false;
+				bool unlocked = false;
 
 				// Uses the same unlock rule as Select, and draws locked levels in gray.
 				if (record > -1 || i + startingLevel == 0)
 				{
-					completed = true;
+					unlocked = true;
 				}
 				else if(i+startingLevel > 0)
 				{
 					ObmeVia.MapData prevMapData = GameConfig.mapRotation[i + startingLevel - 1];
 					if (Game.PlayerSettings.GetMapRecord(prevMapData.Name) > -1)
 					{
-						completed = true;
+						unlocked = true;
 					}
 				}
 
-				Color color = completed ? Color.White : Color.Gray;
+				Color color = unlocked ? Color.White : Color.Gray;
 				Vector2 pos = new Vector2(150, 150 + i * 50);
 				
 				if(i+startingLevel == selectedLevel)
