@@ -221,7 +221,7 @@ namespace ObmeVia
                     // the tile corner. With a radius of 17, tile (3, 2) gives (125, 89). If
                     // several red tiles exist, the last one in row order wins. If there are none,
                     // the position is left unchanged.
-                    Vector2 pos = new Vector2(x * 36 + ball.Radius, y * 36 + ball.Radius);
+                    Vector2 pos = new Vector2(x * GameConfig.tileTextureSize + ball.Radius, y * GameConfig.tileTextureSize + ball.Radius);
                     ball.Position = pos;
                     ball.RecoveryPoint = pos;
                 }
@@ -360,7 +360,7 @@ namespace ObmeVia
             // Arrows appear only when the ball is more than one back buffer height outside the
             // map, which is 36 * mapSize pixels wide and tall.
             if (localBallPosition.X < -parameters.BackBufferHeight || localBallPosition.Y < -parameters.BackBufferHeight ||
-                localBallPosition.X > parameters.BackBufferHeight + 36 * mapSize.X || localBallPosition.Y > parameters.BackBufferHeight + 36 * mapSize.Y)
+                localBallPosition.X > parameters.BackBufferHeight + GameConfig.tileTextureSize * mapSize.X || localBallPosition.Y > parameters.BackBufferHeight + GameConfig.tileTextureSize * mapSize.Y)
             {
                 // Draw pointers to finish
                 Matrix customViewMatrix = Matrix.CreateTranslation(-localBallPosition.X, -localBallPosition.Y, 0) *
@@ -438,7 +438,7 @@ namespace ObmeVia
             // A ball more than two back buffer widths outside the map is treated as lost and is
             // recovered. This limit is wider than the one for showing arrows.
             if (localBallPosition.X < -parameters.BackBufferWidth * 2 || localBallPosition.Y < -parameters.BackBufferWidth * 2 ||
-                localBallPosition.X > parameters.BackBufferWidth * 2 + 36 * mapSize.X || localBallPosition.Y > parameters.BackBufferWidth * 2 + 36 * mapSize.Y)
+                localBallPosition.X > parameters.BackBufferWidth * 2 + GameConfig.tileTextureSize * mapSize.X || localBallPosition.Y > parameters.BackBufferWidth * 2 + GameConfig.tileTextureSize * mapSize.Y)
             {
                 ball.Recover(Vector2.Zero);
                 localBallPosition = ball.Position;
@@ -612,10 +612,10 @@ namespace ObmeVia
             // This snaps to the nearest point on the 36-pixel grid and writes it back through ref.
             // For example, (50, 80) becomes (1.39, 2.22), which rounds to (1, 2) and gives (36,
             // 72).
-            position = position / 36;
+            position = position / GameConfig.tileTextureSize;
             position.X = (float)Math.Round(position.X);
             position.Y = (float)Math.Round(position.Y);
-            position = position * 36;
+            position = position * GameConfig.tileTextureSize;
             return maze.IsMapPositionEmpty(ref position);
         }
 
