@@ -162,7 +162,7 @@ namespace ObmeVia
                         // Disposing first makes a late search callback return early;
                         // LobbyController takes over as the active menu.
                         Dispose();
-                        LobbyController lc = new LobbyController(sortedSessions[selectedSession]);
+                        new LobbyController(sortedSessions[selectedSession]);
                     }
                     enterLocked = true;
                 }
@@ -216,7 +216,7 @@ namespace ObmeVia
 
                     Dispose();
                     Game.NetworkController.AbortFind();
-                    LobbyController lc = new LobbyController(null);
+                    new LobbyController(null);
                 }
             }
             else
