@@ -637,9 +637,9 @@ namespace ObmeVia
             foreach (EffectPass pass in wallEffect.CurrentTechnique.Passes)
             {
                 pass.Begin();
-                foreach (IceWall c in iceWallList)
+                foreach (IceWall iw in iceWallList)
                 {
-                    c.Draw(graphicsDevice, sceneTransform);
+                    iw.Draw(graphicsDevice, sceneTransform);
                 }
                 pass.End();
             }
