@@ -60,9 +60,9 @@ namespace BasicXNAProject
                 for (int i = 0; i < 64; i++)
                 {
                     Vector2 position = mPosition;
-                    int r2 = 75;
+                    int nMaxVelocity = 75;
                     float life = 0.8f * ((float)mGame.mRand.NextDouble());
-                    Vector2 velocity = new Vector2(mGame.mRand.Next(-r2, r2), mGame.mRand.Next(-r2, r2));
+                    Vector2 velocity = new Vector2(mGame.mRand.Next(-nMaxVelocity, nMaxVelocity), mGame.mRand.Next(-nMaxVelocity, nMaxVelocity));
                     mGame.mParticleSystem.AddDirectionalExpandingParticle(position, velocity, mTexture, true, true, 0.1f, life, new Vector4(1, 1, 1, 1), 0.0f, 1.0f, 0.0f, 0.0f);
                 }
                 // Cleared here so the burst happens once per selection and not every frame.
