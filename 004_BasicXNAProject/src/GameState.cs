@@ -2883,17 +2883,17 @@ namespace BasicXNAProject
 
                 case eState.None:
                     
-                    int ldif = mUpdates * 2;
-                    if (ldif > 255)
+                    int lFadeInAlpha = mUpdates * 2;
+                    if (lFadeInAlpha > 255)
                     {
-                        ldif = 255;
+                        lFadeInAlpha = 255;
                     }
-                    if (ldif < 0)
+                    if (lFadeInAlpha < 0)
                     {
-                        ldif = 0;
+                        lFadeInAlpha = 0;
                     }
                     Color lTemp;
-                    lTemp = new Color((byte)255, (byte)200, (byte)100, (byte)ldif);
+                    lTemp = new Color((byte)255, (byte)200, (byte)100, (byte)lFadeInAlpha);
                     mGame.mSpriteBatch.Draw(mGame.mRenderObjects.mWhite, new Rectangle(0, 0, 1280, 720), lTemp);
                     
                     lTemp = new Color((byte)255, (byte)255, (byte)255, (byte)255);
@@ -2926,7 +2926,7 @@ namespace BasicXNAProject
 
                     mGame.mSpriteBatch.End();
 
-                    Color lColour2 = new Color((byte)255, (byte)200, (byte)100, (byte)255);
+                    Color lBackgroundColour = new Color((byte)255, (byte)200, (byte)100, (byte)255);
                     
                     
                     
@@ -2954,7 +2954,7 @@ namespace BasicXNAProject
 
                     mGame.mSpriteBatch.Begin();
                     
-                    mGame.mSpriteBatch.Draw(mGame.mRenderObjects.mWhite, new Rectangle(0, 0, 1280, 720), lColour2);
+                    mGame.mSpriteBatch.Draw(mGame.mRenderObjects.mWhite, new Rectangle(0, 0, 1280, 720), lBackgroundColour);
                     
                     DrawLoadingAvatars(lrStep);
 
@@ -2980,19 +2980,19 @@ namespace BasicXNAProject
 
                     // The orange overlay fades out over the last 255 updates of the load timer,
                     // but it stays solid while the online load is still running.
-                    int ldif1 = mnTotalIntroUpdates - mUpdates;
-                    if (ldif1 > 255)
+                    int lFadeOutAlpha = mnTotalIntroUpdates - mUpdates;
+                    if (lFadeOutAlpha > 255)
                     {
-                        ldif1 = 255;
+                        lFadeOutAlpha = 255;
                     }
-                    if (ldif1 < 0)
+                    if (lFadeOutAlpha < 0)
                     {
-                        ldif1 = 0;
+                        lFadeOutAlpha = 0;
                     }
 
                     if (mGame.mAvatarRatings.mLoadRequested)
                     {
-                        ldif1 = 255;
+                        lFadeOutAlpha = 255;
                     }
 
                     if (Guide.IsTrialMode && mbPlayerHasSkippedTrialText == false)
@@ -3015,7 +3015,7 @@ namespace BasicXNAProject
                         0); // texture sheet index
                     }
 
-                    Color lLoadingColour = new Color((byte)255, (byte)200, (byte)100, (byte)ldif1);
+                    Color lLoadingColour = new Color((byte)255, (byte)200, (byte)100, (byte)lFadeOutAlpha);
                     
                     mGame.mSpriteBatch.Draw(mGame.mRenderObjects.mWhite, new Rectangle(0, 0, 1280, 720), lLoadingColour);
                     
@@ -3086,12 +3086,12 @@ namespace BasicXNAProject
 
                     if (mUpdates > 600)
                     {
-                        int lS = mUpdates - 600;
-                        if (lS > 255)
+                        int lTextAlpha = mUpdates - 600;
+                        if (lTextAlpha > 255)
                         {
-                            lS = 255;
+                            lTextAlpha = 255;
                         }
-                        Color lIntroColour = new Color((byte)255, (byte)255, (byte)255, (byte)lS);
+                        Color lIntroColour = new Color((byte)255, (byte)255, (byte)255, (byte)lTextAlpha);
 
                         mGame.DrawStringWithShadow(mGame.mRenderObjects.mFont, new Vector2(640, 360 + 240), "You look 5-star to me!", lIntroColour, 1.0f);
                     }
