@@ -2369,22 +2369,22 @@ namespace BasicXNAProject
                             mnPlayerGlobalPosition ++;
 
                             // Guess the ordinate
-                            int lAtateenth = mnPlayerGlobalPosition % 100;
-                            int lAteenth = mnPlayerGlobalPosition % 10;
+                            int lLastTwoDigits = mnPlayerGlobalPosition % 100;
+                            int lLastDigit = mnPlayerGlobalPosition % 10;
 						    string lStr = null;
-						    if(lAtateenth == 11 || lAtateenth == 12 || lAtateenth == 13)
+						    if(lLastTwoDigits == 11 || lLastTwoDigits == 12 || lLastTwoDigits == 13)
 						    {
 								lStr = "th";
 						    }
-						    else if(lAteenth == 1)
+						    else if(lLastDigit == 1)
 						    {
 								lStr = "st";
 						    }
-						    else if(lAteenth == 2)
+						    else if(lLastDigit == 2)
 						    {
 								lStr = "nd";
 						    }
-						    else if(lAteenth == 3)
+						    else if(lLastDigit == 3)
 						    {
 								lStr = "rd";
 						    }
