@@ -2633,15 +2633,15 @@ namespace BasicXNAProject
 
                 // One orbit cycle takes 2π × 240 ≈ 1508 updates. The camera swings ±1 unit
                 // sideways and sits about 3 units behind, ±0.5.
-                float lflip = (float)(System.Math.Sin(mCameraUpdates / 240.0f) * 1);
-                float rflip = (float)(System.Math.Cos(mCameraUpdates / 240.0f) * 0.5f) - 3;
+                float lrCamX = (float)(System.Math.Sin(mCameraUpdates / 240.0f) * 1);
+                float lrCamZ = (float)(System.Math.Cos(mCameraUpdates / 240.0f) * 0.5f) - 3;
 
                 int lnAvatarIndex = mCurrentVisualListIndex;
 
-                lflip += mGame.mAvatars[lnAvatarIndex].GetPos().X;
-                rflip += mGame.mAvatars[lnAvatarIndex].GetPos().Z;
+                lrCamX += mGame.mAvatars[lnAvatarIndex].GetPos().X;
+                lrCamZ += mGame.mAvatars[lnAvatarIndex].GetPos().Z;
 
-                Vector3 lCamPos = new Vector3(lflip, 1.2f, rflip);
+                Vector3 lCamPos = new Vector3(lrCamX, 1.2f, lrCamZ);
                 Vector3 lTarget = mGame.mAvatars[lnAvatarIndex].GetPos() + new Vector3(0, 0.7f + mrZoom / 40, 0);
 
                 mrBaseSpin += GamePad.GetState(mnPlayerIndex).ThumbSticks.Right.X * lrStep * 3;
