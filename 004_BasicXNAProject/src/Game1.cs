@@ -259,8 +259,8 @@ namespace BasicXNAProject
             mCancelRatingButton.mActive = false;
             mBeginRatingButton.mActive = false;
             mPromptJoinButton.mActive = false;
-            mNextUnratedButton.mActive = false;
             mFindMeButton.mActive = false;
+            mNextUnratedButton.mActive = false;
             mSortListButton.mActive = false;
             mPurchaseGameButton.mActive = false;
             mZoomButton.mActive = false;
@@ -320,8 +320,8 @@ namespace BasicXNAProject
             mCancelRatingButton = new InfoButton(this, mRenderObjects.mBButtonTexture, "Cancel", new Vector2(720, 630));
             mBeginRatingButton = new InfoButton(this, mRenderObjects.mAButtonTexture, "Rate Avatar", new Vector2(315, 630));
             mPromptJoinButton = new InfoButton(this, mRenderObjects.mAButtonTexture, "Ask To Join", new Vector2(315, 630));
-            mNextUnratedButton = new InfoButton(this, mRenderObjects.mBackButtonTexture, "Find Me", new Vector2(505, 630));
-            mFindMeButton = new InfoButton(this, mRenderObjects.mXButtonTexture, "Next Unrated", new Vector2(650, 630));
+            mFindMeButton = new InfoButton(this, mRenderObjects.mBackButtonTexture, "Find Me", new Vector2(505, 630));
+            mNextUnratedButton = new InfoButton(this, mRenderObjects.mXButtonTexture, "Next Unrated", new Vector2(650, 630));
             mSortListButton = new InfoButton(this, mRenderObjects.mBButtonTexture, "View Top 10", new Vector2(850, 630));
             mQuitGameButton = new InfoButton(this, mRenderObjects.mBackButtonTexture, "Quit", new Vector2(150, 90));
             mOptionsButton = new InfoButton(this, mRenderObjects.mStartButtonTexture, "Options", new Vector2(140, 165));
@@ -394,8 +394,8 @@ namespace BasicXNAProject
                 mCancelRatingButton.Update(lrStep);
                 mBeginRatingButton.Update(lrStep);
                 mPromptJoinButton.Update(lrStep);
-                mNextUnratedButton.Update(lrStep);
                 mFindMeButton.Update(lrStep);
+                mNextUnratedButton.Update(lrStep);
                 mSortListButton.Update(lrStep);
                 mNewRatingOverlay.Update(lrStep);
                 mMenuConfirmButton.Update(lrStep);
@@ -763,8 +763,8 @@ namespace BasicXNAProject
                 mCancelRatingButton.Render();
                 mBeginRatingButton.Render();
                 mPromptJoinButton.Render();
-                mNextUnratedButton.Render();
                 mFindMeButton.Render();
+                mNextUnratedButton.Render();
                 mSortListButton.Render();
                 mQuitGameButton.Render();
                 mZoomButton.Render();

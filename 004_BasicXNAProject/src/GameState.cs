@@ -392,8 +392,8 @@ namespace BasicXNAProject
             mGame.mCancelRatingButton.mActive = false;
             mGame.mBeginRatingButton.mActive = false;
             mGame.mPromptJoinButton.mActive = false;
-            mGame.mNextUnratedButton.mActive = false;
             mGame.mFindMeButton.mActive = false;
+            mGame.mNextUnratedButton.mActive = false;
             mGame.mSortListButton.mActive = false;
             mGame.mPurchaseGameButton.mActive = false;
             mGame.mZoomButton.mActive = false;
@@ -1613,8 +1613,8 @@ namespace BasicXNAProject
 
                 mGame.mBeginRatingButton.mActive = false;
                 mGame.mPromptJoinButton.mActive = false;
-                mGame.mNextUnratedButton.mActive = false;
                 mGame.mFindMeButton.mActive = false;
+                mGame.mNextUnratedButton.mActive = false;
                 mGame.mSortListButton.mActive = false;
                 mGame.mZoomButton.mActive = false;
                 mGame.mOptionsButton.mActive = false;
@@ -1643,8 +1643,8 @@ namespace BasicXNAProject
                     mGame.mBeginRatingButton.mActive = true;
                     mGame.mPromptJoinButton.mActive = false;
                 }
-                mGame.mNextUnratedButton.mActive = true;
                 mGame.mFindMeButton.mActive = true;
+                mGame.mNextUnratedButton.mActive = true;
                 mGame.mSortListButton.mActive = true;
                 mGame.mZoomButton.mActive = true;
                 mGame.mOptionsButton.mActive = true;       
@@ -1693,9 +1693,7 @@ namespace BasicXNAProject
                 {
                     mGame.mRenderObjects.mMenuFind.Play(0.7f, 0, 0);
                 }
-                // X marks the find-me button as selected, and below Back marks next-unrated; each
-                // press sets the other action's button.
-                mGame.mFindMeButton.mbSelected = true;
+                mGame.mNextUnratedButton.mbSelected = true;
                 lbHasScrolled = true;
             }
             else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.B, (int)mnPlayerIndex))
@@ -1738,7 +1736,7 @@ namespace BasicXNAProject
                 {
                     mGame.mRenderObjects.mMenuFind.Play(0.7f, 0, 0);
                 }
-                mGame.mNextUnratedButton.mbSelected = true;
+                mGame.mFindMeButton.mbSelected = true;
                 lbHasScrolled = true;
             }
             else if (mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftX, (int)mnPlayerIndex, 0.5f) ||
@@ -1889,8 +1887,8 @@ namespace BasicXNAProject
 
 			        mGame.mBeginRatingButton.mActive = false;
                     mGame.mPromptJoinButton.mActive = false;
-			        mGame.mNextUnratedButton.mActive = false;
 			        mGame.mFindMeButton.mActive = false;
+			        mGame.mNextUnratedButton.mActive = false;
 			        mGame.mSortListButton.mActive = false;
 			        mGame.mZoomButton.mActive = false;
 			        mGame.mOptionsButton.mActive = false;
@@ -3159,7 +3157,7 @@ namespace BasicXNAProject
                     AvatarRating lRatingAvatar = mGame.mAvatarRatings.getHighScore(mCurrentAvatarListIndex, 0);
 
                     Color lColourName1 = Color.White;
-                    lColourName1.A = (byte)(255 * ((mGame.mNextUnratedButton.mActiveTimer) / (mGame.mNextUnratedButton.mMaxActiveTime)));
+                    lColourName1.A = (byte)(255 * ((mGame.mFindMeButton.mActiveTimer) / (mGame.mFindMeButton.mMaxActiveTime)));
 
                     Color lColourGold = Color.Gold;
                     lColourGold.A = lColourName1.A;
