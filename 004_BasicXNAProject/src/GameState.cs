@@ -2748,7 +2748,7 @@ namespace BasicXNAProject
             return lnIndex;
         }
 
-	    float DrawLoadingCount;
+	    float mrLoadingAvatarsTime;
 
         float mrLoadZ;
 
@@ -2759,7 +2759,7 @@ namespace BasicXNAProject
         /// </summary>
         private void DrawLoadingAvatars(float lrStep)
         {            
-            DrawLoadingCount += lrStep;
+            mrLoadingAvatarsTime += lrStep;
 
             // End the main batch
             mGame.mSpriteBatch.End();
@@ -2778,7 +2778,7 @@ namespace BasicXNAProject
                     }
 
                     mGame.mAvatar.SetColour(new Vector3(-1000), new Vector3(1000));
-                    mGame.mAvatar.SetPos(new Vector3(-32 + (float)i * 1.5f + (float)DrawLoadingCount / 6, -1, mrLoadZ));
+                    mGame.mAvatar.SetPos(new Vector3(-32 + (float)i * 1.5f + (float)mrLoadingAvatarsTime / 6, -1, mrLoadZ));
                     mGame.mAvatar.Update(lrStep);
                     mGame.mAvatar.Render3d();
                 }
