@@ -168,7 +168,7 @@ namespace BasicXNAProject
                 return;
             }
 
-            avatarRenderer.Draw((IList<Matrix>)currentAvatarAnimation.BoneTransforms, currentAvatarAnimation.Expression);
+            avatarRenderer.Draw(currentAvatarAnimation.BoneTransforms, currentAvatarAnimation.Expression);
         }
     }
 }

@@ -204,7 +204,7 @@ namespace BasicXNAProject
         {
             // The dialog is asynchronous. This returns at once, and handleClearSaveRequest runs
             // later when the player answers. Default button 0 is "Yes".
-            mClearSaveCallback = Guide.BeginShowMessageBox(mGameState.mnPlayerIndex, "Clear Saved Data", "Are you sure you want to erase your saved data and return to the Press Start screen?", new string[] { "Yes", "No" }, (int)0, MessageBoxIcon.Alert, handleClearSaveRequest, new object());
+            mClearSaveCallback = Guide.BeginShowMessageBox(mGameState.mnPlayerIndex, "Clear Saved Data", "Are you sure you want to erase your saved data and return to the Press Start screen?", new string[] { "Yes", "No" }, 0, MessageBoxIcon.Alert, handleClearSaveRequest, new object());
         }
 
         public void handleClearSaveRequest(IAsyncResult result)
@@ -212,7 +212,7 @@ namespace BasicXNAProject
             // EndShowMessageBox gives null when the box is dismissed without a choice. Only index
             // 0 ("Yes") erases; "No" and dismissal leave the save untouched.
             int? returned = Guide.EndShowMessageBox(result);
-            if (returned != null && returned == (int)0)
+            if (returned != null && returned == 0)
             {
                 // The delete request is issued before the fade starts, and the game state is only
                 // reset by the callback once the screen is fully black.
@@ -891,7 +891,7 @@ namespace BasicXNAProject
 
             // The shadow is offset down-right by twice the scale at half the text's alpha, and
             // drawn first so the text sits on top.
-            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale*2), new Color(0, 0, 0, (int)(lCol.A / 2)), 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
+            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale*2), new Color(0, 0, 0, lCol.A / 2), 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
             mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(0), lCol, 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
         }
 
@@ -900,7 +900,7 @@ namespace BasicXNAProject
             if (lString == null) return;
 
             // Same as the centred version, but the origin is zero, so lPos is the top-left corner.
-            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2), new Color(0, 0, 0, (int)(lCol.A / 2)), 0, Vector2.Zero, lrScale, SpriteEffects.None, 0.5f);
+            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2), new Color(0, 0, 0, lCol.A / 2), 0, Vector2.Zero, lrScale, SpriteEffects.None, 0.5f);
             mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(0), lCol, 0, Vector2.Zero, lrScale, SpriteEffects.None, 0.5f);
         }
 
@@ -911,7 +911,7 @@ namespace BasicXNAProject
             // corner of the text.
             lrStringCenter.Y = 0;
 
-            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2), new Color(0, 0, 0, (int)(lCol.A / 2)), 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
+            mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(lrScale * 2), new Color(0, 0, 0, lCol.A / 2), 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
             mSpriteBatch.DrawString(lFont, lString, lPos + new Vector2(0), lCol, 0, lrStringCenter, lrScale, SpriteEffects.None, 0.5f);
         }
 
@@ -920,7 +920,7 @@ namespace BasicXNAProject
         {
             // Atan2 gives the angle in radians from -pi to pi, measured from +X toward +Y. A zero
             // vector gives 0.
-            return (float)Math.Atan2((double)vector.Y, (double)vector.X);
+            return (float)Math.Atan2(vector.Y, vector.X);
         }
 
         public void ShakeCamera(float time)

@@ -2499,7 +2499,7 @@ namespace BasicXNAProject
                     }
 			        // X comes from the list index times the gap, so the camera, which follows the
 			        // centred avatar, slides along a row.
-			        mGame.mAvatars[visualListIndex].SetPos(new Vector3((float)(avatarIndex * mrGap), 0, -6));
+			        mGame.mAvatars[visualListIndex].SetPos(new Vector3(avatarIndex * mrGap, 0, -6));
 			        mGame.mAvatars[visualListIndex].SetAnimation(getNextStandAnimationIndex());
 
                     mGame.mAvatarNames[visualListIndex] = lRating.Name;
@@ -2621,8 +2621,8 @@ namespace BasicXNAProject
                 // Only the second pair of camera calls takes effect; the first is overwritten.
                 mRenderProperties.SetCameraTarget(new Vector3(0, 0.7f, -6));
                 mRenderProperties.SetCameraPos(new Vector3(0, 1.2f, -8.5f));
-                mRenderProperties.SetCameraPos(new Vector3((float)(7.3f), 1.2f, -9));
-                mRenderProperties.SetCameraTarget(new Vector3((float)(7.3f), 0.7f, -6));
+                mRenderProperties.SetCameraPos(new Vector3(7.3f, 1.2f, -9));
+                mRenderProperties.SetCameraTarget(new Vector3(7.3f, 0.7f, -6));
                 mRenderProperties.mrTrackRate = 1.0f;
                 mRenderProperties.UpdateViewAndProjection();
             }
@@ -2778,7 +2778,7 @@ namespace BasicXNAProject
                     }
 
                     mGame.mAvatar.SetColour(new Vector3(-1000), new Vector3(1000));
-                    mGame.mAvatar.SetPos(new Vector3(-32 + (float)i * 1.5f + (float)mrLoadingAvatarsTime / 6, -1, mrLoadZ));
+                    mGame.mAvatar.SetPos(new Vector3(-32 + i * 1.5f + mrLoadingAvatarsTime / 6, -1, mrLoadZ));
                     mGame.mAvatar.Update(lrStep);
                     mGame.mAvatar.Render3d();
                 }

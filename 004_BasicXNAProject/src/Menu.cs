@@ -557,7 +557,7 @@ namespace BasicXNAProject
             if (mGameTipActive)
             {
                 Color col = (Color.Black);
-                col.A = (byte)(127);
+                col.A = 127;
 
                 //                        bar            animate                                                 display offset         height calc'd w/offset
                 Rectangle transparentRect = new Rectangle(0, barHeight - (int)(activeFraction * ((float)(barHeight))) + mGame.mGraphics.PreferredBackBufferHeight - (barHeight), mGame.mGraphics.PreferredBackBufferWidth, barHeight - barHeightHalf);

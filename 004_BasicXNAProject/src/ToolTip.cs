@@ -136,7 +136,7 @@ namespace BasicXNAProject
             // Begins and ends its own batch, so this must not be called while another SpriteBatch
             // batch is open.
             mGame.mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-            mGame.mSpriteBatch.Draw(mGame.mRenderObjects.mBevelledBox, new Rectangle((int)(764), (int)startHeight - 4, (int)388, (int)heightOffset + 8), new Color(0, 0, 0, (int)(96)));
+            mGame.mSpriteBatch.Draw(mGame.mRenderObjects.mBevelledBox, new Rectangle(764, (int)startHeight - 4, 388, (int)heightOffset + 8), new Color(0, 0, 0, 96));
 
             float xDist = 960;
             Color tempColor = new Color(new Vector4(1,1,1,rAlpha*rAlpha * rAlpha));
