@@ -493,10 +493,9 @@ namespace BasicXNAProject
         {
             int[] cpuCores = new int[1];
             cpuCores[0] = 3;
-            Thread tki = mScoreUpdateThread;
 
             // Set the processor affinities. 
-            tki.SetProcessorAffinity(cpuCores);
+            mScoreUpdateThread.SetProcessorAffinity(cpuCores);
 
             while (true)
             {

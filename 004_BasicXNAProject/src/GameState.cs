@@ -2563,8 +2563,7 @@ namespace BasicXNAProject
         /// </summary>
         void handleQuitRequest( IAsyncResult result )
         {
-            int? returnvalue = Guide.EndShowMessageBox( mQuitGameResult );
-            int? lnReturnValue = returnvalue;
+            int? lnReturnValue = Guide.EndShowMessageBox( mQuitGameResult );
             if ( lnReturnValue == 0 )
             {
                 mGame.Exit();
