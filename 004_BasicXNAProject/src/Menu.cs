@@ -547,7 +547,7 @@ namespace BasicXNAProject
         {
             // Top bar is a sixth of the screen height; the bottom bar is a ninth.
             int barHeight = (int)mGame.mGraphics.PreferredBackBufferHeight / 6;
-            int barHeightHalf = (int)mGame.mGraphics.PreferredBackBufferHeight / 9;
+            int bottomBarHeight = (int)mGame.mGraphics.PreferredBackBufferHeight / 9;
 
             // TOP
             Rectangle animatedRect = new Rectangle(0, -barHeight + (int)(activeFraction * ((float)(barHeight))), mGame.mGraphics.PreferredBackBufferWidth, barHeight);
@@ -560,17 +560,17 @@ namespace BasicXNAProject
                 col.A = 127;
 
                 //                        bar            animate                                                 display offset         height calc'd w/offset
-                Rectangle transparentRect = new Rectangle(0, barHeight - (int)(activeFraction * ((float)(barHeight))) + mGame.mGraphics.PreferredBackBufferHeight - (barHeight), mGame.mGraphics.PreferredBackBufferWidth, barHeight - barHeightHalf);
+                Rectangle transparentRect = new Rectangle(0, barHeight - (int)(activeFraction * ((float)(barHeight))) + mGame.mGraphics.PreferredBackBufferHeight - (barHeight), mGame.mGraphics.PreferredBackBufferWidth, barHeight - bottomBarHeight);
                 mGame.mSpriteBatch.Draw(mOverlayTexture, transparentRect, col);
 
                 Color drawColour = (Color.White);
                 drawColour.A = (byte)(255.0f * activeFraction);
 
-                Vector2 pos = new Vector2(mCurrentTipXCoord, 25 + mGame.mGraphics.PreferredBackBufferHeight - (barHeight) + (barHeightHalf) - (int)((float)(barHeightHalf) * activeFraction));
+                Vector2 pos = new Vector2(mCurrentTipXCoord, 25 + mGame.mGraphics.PreferredBackBufferHeight - (barHeight) + (bottomBarHeight) - (int)((float)(bottomBarHeight) * activeFraction));
             }
             
             // Rises from just below the screen to sit flush with the bottom edge at fraction 1.
-            Rectangle bottomRect = new Rectangle(0, barHeightHalf - (int)(activeFraction * ((float)(barHeightHalf))) + mGame.mGraphics.PreferredBackBufferHeight - (barHeightHalf), mGame.mGraphics.PreferredBackBufferWidth, barHeightHalf);
+            Rectangle bottomRect = new Rectangle(0, bottomBarHeight - (int)(activeFraction * ((float)(bottomBarHeight))) + mGame.mGraphics.PreferredBackBufferHeight - (bottomBarHeight), mGame.mGraphics.PreferredBackBufferWidth, bottomBarHeight);
             mGame.mSpriteBatch.Draw(mOverlayTexture, bottomRect, Color.Black);
         }
 
