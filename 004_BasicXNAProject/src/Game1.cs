@@ -566,20 +566,20 @@ namespace BasicXNAProject
 
             // Holding the right stick past half deflection scrolls the overlay by one row per
             // frame. Up moves the list up and down moves it down.
-            if (mInputController.wasAnalogInputHeld(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHTTHUMBSTICK_Y, (int)mGameState.mnPlayerIndex, 0.5f))
+            if (mInputController.wasAnalogInputHeld(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_Y, (int)mGameState.mnPlayerIndex, 0.5f))
             {
                 mDebugScrollValueY--;
             }
-            else if (mInputController.wasAnalogInputHeld(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHTTHUMBSTICK_Y, (int)mGameState.mnPlayerIndex, -0.5f))
+            else if (mInputController.wasAnalogInputHeld(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_Y, (int)mGameState.mnPlayerIndex, -0.5f))
             {
                 mDebugScrollValueY++;
             }
 
-            if (mInputController.wasAnalogInputHeld(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHTTHUMBSTICK_X, (int)mGameState.mnPlayerIndex, 0.5f))
+            if (mInputController.wasAnalogInputHeld(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_X, (int)mGameState.mnPlayerIndex, 0.5f))
             {
                 mDebugScrollValueX--;
             }
-            else if (mInputController.wasAnalogInputHeld(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHTTHUMBSTICK_X, (int)mGameState.mnPlayerIndex, -0.5f))
+            else if (mInputController.wasAnalogInputHeld(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.RIGHT_ANALOG_X, (int)mGameState.mnPlayerIndex, -0.5f))
             {
                 mDebugScrollValueX++;
             }

@@ -1288,8 +1288,8 @@ namespace BasicXNAProject
                     break;
 
                 case eState.Credits:
-                    if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.A, (int)mnPlayerIndex) ||
-                        mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.B, (int)mnPlayerIndex))
+                    if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_A, (int)mnPlayerIndex) ||
+                        mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_B, (int)mnPlayerIndex))
                     {
                         // When the callback is given to FadeToBlack, the credits close after the
                         // fade instead of straight away.
@@ -1326,7 +1326,7 @@ namespace BasicXNAProject
         /// </summary>
         private void DoRatingState(float lrStep)
         {
-            if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.B, (int)mnPlayerIndex))
+            if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_B, (int)mnPlayerIndex))
             {
                 // Cancel
                 mGame.mRenderObjects.mRatingCancel.Play(0.5f, 0, 0);
@@ -1336,7 +1336,7 @@ namespace BasicXNAProject
                 mGame.mComfirmRatingButton.mActive = false;
                 mGame.mCancelRatingButton.mActive = false;
             }
-            else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.A, (int)mnPlayerIndex))
+            else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_A, (int)mnPlayerIndex))
             {
                 // Register the vote
                 mGame.mRenderObjects.mStarSelect[mGame.mStarRating.mCurrentRating].Play(1, 0, 0);
@@ -1597,7 +1597,7 @@ namespace BasicXNAProject
 
         bool lbHasScrolled = false;
 
-        if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.Start, (int)mnPlayerIndex))
+        if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_START, (int)mnPlayerIndex))
         {
             // Toggle the menu
             if (mGame.mMenu.mEnabled)
@@ -1660,7 +1660,7 @@ namespace BasicXNAProject
                 mGame.mStarRating.mVisible = true;
             }
 
-            if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.X, (int)mnPlayerIndex))
+            if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_X, (int)mnPlayerIndex))
             {
                 if (FindNextUnratedAvatar() == false)
                 {
@@ -1696,7 +1696,7 @@ namespace BasicXNAProject
                 mGame.mNextUnratedButton.mbSelected = true;
                 lbHasScrolled = true;
             }
-            else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.B, (int)mnPlayerIndex))
+            else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_B, (int)mnPlayerIndex))
             {
                 // A new hall change is ignored while the previous sort is still pending.
                 if (mGame.mAvatarRatings.mRequestSortList == false)
@@ -1709,7 +1709,7 @@ namespace BasicXNAProject
                     mGame.mMenu.FadeToBlack(0.5f, moveToNextSortType);
                 }
             }
-            else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.Back, (int)mnPlayerIndex))
+            else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_BACK, (int)mnPlayerIndex))
             {
                 if (FindMyAvatar() == false)
                 {
@@ -1739,10 +1739,10 @@ namespace BasicXNAProject
                 mGame.mFindMeButton.mbSelected = true;
                 lbHasScrolled = true;
             }
-            else if (mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftX, (int)mnPlayerIndex, 0.5f) ||
-                    mGame.mInputController.wasAnalogInputHeld(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftX, (int)mnPlayerIndex, 0.5f) ||
-                    mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.Right, (int)mnPlayerIndex) ||
-                    mGame.mInputController.wasButtonHeld(XNAInputController.XNAInputData.InputDataButtons.Right, (int)mnPlayerIndex, 0.3f))
+            else if (mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, (int)mnPlayerIndex, 0.5f) ||
+                    mGame.mInputController.wasAnalogInputHeld(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, (int)mnPlayerIndex, 0.5f) ||
+                    mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPAD_RIGHT, (int)mnPlayerIndex) ||
+                    mGame.mInputController.wasButtonHeld(XNAInputController.XNAInputData.InputDataButtons.DPAD_RIGHT, (int)mnPlayerIndex, 0.3f))
             {
                 // mrDebounce sets the repeat rate: each scroll sets it to 0.95 seconds, and it
                 // counts down with frame time.
@@ -1768,10 +1768,10 @@ namespace BasicXNAProject
                     mrBaseSpin = 0;
                 }         
             }
-            else if (mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftX, (int)mnPlayerIndex, -0.5f) ||
-                    mGame.mInputController.wasAnalogInputHeld(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftX, (int)mnPlayerIndex, -0.5f) ||
-                    mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.Left, (int)mnPlayerIndex) ||
-                    mGame.mInputController.wasButtonHeld(XNAInputController.XNAInputData.InputDataButtons.Left, (int)mnPlayerIndex, 0.3f) )
+            else if (mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, (int)mnPlayerIndex, -0.5f) ||
+                    mGame.mInputController.wasAnalogInputHeld(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, (int)mnPlayerIndex, -0.5f) ||
+                    mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPAD_LEFT, (int)mnPlayerIndex) ||
+                    mGame.mInputController.wasButtonHeld(XNAInputController.XNAInputData.InputDataButtons.DPAD_LEFT, (int)mnPlayerIndex, 0.3f) )
             {
                 if (mrDebounce < 0)
                 {
@@ -1808,10 +1808,10 @@ namespace BasicXNAProject
             if (lbHasScrolled == false)
             {
                 // Friction stuff
-                if (mGame.mInputController.wasAnalogInputHeld(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftX, (int)mnPlayerIndex, 0.9f) ||
-                    mGame.mInputController.wasAnalogInputHeld(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftX, (int)mnPlayerIndex, -0.9f) ||
-                    mGame.mInputController.wasButtonHeld(XNAInputController.XNAInputData.InputDataButtons.Right, (int)mnPlayerIndex, 0.3f) ||
-                    mGame.mInputController.wasButtonHeld(XNAInputController.XNAInputData.InputDataButtons.Left, (int)mnPlayerIndex, 0.3f))
+                if (mGame.mInputController.wasAnalogInputHeld(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, (int)mnPlayerIndex, 0.9f) ||
+                    mGame.mInputController.wasAnalogInputHeld(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, (int)mnPlayerIndex, -0.9f) ||
+                    mGame.mInputController.wasButtonHeld(XNAInputController.XNAInputData.InputDataButtons.DPAD_RIGHT, (int)mnPlayerIndex, 0.3f) ||
+                    mGame.mInputController.wasButtonHeld(XNAInputController.XNAInputData.InputDataButtons.DPAD_LEFT, (int)mnPlayerIndex, 0.3f))
                 {
                     // Holding the stick fully over or the d-pad cuts the wait by a quarter each
                     // frame, so a held stick scrolls faster the longer it is held.
@@ -1828,7 +1828,7 @@ namespace BasicXNAProject
                 }
             }
 
-            if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.A, (int)mnPlayerIndex))
+            if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_A, (int)mnPlayerIndex))
             {
                 AvatarRating lRating = mGame.mAvatarRatings.getHighScore(mCurrentAvatarListIndex, 0);
 
@@ -2168,7 +2168,7 @@ namespace BasicXNAProject
 
             if (Guide.IsTrialMode && mbPlayerHasSkippedTrialText == false)
             {
-                if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.A, 
+                if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_A, 
                     (int)mnPlayerIndex))
                 {
                     // Skipping the trial text jumps a quarter of the way into the timed load.
@@ -2424,7 +2424,7 @@ namespace BasicXNAProject
             // Player gamertag
             for (int i = 0; i < 4; i ++)
             {
-                if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.Start, i))
+                if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_START, i))
                 {
                     PlayerIndex pIndex = (PlayerIndex)i;
 

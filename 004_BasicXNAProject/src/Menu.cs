@@ -296,12 +296,12 @@ namespace BasicXNAProject
                 // black screen.
                 if (mHorizontalSelect)
                 {
-                    if (mGame.mInputController.wasButtonPressed(BUTTON.BUTTON_RIGHT, (int)mActivePadIndex))
+                    if (mGame.mInputController.wasButtonPressed(BUTTON.DPAD_RIGHT, (int)mActivePadIndex))
                     {
                         mSelectedItemIndex++;
                         mGame.mRenderObjects.mPauseMenuUpDown.Play(0.0f, 0.0f, 0.0f);
                     }
-                    else if (mGame.mInputController.wasButtonPressed(BUTTON.BUTTON_LEFT, (int)mActivePadIndex))
+                    else if (mGame.mInputController.wasButtonPressed(BUTTON.DPAD_LEFT, (int)mActivePadIndex))
                     {
                         mSelectedItemIndex--;
                         mGame.mRenderObjects.mPauseMenuUpDown.Play(0.0f, 0.0f, 0.0f);
@@ -311,14 +311,14 @@ namespace BasicXNAProject
                 {
                     // A stick push past half deflection counts like the d-pad; down on the stick
                     // is negative Y.
-                    if (mGame.mInputController.wasButtonPressed(BUTTON.BUTTON_DOWN, (int)mActivePadIndex)
-                        || mGame.mInputController.wasAnalogInputPressed(ANALOGINPUT.ANALOGINPUT_LEFT_STICK_Y, (int)mActivePadIndex, -0.5f))
+                    if (mGame.mInputController.wasButtonPressed(BUTTON.DPAD_DOWN, (int)mActivePadIndex)
+                        || mGame.mInputController.wasAnalogInputPressed(ANALOGINPUT.LEFT_ANALOG_Y, (int)mActivePadIndex, -0.5f))
                     {
                         mSelectedItemIndex++;
                         mGame.mRenderObjects.mPauseMenuUpDown.Play(0.0f, 0.0f, 0.0f);
                     }
-                    else if (mGame.mInputController.wasButtonPressed(BUTTON.BUTTON_UP, (int)mActivePadIndex)
-                        || mGame.mInputController.wasAnalogInputPressed(ANALOGINPUT.ANALOGINPUT_LEFT_STICK_Y, (int)mActivePadIndex, 0.5f))
+                    else if (mGame.mInputController.wasButtonPressed(BUTTON.DPAD_UP, (int)mActivePadIndex)
+                        || mGame.mInputController.wasAnalogInputPressed(ANALOGINPUT.LEFT_ANALOG_Y, (int)mActivePadIndex, 0.5f))
                     {
                         mSelectedItemIndex--;
                         mGame.mRenderObjects.mPauseMenuUpDown.Play(0.0f, 0.0f, 0.0f);
@@ -326,7 +326,7 @@ namespace BasicXNAProject
                 }
 
                 // Trigger callbacks on some buttons...
-                if (mGame.mInputController.wasButtonPressed(BUTTON.BUTTON_ROTATE_LEFT, (int)mActivePadIndex))
+                if (mGame.mInputController.wasButtonPressed(BUTTON.BUTTON_B, (int)mActivePadIndex))
                 {
                     if (mBackPressedCallback != null)
                     {
@@ -359,7 +359,7 @@ namespace BasicXNAProject
             {
                 // This button also fired mBackPressedCallback above in the same frame, so both the
                 // callback and the close happen.
-                if ((mGame.mInputController.wasButtonPressed(BUTTON.BUTTON_ROTATE_LEFT, (int)mActivePadIndex)))
+                if ((mGame.mInputController.wasButtonPressed(BUTTON.BUTTON_B, (int)mActivePadIndex)))
                 {
                     mGame.mRenderObjects.mMenuOff.Play(0.5f, 0.0f, 0.0f);
                     enable(false);

@@ -37,7 +37,7 @@ namespace BasicXNAProject
             if (mSelected)
             {
                 if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPAD_LEFT, (int)mParentMenu.mActivePadIndex)
-                || mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.Left_X, (int)mParentMenu.mActivePadIndex, -0.5f))
+                || mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, (int)mParentMenu.mActivePadIndex, -0.5f))
                 {
                     mCurrentOptionIndex--;
                     mGame.mRenderObjects.mPauseMenuChange.Play(0.4f, 0.0f, 0.0f);
@@ -45,7 +45,7 @@ namespace BasicXNAProject
                 else
                 {
                     if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPAD_RIGHT, (int)mParentMenu.mActivePadIndex)
-                    || mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.Left_X, (int)mParentMenu.mActivePadIndex, 0.5f))
+                    || mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, (int)mParentMenu.mActivePadIndex, 0.5f))
                     {
                         mCurrentOptionIndex++;
                         mGame.mRenderObjects.mPauseMenuChange.Play(0.4f, 0.0f, 0.0f);

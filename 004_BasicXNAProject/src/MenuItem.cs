@@ -80,7 +80,7 @@ namespace BasicXNAProject
 
             // Requires at least one update since the selection change.
             if (mSelected && mUpdatesSinceStateChange > 0
-            && mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.A, (int)mParentMenu.mActivePadIndex))
+            && mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_A, (int)mParentMenu.mActivePadIndex))
             {
                 mGame.mRenderObjects.mPauseMenuSelect.Play(0.4f, 0.0f, 0.0f);
                 onItemPressed();

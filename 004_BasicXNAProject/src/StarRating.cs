@@ -188,7 +188,7 @@ namespace BasicXNAProject
             {
                 // Right is checked first, so if both directions register in one update only the
                 // increase applies.
-                if (mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.Left_X, (int)mGame.mGameState.mnPlayerIndex, 0.2f) || mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPAD_RIGHT, (int)mGame.mGameState.mnPlayerIndex))
+                if (mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, (int)mGame.mGameState.mnPlayerIndex, 0.2f) || mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPAD_RIGHT, (int)mGame.mGameState.mnPlayerIndex))
                 {
                     if (mCurrentRating < 5)
                     {
@@ -200,7 +200,7 @@ namespace BasicXNAProject
                 }
                 else
                 {
-                    if (mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.Left_X, (int)mGame.mGameState.mnPlayerIndex, -0.2f) || mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPAD_LEFT, (int)mGame.mGameState.mnPlayerIndex))
+                    if (mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_ANALOG_X, (int)mGame.mGameState.mnPlayerIndex, -0.2f) || mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPAD_LEFT, (int)mGame.mGameState.mnPlayerIndex))
                     {
                         if (mCurrentRating > 0)
                         {

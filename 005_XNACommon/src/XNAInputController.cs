@@ -27,19 +27,7 @@ namespace XNACommon
                 BUTTON_START,
                 BUTTON_BACK,
                 GUIDE,
-                BUTTON_MAX,
-                A = BUTTON_A,
-                B = BUTTON_B,
-                X = BUTTON_X,
-                Start = BUTTON_START,
-                Back = BUTTON_BACK,
-                Left = DPAD_LEFT,
-                Right = DPAD_RIGHT,
-                BUTTON_LEFT = DPAD_LEFT,
-                BUTTON_RIGHT = DPAD_RIGHT,
-                BUTTON_UP = DPAD_UP,
-                BUTTON_DOWN = DPAD_DOWN,
-                BUTTON_ROTATE_LEFT = BUTTON_B
+                BUTTON_MAX
             };
 
             public enum InputDataAnalogInputs
@@ -50,12 +38,7 @@ namespace XNACommon
                 RIGHT_ANALOG_Y,
                 LEFT_TRIGGER,
                 RIGHT_TRIGGER,
-                INPUT_MAX,
-                Left_X = LEFT_ANALOG_X,
-                LeftX = LEFT_ANALOG_X,
-                ANALOGINPUT_LEFT_STICK_Y = LEFT_ANALOG_Y,
-                RIGHTTHUMBSTICK_X = RIGHT_ANALOG_X,
-                RIGHTTHUMBSTICK_Y = RIGHT_ANALOG_Y
+                INPUT_MAX
             };
 
             /// <summary>

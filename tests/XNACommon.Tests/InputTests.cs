@@ -23,7 +23,7 @@ namespace XNACommon.Tests
             ic.Update(0.1f);
             Assert.False(ic.wasButtonPressed(BUTTON.DPAD_LEFT, 0));
             Assert.True(ic.wasButtonHeld(BUTTON.DPAD_LEFT, 0));       // 003's two-argument form
-            Assert.True(ic.wasButtonHeld(BUTTON.Left, 0, 0.15f));     // 004's name and threshold
+            Assert.True(ic.wasButtonHeld(BUTTON.DPAD_LEFT, 0, 0.15f));  // held past a threshold
             Assert.False(ic.wasButtonHeld(BUTTON.DPAD_LEFT, 0, 0.25f));
             Assert.Equal(0.2f, ic.getButtonHeldDuration(BUTTON.DPAD_LEFT, 0), 4);
 
@@ -47,14 +47,14 @@ namespace XNACommon.Tests
             Assert.Equal(1.0f, ic.getAnalogValue(ANALOG.LEFT_ANALOG_X, 0), 3);
             Assert.Equal(1.0f, ic.getAnalogValue(ANALOG.RIGHT_TRIGGER, 0), 3);
             Assert.Equal(0.0f, ic.getAnalogValue(ANALOG.LEFT_ANALOG_X, 1));
-            Assert.True(ic.wasAnalogInputPressed(ANALOG.LeftX, 0, 0.5f));
-            Assert.False(ic.wasAnalogInputHeld(ANALOG.LeftX, 0, 0.5f));
-            Assert.True(ic.wasButtonPressed(BUTTON.BUTTON_ROTATE_LEFT, 0));   // 004's menu back is B
+            Assert.True(ic.wasAnalogInputPressed(ANALOG.LEFT_ANALOG_X, 0, 0.5f));
+            Assert.False(ic.wasAnalogInputHeld(ANALOG.LEFT_ANALOG_X, 0, 0.5f));
+            Assert.True(ic.wasButtonPressed(BUTTON.BUTTON_B, 0));   // 004's menu back is B
             Assert.True(ic.wasButtonPressed(BUTTON.GUIDE, 0));
 
             ic.Update(0.1f);
-            Assert.False(ic.wasAnalogInputPressed(ANALOG.LeftX, 0, 0.5f));
-            Assert.True(ic.wasAnalogInputHeld(ANALOG.LeftX, 0, 0.5f));
+            Assert.False(ic.wasAnalogInputPressed(ANALOG.LEFT_ANALOG_X, 0, 0.5f));
+            Assert.True(ic.wasAnalogInputHeld(ANALOG.LEFT_ANALOG_X, 0, 0.5f));
             InputDevices.SetPad(null);
         }
 
@@ -69,8 +69,8 @@ namespace XNACommon.Tests
             InputDevices.SetPad(new Dictionary<int, float> { { InputDevices.AXIS_LEFT_Y, -1.0f } });
             ic.Update(0.1f);
 
-            Assert.True(ic.wasAnalogInputPressed(ANALOG.ANALOGINPUT_LEFT_STICK_Y, 0, -0.5f));
-            Assert.False(ic.wasAnalogInputPressed(ANALOG.ANALOGINPUT_LEFT_STICK_Y, 0, 0.5f));
+            Assert.True(ic.wasAnalogInputPressed(ANALOG.LEFT_ANALOG_Y, 0, -0.5f));
+            Assert.False(ic.wasAnalogInputPressed(ANALOG.LEFT_ANALOG_Y, 0, 0.5f));
             InputDevices.SetPad(null);
         }
     }
