@@ -12,7 +12,7 @@ using ANALOG = XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs;
 namespace BasicXNAProject.Tests
 {
     /// <summary>
-    /// One test a job of the program, each from its start, on keyboard input through the controller.
+    /// One test for each thing the program does, each from its start, on keyboard input through the controller.
     /// </summary>
     public class JobTests
     {

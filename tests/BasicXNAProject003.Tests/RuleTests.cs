@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Input;
 namespace BasicXNAProject.Tests
 {
     /// <summary>
-    /// Rules the jobs rest on.
+    /// The rules that the program's features rest on.
     /// </summary>
     public class RuleTests
     {
