@@ -183,7 +183,7 @@ namespace XNACommon
             Vector2 lPos = mBody.Position;
             lPos *= mrWorldScale;
 
-            float lrScale2 = mrScale * mrWorldScale;
+            float lrDrawScale = mrScale * mrWorldScale;
 
             mSpriteBatch.Draw(mTexture,
                 				lPos + mOffset,
@@ -191,7 +191,7 @@ namespace XNACommon
                 				mColor,
 				                mBody.Rotation,
 				                mOrigin,
-				                lrScale2,
+				                lrDrawScale,
 				                SpriteEffects.None,
                 				0.0f);
         }

@@ -118,13 +118,13 @@ namespace XNACommon
                 {
                     // Rotation is applied X, then Y, then Z, with each mesh's offset added to the
                     // angles.
-                    Matrix lRot2 = Matrix.CreateRotationX(lRot.X + mOffsets[j].X) * Matrix.CreateRotationY(lRot.Y + mOffsets[j].Y) * Matrix.CreateRotationZ(lRot.Z + mOffsets[j].Z);
+                    Matrix lRotMatrix = Matrix.CreateRotationX(lRot.X + mOffsets[j].X) * Matrix.CreateRotationY(lRot.Y + mOffsets[j].Y) * Matrix.CreateRotationZ(lRot.Z + mOffsets[j].Z);
 
                     effect.EnableDefaultLighting();
                     effect.View = mRenderProperties.mView;
                     effect.Projection = mRenderProperties.mProjection;
                     // The same offset also moves the mesh position, after the bone transform.
-                    effect.World = lRot2 * transforms[mesh.ParentBone.Index] * Matrix.CreateTranslation(lPos + mOffsets[j]);
+                    effect.World = lRotMatrix * transforms[mesh.ParentBone.Index] * Matrix.CreateTranslation(lPos + mOffsets[j]);
                 }
                 mesh.Draw();
                 ++j;
