@@ -88,10 +88,10 @@ namespace ObmeVia
         /// Async callback for hosting. Clearing networking last lets Think treat the session as
         /// ready only after the players and settings exist.
         /// </summary>
-        void OnHostingFinished(IAsyncResult searchResult)
+        void OnHostingFinished(IAsyncResult createResult)
         {
             // complete the hosting operation
-            Game.NetworkController.GetHostingResults(searchResult);
+            Game.NetworkController.GetHostingResults(createResult);
 
             // initial selection
             selectedPlayer = Game.NetworkController.Players[0].Gamertag;
@@ -110,10 +110,10 @@ namespace ObmeVia
         /// Returns without setting selectedPlayer when the join fails. Think then sees no active
         /// session and goes back to the LIVE menu.
         /// </summary>
-        void OnJoiningFinished(IAsyncResult searchResult)
+        void OnJoiningFinished(IAsyncResult joinResult)
         {
             // complete the host discovery
-            bool result = Game.NetworkController.GetJoiningResults(searchResult);
+            bool result = Game.NetworkController.GetJoiningResults(joinResult);
             if (!result)
             {
                 networking = false;

@@ -159,9 +159,9 @@ namespace ObmeVia
             NetworkSession.BeginCreate(GameConfig.NetworkSessionTypeToUse, 1, 4, 0, properties, callback, null);
         }
 
-        public void GetHostingResults(IAsyncResult searchResult)
+        public void GetHostingResults(IAsyncResult createResult)
         {
-            networkSession = NetworkSession.EndCreate(searchResult);
+            networkSession = NetworkSession.EndCreate(createResult);
             networkSession.AllowHostMigration = true;
             ResetColors();
             localPlayerColor = ReserveColor();
@@ -174,11 +174,11 @@ namespace ObmeVia
             NetworkSession.BeginJoin(session, callback, null);
         }
 
-        public bool GetJoiningResults(IAsyncResult searchResult)
+        public bool GetJoiningResults(IAsyncResult joinResult)
         {
             try
             {
-                networkSession = NetworkSession.EndJoin(searchResult);
+                networkSession = NetworkSession.EndJoin(joinResult);
             }
             catch (Exception e)
             {
