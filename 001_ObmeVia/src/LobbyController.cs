@@ -158,7 +158,7 @@ namespace ObmeVia
         /// True while hosting or joining is still in progress. Leaving, readying and starting are
         /// held back until it turns false.
         /// </summary>
-        bool NetworkActive()
+        bool IsNetworkBusy()
         {
             return networking;
         }
@@ -214,7 +214,7 @@ namespace ObmeVia
             }
 
             // check for host to start session
-            if (!endGameStat && !NetworkActive() && Game.NetworkController.IsEveryoneReady && Game.NetworkController.Players.Count > 1)
+            if (!endGameStat && !IsNetworkBusy() && Game.NetworkController.IsEveryoneReady && Game.NetworkController.Players.Count > 1)
             {
                 // Only the network controller decides who may start. Here it is called every frame
                 // once two or more players are ready and no stats are showing.
@@ -352,7 +352,7 @@ namespace ObmeVia
             }
 
             // server connection is in the process of establishing, can't leave yet
-            bool networkBusy = NetworkActive();
+            bool networkBusy = IsNetworkBusy();
 
             // B Key
             if (gamepad.IsButtonDown(Buttons.B) && !networkBusy)
@@ -557,7 +557,7 @@ namespace ObmeVia
             }
 
             // Hosting or joining text is shown until the async operation clears networking.
-            bool networkBusy = NetworkActive();
+            bool networkBusy = IsNetworkBusy();
 
             if (networkBusy)
             {
