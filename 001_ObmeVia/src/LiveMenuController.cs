@@ -104,10 +104,9 @@ namespace ObmeVia
 
             // get current state
             GamePadState gamePadState = GamePad.GetState(Game.ActivePlayerIndex);
-            GamePadThumbSticks gamePadThumbSticks = gamePadState.ThumbSticks;
 
             // Move selection up
-            if (gamePadThumbSticks.Left.Y > 0.8f)
+            if (gamePadState.ThumbSticks.Left.Y > 0.8f)
             {
                 if (!upLocked)
                 {

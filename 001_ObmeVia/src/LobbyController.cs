@@ -113,8 +113,7 @@ namespace ObmeVia
         void OnJoiningFinished(IAsyncResult joinResult)
         {
             // complete the host discovery
-            bool result = Game.NetworkController.GetJoiningResults(joinResult);
-            if (!result)
+            if (!Game.NetworkController.GetJoiningResults(joinResult))
             {
                 networking = false;
                 return;
@@ -137,8 +136,7 @@ namespace ObmeVia
         void JoinInvitedGame()
         {
             // join an invited game
-            bool result = Game.NetworkController.JoinInvitedGame();
-            if (!result)
+            if (!Game.NetworkController.JoinInvitedGame())
             {
                 networking = false;
                 return;
