@@ -484,8 +484,8 @@ namespace ObmeVia
                             UsePowerup(powerup, sender);
                             break;
                         case 5:  //change control
-                            float controlPosition = packetReader.ReadSingle();
-                            Game.ForceGravityAngle(controlPosition, (sender.Tag as PlayerInfo).Color);
+                            float sceneRotation = packetReader.ReadSingle();
+                            Game.ForceGravityAngle(sceneRotation, (sender.Tag as PlayerInfo).Color);
                             break;
                         case 6:  //add teleport effect
                             Vector2 position = packetReader.ReadVector2();
