@@ -1323,10 +1323,10 @@ namespace ObmeVia
             controlledGamer = null;
         }
 
-        public void ForceGravityAngle(float angle, Color hostColor)
+        public void ForceGravityAngle(float angle, Color forcerColor)
         {
             forceGravityAngle = angle;
-            forcerColor = hostColor;
+            this.forcerColor = forcerColor;
         }
 
         public void ResetMapTimes()
