@@ -409,7 +409,7 @@ namespace ObmeVia
                     // Reads the texel to the right with no bounds check, so a gate in the last
                     // column reads the next row's first texel or, at the final texel, goes past
                     // the array.
-                    bool isHorizontal = (texels[i + 1] == Color.Black ? true : false);
+                    bool isHorizontal = texels[i + 1] == Color.Black;
                     // Gate ID is blue minus 100, so blue 103 gives ID 3; ConnectSwitches pairs it
                     // with the switch of green 103.
                     gateList.Add(new Gate(physicsSimulator, physicsBody, x * GameConfig.tileTextureSize, y * GameConfig.tileTextureSize, isHorizontal, color.B - 100));
