@@ -623,7 +623,7 @@ namespace ObmeVia
             Effect wallEffect = Game.WallEffect;
             wallEffect.CurrentTechnique = wallEffect.Techniques["IceWall"];
 
-            wallEffect.Parameters["ScreenSize"].SetValue(new Vector2((float)pp.BackBufferWidth, (float)pp.BackBufferHeight));
+            wallEffect.Parameters["ScreenSize"].SetValue(new Vector2(pp.BackBufferWidth, pp.BackBufferHeight));
             // Half a tile, for example 18 when tileTextureSize is 36.
             wallEffect.Parameters["WallOffset"].SetValue(new Vector2(GameConfig.tileTextureSize / 2, GameConfig.tileTextureSize / 2));
 
