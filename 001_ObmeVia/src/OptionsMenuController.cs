@@ -78,10 +78,9 @@ namespace ObmeVia
 				return;
 			
 			GamePadState gamepad = GamePad.GetState(Game.ActivePlayerIndex);
-			GamePadThumbSticks thumbsticks = gamepad.ThumbSticks;
 			// The 0.8 threshold plus the lock gives one step per stick push; the lock clears when
 			// the stick returns below it.
-			if (thumbsticks.Left.Y > 0.8f)
+			if (gamepad.ThumbSticks.Left.Y > 0.8f)
 			{
 				if (!upLocked)
 				{

@@ -54,8 +54,7 @@ namespace ObmeVia
 			
 			GamePadState gamepad = GamePad.GetState(Game.ActivePlayerIndex);
 			
-			GamePadThumbSticks thumbsticks = gamepad.ThumbSticks;
-			if (thumbsticks.Left.Y > 0.8f)
+			if (gamepad.ThumbSticks.Left.Y > 0.8f)
 			{
 				if (!upLocked)
 				{
