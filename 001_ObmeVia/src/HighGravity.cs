@@ -33,7 +33,7 @@ namespace ObmeVia
         public override byte ID()
         {
             // Fixed identifier for this power-up type; other power-ups must not reuse 0.
-            return 0;
+            return Scene.PowerupHighGravity;
         }
 
         public override void PlaySound()

@@ -35,7 +35,7 @@ namespace ObmeVia
         /// </summary>
         public override byte ID()
         {
-            return 1;
+            return Scene.PowerupLowGravity;
         }
 
         public override void PlaySound()

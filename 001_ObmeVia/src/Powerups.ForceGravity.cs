@@ -41,7 +41,7 @@ namespace ObmeVia
 		
 		public override byte ID()
 		{
-			return 6;
+			return Scene.PowerupForceGravity;
 		}
 		
 		public override void PlaySound()

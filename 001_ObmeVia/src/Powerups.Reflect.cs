@@ -35,7 +35,7 @@ namespace ObmeVia
 		
 		public override byte ID()
 		{
-			return 3;
+			return Scene.PowerupReflect;
 		}
 		
 		public override void PlaySound()

@@ -35,7 +35,7 @@ namespace ObmeVia
 		
 		public override byte ID()
 		{
-			return 5;
+			return Scene.PowerupRestartLevel;
 		}
 		
 		public override void PlaySound()

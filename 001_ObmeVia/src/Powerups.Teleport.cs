@@ -32,7 +32,7 @@ namespace ObmeVia
 		
 		public override byte ID()
 		{
-			return 4;
+			return Scene.PowerupTeleport;
 		}
 		
 		public override void PlaySound()

@@ -41,7 +41,7 @@ namespace ObmeVia
         {
             // Passed to PlayPowerupSound when the item is used. It must stay distinct from every
             // other powerup's ID so the right sound plays.
-            return 2;
+            return Scene.PowerupRotateMap;
         }
 
         /// <summary>
