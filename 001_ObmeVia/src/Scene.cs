@@ -45,7 +45,7 @@ namespace ObmeVia
         /// <summary>
         /// This is the rain slant angle, π/6 (30°) from vertical.
         /// </summary>
-        private const float angle = MathHelper.Pi / 6;
+        private const float rainAngle = MathHelper.Pi / 6;
 
         // Precalculations
         bool hasStorm = true;
@@ -530,11 +530,11 @@ namespace ObmeVia
                     if ((i % 2) == 0)
                     {
                         rainVertices[i].Color = new Color((byte)255, (byte)255, (byte)255, (byte)128);
-                        // Drops fall slanted by angle, so their start X spans from -H·tan(angle)
+                        // Drops fall slanted by rainAngle, so their start X spans from -H·tan(rainAngle)
                         // up to W. This lets drops that start left of the screen still cross it.
                         // With H = 720 this is about -415.7 to W.
                         rainVertices[i].Position = new Vector3((float)random.NextDouble()
-                            * (parameters.BackBufferWidth + parameters.BackBufferHeight * (float)Math.Tan(angle)) - parameters.BackBufferHeight * (float)Math.Tan(angle), 0, 0);
+                            * (parameters.BackBufferWidth + parameters.BackBufferHeight * (float)Math.Tan(rainAngle)) - parameters.BackBufferHeight * (float)Math.Tan(rainAngle), 0, 0);
                         rainVertices[i].TextureCoordinate = new Vector2(0, (float)random.NextDouble());
                     }
                     else
@@ -552,12 +552,12 @@ namespace ObmeVia
 
             // This is the slanted path length across the screen height. For H = 720 at π/6 it is
             // 720 / 0.866 ≈ 831.
-            float travelDistance = parameters.BackBufferHeight / (float)Math.Cos(angle);
+            float travelDistance = parameters.BackBufferHeight / (float)Math.Cos(rainAngle);
             Effect darknessEffect = Game.DarknessEffect;
             darknessEffect.CurrentTechnique = darknessEffect.Techniques["Rain"];
             darknessEffect.Parameters["Time"].SetValue((float)gameTime.TotalGameTime.TotalMilliseconds);
             darknessEffect.Parameters["ScreenSize"].SetValue(new Vector2(parameters.BackBufferWidth, parameters.BackBufferHeight));
-            darknessEffect.Parameters["Angle"].SetValue(new Vector2((float)Math.Sin(angle), (float)Math.Cos(angle)));
+            darknessEffect.Parameters["Angle"].SetValue(new Vector2((float)Math.Sin(rainAngle), (float)Math.Cos(rainAngle)));
             darknessEffect.Parameters["RainDropLength"].SetValue(50f);
             darknessEffect.Parameters["PathLength"].SetValue(travelDistance);
             darknessEffect.Parameters["Speed"].SetValue(1500);
