@@ -690,11 +690,11 @@ namespace ObmeVia
         /// </summary>
         public void Draw(int divider)
         {
-            float originOffset = Game.FireParticle.Width;
+            float textureWidth = Game.FireParticle.Width;
             // The particle alpha is divided by divider, so callers can dim whole groups of
             // particles.
             Game.SpriteBatch.Draw(Game.FireParticle, position, null, new Color((byte)255, (byte)255, (byte)255, (byte)(transparency / divider)),
-                rotation, new Vector2(originOffset / 2, originOffset / 2), size, SpriteEffects.None, 0);
+                rotation, new Vector2(textureWidth / 2, textureWidth / 2), size, SpriteEffects.None, 0);
         }
     }
     class TeleportEffect
