@@ -451,13 +451,13 @@ namespace ObmeVia
         /// <summary>
         /// Builds geoms out of assembled rows of walls, combining several wall components into a single physics object.
         /// </summary>
-        private void PostProcessWall(PhysicsSimulator physicsSimulator, List<Wall> wallList)
+        private void PostProcessWall(PhysicsSimulator physicsSimulator, List<Wall> walls)
         {
             // Now build out walls into continuous physics components
             List<Wall> wallSegment = new List<Wall>();
 
             // do horisontal parts first
-            foreach (Wall w in wallList)
+            foreach (Wall w in walls)
             {
                 // Extends the run while the tile is on the same row as the run start and exactly
                 // one tile right of the last member. Scan order is row by row, which makes
@@ -480,15 +480,15 @@ namespace ObmeVia
             BuildHorisontalWall(physicsSimulator, ref wallSegment);
 
             // and finally anything that's left
-            for (int i = 0; i < wallList.Count; i++)
+            for (int i = 0; i < walls.Count; i++)
             {
-                Wall topWall = wallList[i];
+                Wall topWall = walls[i];
                 if (!topWall.HasPhysics())
                 {
                     wallSegment.Add(topWall);
-                    for (int j = i + 1; j < wallList.Count; j++)
+                    for (int j = i + 1; j < walls.Count; j++)
                     {
-                        Wall nextWall = wallList[j];
+                        Wall nextWall = walls[j];
                         if (!nextWall.HasPhysics())
                         {
                             // Scan order is row by row, so tiles in other columns appear between
