@@ -657,8 +657,8 @@ namespace BasicXNAProject
             {
                 // Hell sparks start at y 820..839, below the 720-pixel screen, and move upward at
                 // 120..140.
-                Vector2 lPos = new Vector2((float)mRand.Next(0, mWindowWidth), mRand.Next(1024 - 204, 1024 - 184));
-                Vector2 lDir = new Vector2((float)mRand.Next(-64, 64), mRand.Next(-140, -120));
+                Vector2 lPos = new Vector2(mRand.Next(0, mWindowWidth), mRand.Next(1024 - 204, 1024 - 184));
+                Vector2 lDir = new Vector2(mRand.Next(-64, 64), mRand.Next(-140, -120));
 
                 // One randomly coloured glow is added to the ripple system each frame, so it
                 // distorts the picture rather than being drawn directly.
@@ -672,8 +672,8 @@ namespace BasicXNAProject
                 // lifetime, bounds how full the 4096-particle pool gets.
                 for (int i = 0; i < 16; i++)
                 {
-                    lPos = new Vector2((float)mRand.Next(0, mWindowWidth), mRand.Next(1024 - 204, 1024 - 184));
-                    lDir = new Vector2((float)mRand.Next(-64, 64), mRand.Next(-140, -120));
+                    lPos = new Vector2(mRand.Next(0, mWindowWidth), mRand.Next(1024 - 204, 1024 - 184));
+                    lDir = new Vector2(mRand.Next(-64, 64), mRand.Next(-140, -120));
                     lCol = new Vector4((float)mRand.NextDouble(), (float)mRand.NextDouble(), (float)mRand.NextDouble(), 1);
 
                     // fire colours
@@ -709,7 +709,7 @@ namespace BasicXNAProject
 
             if (mCurrentSoundScape == EffectType.EffectTypeGhostShip)
             {
-                Vector2 lPos = new Vector2((float)mRand.Next(0, mWindowWidth), mRand.Next(0, mWindowHeight));
+                Vector2 lPos = new Vector2(mRand.Next(0, mWindowWidth), mRand.Next(0, mWindowHeight));
                 Vector2 lDir = Vector2.Zero;
 
                 Vector4 lCol = Vector4.One;
@@ -747,7 +747,7 @@ namespace BasicXNAProject
             {
                 // Haunted house particles start 20 to 40 pixels above the top edge and fall into
                 // view under gravity.
-                Vector2 lPos = new Vector2((float)mRand.Next(0, mWindowWidth), mRand.Next(-40, -20));
+                Vector2 lPos = new Vector2(mRand.Next(0, mWindowWidth), mRand.Next(-40, -20));
                 Vector2 lDir = Vector2.Zero;
 
                 Vector4 lCol = Vector4.One;
@@ -776,8 +776,8 @@ namespace BasicXNAProject
 
         void AddForestPart()
         {
-            Vector2 lPos = new Vector2((float)mRand.Next(0, mWindowWidth), mRand.Next(-220, -15));
-            Vector2 lDir = new Vector2((float)mRand.Next(-564, 564), mRand.Next(-64, -64));
+            Vector2 lPos = new Vector2(mRand.Next(0, mWindowWidth), mRand.Next(-220, -15));
+            Vector2 lDir = new Vector2(mRand.Next(-564, 564), mRand.Next(-64, -64));
 
             Vector4 lCol = Vector4.One;
             // Next(20, 100) / 175 gives a scale of about 0.11 to 0.57. This is divided by 8 again
