@@ -253,7 +253,7 @@ namespace BasicXNAProject
             mLoadContentComplete = true;
             mButtonInfoActive = true;
 
-            mZoomPoint = new Vector2(1280 / 2, 720 / 2);
+            mZoomPoint = new Vector2(mWindowWidth / 2, mWindowHeight / 2);
             mPreviousPictureIndex = 2;
 
             mrCurrentZoom = 1.0f;
@@ -977,7 +977,7 @@ namespace BasicXNAProject
 
             // Random.Next excludes its upper bound, so X is in [0, 1279] and Y is in [-220, -16],
             // just above the top edge.
-            lrPosition = new Vector2(mRand.Next(-0, 1280), mRand.Next(-220, -15));
+            lrPosition = new Vector2(mRand.Next(0, mWindowWidth), mRand.Next(-220, -15));
 
             lrWind = new Vector2(mRand.Next(-564, 564), mRand.Next(-64, -64));
 
@@ -1513,7 +1513,7 @@ namespace BasicXNAProject
             GraphicsDevice.Clear(Color.Black);
 
             mSpriteBatch.Begin(SpriteBlendMode.None);
-            mSpriteBatch.Draw(mResolveTex, new Rectangle(0, 0, 1280, 720), Color.White);
+            mSpriteBatch.Draw(mResolveTex, new Rectangle(0, 0, mWindowWidth, mWindowHeight), Color.White);
             mSpriteBatch.End();
 
             float BloomIntensity = 1f;
@@ -1534,7 +1534,7 @@ namespace BasicXNAProject
             mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
             mRenderObjects.mEffectBloomCombine.Begin();
             mRenderObjects.mEffectBloomCombine.CurrentTechnique.Passes[0].Begin();
-            mSpriteBatch.Draw(mBloomAndBlur.mFadeBlur, new Rectangle(0, 0, 1280, 720), Color.White);
+            mSpriteBatch.Draw(mBloomAndBlur.mFadeBlur, new Rectangle(0, 0, mWindowWidth, mWindowHeight), Color.White);
             mSpriteBatch.End();
             mRenderObjects.mEffectBloomCombine.CurrentTechnique.Passes[0].End();
             mRenderObjects.mEffectBloomCombine.End();
@@ -1544,37 +1544,37 @@ namespace BasicXNAProject
             if (Keyboard.GetState().IsKeyDown(Keys.F3))
             {
                 mSpriteBatch.Begin(SpriteBlendMode.None);
-                mSpriteBatch.Draw(mBloomAndBlur.mMedianCutTexture, new Rectangle(0, 0, 1280, 720), Color.White);
+                mSpriteBatch.Draw(mBloomAndBlur.mMedianCutTexture, new Rectangle(0, 0, mWindowWidth, mWindowHeight), Color.White);
                 mSpriteBatch.End();
             }
             if (Keyboard.GetState().IsKeyDown(Keys.F4))
             {
                 mSpriteBatch.Begin(SpriteBlendMode.None);
-                mSpriteBatch.Draw(mBloomAndBlur.mBothBlur, new Rectangle(0, 0, 1280, 720), Color.White);
+                mSpriteBatch.Draw(mBloomAndBlur.mBothBlur, new Rectangle(0, 0, mWindowWidth, mWindowHeight), Color.White);
                 mSpriteBatch.End();
             }
             if (Keyboard.GetState().IsKeyDown(Keys.F5))
             {
                 mSpriteBatch.Begin(SpriteBlendMode.None);
-                mSpriteBatch.Draw(mResolveTex, new Rectangle(0, 0, 1280, 720), Color.White);
+                mSpriteBatch.Draw(mResolveTex, new Rectangle(0, 0, mWindowWidth, mWindowHeight), Color.White);
                 mSpriteBatch.End();
             }
             if (Keyboard.GetState().IsKeyDown(Keys.F6))
             {
                 mSpriteBatch.Begin(SpriteBlendMode.None);
-                mSpriteBatch.Draw(mBloomAndBlur.mHorizontalBlur, new Rectangle(0, 0, 1280, 720), Color.White);
+                mSpriteBatch.Draw(mBloomAndBlur.mHorizontalBlur, new Rectangle(0, 0, mWindowWidth, mWindowHeight), Color.White);
                 mSpriteBatch.End();
             }
             if (Keyboard.GetState().IsKeyDown(Keys.F7))
             {
                 mSpriteBatch.Begin(SpriteBlendMode.None);
-                mSpriteBatch.Draw(mBloomAndBlur.mBloomTex, new Rectangle(0, 0, 1280, 720), Color.White);
+                mSpriteBatch.Draw(mBloomAndBlur.mBloomTex, new Rectangle(0, 0, mWindowWidth, mWindowHeight), Color.White);
                 mSpriteBatch.End();
             }
             if (Keyboard.GetState().IsKeyDown(Keys.F8))
             {
                 mSpriteBatch.Begin(SpriteBlendMode.None);
-                mSpriteBatch.Draw(mBloomAndBlur.mFadeBlur, new Rectangle(0, 0, 1280, 720), Color.White);
+                mSpriteBatch.Draw(mBloomAndBlur.mFadeBlur, new Rectangle(0, 0, mWindowWidth, mWindowHeight), Color.White);
                 mSpriteBatch.End();
             }
             if (Keyboard.GetState().IsKeyDown(Keys.F9))
