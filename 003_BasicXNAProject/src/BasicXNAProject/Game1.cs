@@ -984,7 +984,7 @@ namespace BasicXNAProject
             lrCol = Vector4.One;
 
             int lnID;
-            lrSize = (float)mRand.Next(20, 100) / 175.0f;
+            lrSize = mRand.Next(20, 100) / 175.0f;
             // Squaring the weight skews it toward light particles, so most fall slowly and a few
             // fall fast, up to 1200.
             float lrWeight = (float)mRand.NextDouble();
@@ -1110,7 +1110,7 @@ namespace BasicXNAProject
                     {
                         // Random.Next(10, 150) / 200 gives a static burst of 0.05 to 0.745
                         // seconds.
-                        mrStaticDisplayTime = (float)mRand.Next(10, 150) / 200.0f;
+                        mrStaticDisplayTime = mRand.Next(10, 150) / 200.0f;
                     }
                 }
             }
