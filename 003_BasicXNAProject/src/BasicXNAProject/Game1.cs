@@ -833,31 +833,31 @@ namespace BasicXNAProject
 
             mrWaterTimer += lrStep;
 
-            // With the stick held, this wraps mrWaterTimer back by a small fraction. lrZoom ends
-            // up between 0 and 0.05, at most 1/512 for a full stick, so the shader time only
-            // rewinds slightly while turning.
+            // With the stick held, this wraps mrWaterTimer back by a small fraction.
+            // lrRewindFraction ends up between 0 and 0.05, at most 1/512 for a full stick, so the
+            // shader time only rewinds slightly while turning.
             if (Math.Abs(lrLateralInput) > 0.1f)
             {
-                float lrZoom;
-                lrZoom = 1f;
-                lrZoom -= Math.Abs((lrLateralInput / 512.0f));
+                float lrRewindFraction;
+                lrRewindFraction = 1f;
+                lrRewindFraction -= Math.Abs((lrLateralInput / 512.0f));
 
-                if (lrZoom < 0.95f)
+                if (lrRewindFraction < 0.95f)
                 {
-                    lrZoom = 0.95f;
+                    lrRewindFraction = 0.95f;
                 }
 
-                lrZoom = 1f - lrZoom;
-                float lrMod = mrWaterTimer * lrZoom;
+                lrRewindFraction = 1f - lrRewindFraction;
+                float lrRewind = mrWaterTimer * lrRewindFraction;
 
 
-                if (lrMod > 1.0f)
+                if (lrRewind > 1.0f)
                 {
-                    lrMod = 1.0f;
+                    lrRewind = 1.0f;
                 }
-                if (mrWaterTimer >= lrMod)
+                if (mrWaterTimer >= lrRewind)
                 {
-                    mrWaterTimer -= lrMod;
+                    mrWaterTimer -= lrRewind;
                 }
             }
 
