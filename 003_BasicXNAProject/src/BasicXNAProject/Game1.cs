@@ -1169,14 +1169,14 @@ namespace BasicXNAProject
         }
 
         //A very useful piece of code to render a basic model
-        public void DrawBatchedModel(Model lModel, Vector3 lPos, Matrix ObjectRot, Vector3 lScale, Texture2D lDiffuseTexture, Texture2D lAnimTexture, Vector4 lCol)
+        public void DrawBatchedModel(Model lModel, Vector3 lPos, Matrix lObjectRot, Vector3 lScale, Texture2D lDiffuseTexture, Texture2D lAnimTexture, Vector4 lCol)
         {
 
             Matrix lMat;
             lMat = Matrix.CreateScale(lScale);
 
             Matrix lWorld;
-            lWorld = lMat * ObjectRot * Matrix.CreateTranslation(lPos);
+            lWorld = lMat * lObjectRot * Matrix.CreateTranslation(lPos);
 
 
             Effect lEffect = mRenderObjects.mTexturedModel;
