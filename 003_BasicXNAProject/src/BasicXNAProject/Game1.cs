@@ -1172,11 +1172,8 @@ namespace BasicXNAProject
         public void DrawBatchedModel(Model lModel, Vector3 lPos, Matrix lObjectRot, Vector3 lScale, Texture2D lDiffuseTexture, Texture2D lAnimTexture, Vector4 lCol)
         {
 
-            Matrix lMat;
-            lMat = Matrix.CreateScale(lScale);
-
             Matrix lWorld;
-            lWorld = lMat * lObjectRot * Matrix.CreateTranslation(lPos);
+            lWorld = Matrix.CreateScale(lScale) * lObjectRot * Matrix.CreateTranslation(lPos);
 
 
             Effect lEffect = mRenderObjects.mTexturedModel;
