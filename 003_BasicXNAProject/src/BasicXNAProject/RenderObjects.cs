@@ -105,7 +105,7 @@ namespace BasicXNAProject
             // If the game exits while loading is still running, the loader turns background.
             // LoadSequence nulls mLoadingThread when it finishes, so a completed load is left
             // alone; the field is read once, as the loader may null it meanwhile.
-            mGame.Exiting += delegate(Object a, ExitingEventArgs b)
+            mGame.Exiting += delegate(Object sender, ExitingEventArgs e)
             {
                 Thread lLoadingThread = mLoadingThread;
                 if (lLoadingThread != null) lLoadingThread.IsBackground = true;
