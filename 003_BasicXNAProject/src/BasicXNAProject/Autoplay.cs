@@ -98,8 +98,7 @@ namespace BasicXNAProject
                 // starts dropping at 4 s, reaching 0 at 5 s.
                 if (mActiveTime > duration - mAutoPlaySetting.mFadeInTime)
                 {
-                    float end = duration - mActiveTime;
-                    fadeFactor = end / mAutoPlaySetting.mFadeInTime;
+                    fadeFactor = (duration - mActiveTime) / mAutoPlaySetting.mFadeInTime;
                 }
             }
 
