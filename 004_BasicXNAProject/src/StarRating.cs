@@ -84,11 +84,11 @@ namespace BasicXNAProject
                                 // where the stars will settle after shrinking.
                                 smallStarPos = mPosition + new Vector2(-192 * mMinScaleSize + 96 * mMinScaleSize * i, 0);
                                 int nMaxVelocity = 50;
-                                float lrScale = (float)mGame.mRand.NextDouble() * 2.0f;
+                                float lrLife = (float)mGame.mRand.NextDouble() * 2.0f;
                                 // Random.Next excludes the upper bound, so each axis gets a whole
                                 // number from -50 to 49.
                                 Vector2 velocity = new Vector2(mGame.mRand.Next(-nMaxVelocity, nMaxVelocity), mGame.mRand.Next(-nMaxVelocity, nMaxVelocity));
-                                mGame.mParticleSystem.AddDirectionalExpandingParticle(smallStarPos, velocity, mGame.mRenderObjects.mStar, true, true, 0.1f, lrScale, new Vector4(1, 1, 1, 1), 0.0f, 1.0f, 0.1f, 0.2f + i / 10.0f);
+                                mGame.mParticleSystem.AddDirectionalExpandingParticle(smallStarPos, velocity, mGame.mRenderObjects.mStar, true, true, 0.1f, lrLife, new Vector4(1, 1, 1, 1), 0.0f, 1.0f, 0.1f, 0.2f + i / 10.0f);
                             }
                         }
                     }
