@@ -546,8 +546,8 @@ namespace BasicXNAProject
         private void DrawOverlayBars(float activeFraction)
         {
             // Top bar is a sixth of the screen height; the bottom bar is a ninth.
-            int barHeight = (int)mGame.mGraphics.PreferredBackBufferHeight / 6;
-            int bottomBarHeight = (int)mGame.mGraphics.PreferredBackBufferHeight / 9;
+            int barHeight = mGame.mGraphics.PreferredBackBufferHeight / 6;
+            int bottomBarHeight = mGame.mGraphics.PreferredBackBufferHeight / 9;
 
             // TOP
             Rectangle animatedRect = new Rectangle(0, -barHeight + (int)(activeFraction * ((float)(barHeight))), mGame.mGraphics.PreferredBackBufferWidth, barHeight);
@@ -600,10 +600,10 @@ namespace BasicXNAProject
             int x, y;
             if (!mHorizontalSelect)
             {
-                x = (int)mGame.mGraphics.PreferredBackBufferWidth / 2;
+                x = mGame.mGraphics.PreferredBackBufferWidth / 2;
                 // Integer division centers the list on the middle row; for example 4 items at 70
                 // spacing start 140 pixels above center.
-                y = mYOffset + (int)mGame.mGraphics.PreferredBackBufferHeight / 2 - maMenuItems.Count / 2 * mItemSpacing;
+                y = mYOffset + mGame.mGraphics.PreferredBackBufferHeight / 2 - maMenuItems.Count / 2 * mItemSpacing;
 
                 mTitlePosition = new Vector2(x, y - 70);
 
@@ -615,8 +615,8 @@ namespace BasicXNAProject
             }
             else // If we're centering the menu horizontally...
             {
-                x = (int)mGame.mGraphics.PreferredBackBufferWidth / 2 - maMenuItems.Count / 2 * mItemSpacing;
-                y = mYOffset + (int)mGame.mGraphics.PreferredBackBufferHeight - (int)mGame.mGraphics.PreferredBackBufferHeight / 6;
+                x = mGame.mGraphics.PreferredBackBufferWidth / 2 - maMenuItems.Count / 2 * mItemSpacing;
+                y = mYOffset + mGame.mGraphics.PreferredBackBufferHeight - mGame.mGraphics.PreferredBackBufferHeight / 6;
 
                 mTitlePosition = new Vector2(x, y - 70);
 
