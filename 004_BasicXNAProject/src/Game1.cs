@@ -589,10 +589,10 @@ namespace BasicXNAProject
 
             // GetTotalMemory(false) reads the managed heap without forcing a collection, so the
             // figure includes garbage not yet collected. It is shown in kilobytes.
-            int lrMemoryUsed = (int)GC.GetTotalMemory(false);
-            lrMemoryUsed = lrMemoryUsed / 1024;
+            int lMemoryUsed = (int)GC.GetTotalMemory(false);
+            lMemoryUsed = lMemoryUsed / 1024;
 
-            string lGCTotal = "GC : " + lrMemoryUsed.ToString() + "k";
+            string lGCTotal = "GC : " + lMemoryUsed.ToString() + "k";
             DrawNonCenteredStringWithShadow(mRenderObjects.mSmallFont, new Vector2(700, 175), lGCTotal, Color.White, 1);
 
             if (oData != null)
