@@ -147,7 +147,7 @@ namespace BasicXNAProject
             mPostSaveCallback = null;
             mPostLoadCallback = null;
 
-            game.Exiting += delegate(Object c, ExitingEventArgs d)
+            game.Exiting += delegate(Object sender, ExitingEventArgs e)
             {
                 if (mScoreUpdateThread != null)
                 {
