@@ -139,25 +139,25 @@ namespace BasicXNAProject
             mGame.mSpriteBatch.Draw(mGame.mRenderObjects.mBevelledBox, new Rectangle(764, (int)startHeight - 4, 388, (int)heightOffset + 8), new Color(0, 0, 0, 96));
 
             float xDist = 960;
-            Color tempColor = new Color(new Vector4(1,1,1,rAlpha*rAlpha * rAlpha));
+            Color fadeColor = new Color(new Vector4(1,1,1,rAlpha*rAlpha * rAlpha));
             // Line positions scale by the open factor, so lines slide out from the top edge as the
             // box opens.
-            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16 + 40 * 1*rAlpha), mLine1, tempColor, 1.0f);
-            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16  + 40 * 2 * rAlpha), mLine2, tempColor, 1.0f);
-            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16  + 40 * 3 * rAlpha), mLine3, tempColor, 1.0f);
-            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16  + 40 * 4 * rAlpha), mLine4, tempColor, 1.0f);
-            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16 + 40 * 5 * rAlpha), mLine5, tempColor, 1.0f);
-            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16 + 40 * 6 * rAlpha), mLine6, tempColor, 1.0f);
+            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16 + 40 * 1*rAlpha), mLine1, fadeColor, 1.0f);
+            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16  + 40 * 2 * rAlpha), mLine2, fadeColor, 1.0f);
+            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16  + 40 * 3 * rAlpha), mLine3, fadeColor, 1.0f);
+            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16  + 40 * 4 * rAlpha), mLine4, fadeColor, 1.0f);
+            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16 + 40 * 5 * rAlpha), mLine5, fadeColor, 1.0f);
+            mGame.DrawStringWithShadow(mGame.mRenderObjects.mSmallFont, new Vector2(xDist, startHeight - 16 + 40 * 6 * rAlpha), mLine6, fadeColor, 1.0f);
 
             if (mbAButtonVisible)
             {
                 Texture2D tex = mGame.mRenderObjects.mAButtonTexture;
-                mGame.mSpriteBatch.Draw(tex, mAButtonPosition * rAlpha + new Vector2(xDist, startHeight - 16+rAlpha), null, tempColor, 0.0f, new Vector2((float)(tex.Width / 2), (float)(tex.Height / 2)), 0.3f, SpriteEffects.None, 0.0f);
+                mGame.mSpriteBatch.Draw(tex, mAButtonPosition * rAlpha + new Vector2(xDist, startHeight - 16+rAlpha), null, fadeColor, 0.0f, new Vector2((float)(tex.Width / 2), (float)(tex.Height / 2)), 0.3f, SpriteEffects.None, 0.0f);
             }
             if (mbBButtonVisible)
             {
                 Texture2D tex = mGame.mRenderObjects.mBButtonTexture;
-                mGame.mSpriteBatch.Draw(tex, mBButtonPosition * rAlpha + new Vector2(xDist, startHeight - 16+rAlpha), null, tempColor, 0.0f, new Vector2((float)(tex.Width / 2), (float)(tex.Height / 2)), 0.3f, SpriteEffects.None, 0.0f);
+                mGame.mSpriteBatch.Draw(tex, mBButtonPosition * rAlpha + new Vector2(xDist, startHeight - 16+rAlpha), null, fadeColor, 0.0f, new Vector2((float)(tex.Width / 2), (float)(tex.Height / 2)), 0.3f, SpriteEffects.None, 0.0f);
             }
             mGame.mSpriteBatch.End();
         }
