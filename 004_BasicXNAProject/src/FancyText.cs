@@ -51,13 +51,13 @@ namespace BasicXNAProject
 			// Alpha rises from 0 at the end to full at the midpoint and back, so the text is
 			// brightest halfway; for example 3 of 4 seconds left gives ratio 0.75 and alpha 127.
 			mrLerp = mrTime/mrStartTime;
-			float lrL = mrLerp*2.0f;
-			if (lrL > 1.0f) {
-				lrL = 1.0f - (lrL-1.0f);
+			float lrAlpha = mrLerp*2.0f;
+			if (lrAlpha > 1.0f) {
+				lrAlpha = 1.0f - (lrAlpha-1.0f);
 			}
 			
 			// Once mrTime goes negative this goes below zero before the byte cast.
-			mCol.A = (byte)((lrL)*255.0f);
+			mCol.A = (byte)((lrAlpha)*255.0f);
 		}
 		
 		public void Render() {
