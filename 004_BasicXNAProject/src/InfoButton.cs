@@ -69,8 +69,7 @@ namespace BasicXNAProject
                 mbSelected = false;
             }
 
-            float height = -14;
-            mGame.DrawNonCenteredStringWithShadow(mGame.mRenderObjects.mSmallFont, mPosition + new Vector2(23, height), mTitle, c, 1.0f);
+            mGame.DrawNonCenteredStringWithShadow(mGame.mRenderObjects.mSmallFont, mPosition + new Vector2(23, -14), mTitle, c, 1.0f);
         }
 
         public void Update(float timeStep)
