@@ -76,7 +76,7 @@ namespace BasicXNAProject
         private bool mLoadRequested;
         private float mAverageRating;
         private bool mLastGreetingWasWave;
-        private bool mPlayedPlayerInitialReation;
+        private bool mPlayedPlayerInitialReaction;
         private int mNextStandIndex;
         private bool mClearedFakeAvatars;
         private bool mSortedInitialList;
@@ -432,7 +432,7 @@ namespace BasicXNAProject
             mnPlayerGlobalPosition = 0;
             mInitialNumLoadedAvatars = -1;
             mAverageRating = 0;
-            mPlayedPlayerInitialReation = false;
+            mPlayedPlayerInitialReaction = false;
             mNextStandIndex = 0;
             mCurrentAvatarListIndex = 0;
             mCurrentVisualListIndex = 0;
@@ -2108,13 +2108,13 @@ namespace BasicXNAProject
                         }
                     }
 
-                    if (mPlayedPlayerInitialReation == false)
+                    if (mPlayedPlayerInitialReaction == false)
                     {
                         if (mGame.mAvatars.Count > 0)
                         {
                             mGame.mAvatars[mCurrentVisualListIndex].PlayAnimationOnce(lnNextAnimationIndex);
                         }
-                        mPlayedPlayerInitialReation = true;
+                        mPlayedPlayerInitialReaction = true;
                     }
                 }
 
@@ -2581,19 +2581,19 @@ namespace BasicXNAProject
 
             if (lRating != null)
             {
-                AvatarDescription lAvatarDescrition = null;
+                AvatarDescription lAvatarDescription = null;
                 if (lRating.mDescription != null)
                 {
-                    lAvatarDescrition = new AvatarDescription(lRating.mDescription);
+                    lAvatarDescription = new AvatarDescription(lRating.mDescription);
                 }
                 else
                 {
-                    lAvatarDescrition = AvatarDescription.CreateRandom();
+                    lAvatarDescription = AvatarDescription.CreateRandom();
                 }
 
-                if (lAvatarDescrition != null)
+                if (lAvatarDescription != null)
                 {
-                    lContainer.SetAvatarDescription(lAvatarDescrition);
+                    lContainer.SetAvatarDescription(lAvatarDescription);
                     lContainer.SetPos(new Vector3(lnScoreIndex * mrGap, 0, 0));
                     lContainer.SetAnimation(getNextStandAnimationIndex());
                     mGame.mAvatars.Add(lContainer);
