@@ -3053,13 +3053,13 @@ namespace BasicXNAProject
                         lIntroColour.A = (byte)(255 * ((mGame.mStarRating.mFadeTimer) / (mGame.mStarRating.mMaxFadeTime)));
                         mGame.DrawStringWithShadow(mGame.mRenderObjects.mFont, mNameTextPos, lIntroRating.Name.ToString(), lIntroColour, 1.0f);
 
-                        float lnRating = lIntroRating.GetAverageRating();
+                        float lrAverageRating = lIntroRating.GetAverageRating();
 
                         // Update our stars
-                        int lIntroStarRating = (int)System.Math.Floor(lnRating);
+                        int lIntroStarRating = (int)System.Math.Floor(lrAverageRating);
 
                         // Display the current fraction
-                        float lrIntroStarFraction = lnRating - lIntroStarRating;
+                        float lrIntroStarFraction = lrAverageRating - lIntroStarRating;
 
                         mGame.mStarRating.mCurrentRating = lIntroStarRating;
                         mGame.mStarRating.mCurrentFraction = lrIntroStarFraction;
@@ -3113,13 +3113,13 @@ namespace BasicXNAProject
                         }
                         mGame.DrawStringWithShadow(mGame.mRenderObjects.mFont, mNameTextPos, lRating.Name.ToString(), lColourWhite, 1.0f);
 
-                        float lnRating = lRating.GetAverageRating();
+                        float lrAverageRating = lRating.GetAverageRating();
 
                         // Update our stars
-                        int lnStarRating = (int)System.Math.Floor(lnRating);
+                        int lnStarRating = (int)System.Math.Floor(lrAverageRating);
 
                         // Display the current fraction
-                        float lrStarFraction = lnRating - lnStarRating;
+                        float lrStarFraction = lrAverageRating - lnStarRating;
 
                         mGame.mStarRating.mCurrentRating = lnStarRating;
                         mGame.mStarRating.mCurrentFraction = lrStarFraction;
