@@ -2229,7 +2229,7 @@ namespace BasicXNAProject
                                 {
                                     AvatarRating lRating = mGame.mAvatarRatings.getHighScore(lnGlobalPosition, 0);
 
-                                    bool lbSameRating = true;
+                                    bool lbSameDescription = true;
                                     // The stored and live descriptions are compared byte by byte.
                                     // The first difference replaces the stored description and
                                     // bumps the revision, which shows the entry as "Recently
@@ -2238,7 +2238,7 @@ namespace BasicXNAProject
                                     {
                                         if (lRating.mDescription[i] != gamer.Avatar.Description[i])
                                         {
-                                            lbSameRating = false;
+                                            lbSameDescription = false;
                                             lRating.mDescription = gamer.Avatar.Description;
                                             lRating.mRevisionIndex++;
                                             break;
