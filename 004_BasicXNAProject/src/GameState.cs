@@ -2651,12 +2651,12 @@ namespace BasicXNAProject
                 }
                 // Vertical look is scaled by zoom with a floor of 0.25, and looking up is reduced
                 // to a quarter, so it stays subtle when not zoomed in.
-                float lrInvZoom = lrZoom * 0.85f;
-                if (lrInvZoom < 0.25f)
+                float lrLookScale = lrZoom * 0.85f;
+                if (lrLookScale < 0.25f)
                 {
-                    lrInvZoom = 0.25f;
+                    lrLookScale = 0.25f;
                 }
-                float lrHeightScalar = GamePad.GetState(mnPlayerIndex).ThumbSticks.Right.Y * lrInvZoom;
+                float lrHeightScalar = GamePad.GetState(mnPlayerIndex).ThumbSticks.Right.Y * lrLookScale;
                 if (lrHeightScalar > 0)
                 {
                     lrHeightScalar /= 4;
