@@ -991,9 +991,9 @@ namespace BasicXNAProject
             {
                 if (mGame.mRenderObjects.mVignette != null)
                 {
-                    Color lp = new Color(1, 1, 1, mrVignetteAlpha);
+                    Color lVignetteColour = new Color(1, 1, 1, mrVignetteAlpha);
 
-                    mGame.mSpriteBatch.Draw(mGame.mRenderObjects.mVignette, new Rectangle(0, 0, 1280, 720), lp);
+                    mGame.mSpriteBatch.Draw(mGame.mRenderObjects.mVignette, new Rectangle(0, 0, 1280, 720), lVignetteColour);
                 }
             }
 
@@ -2369,29 +2369,29 @@ namespace BasicXNAProject
                             // Guess the ordinate
                             int lLastTwoDigits = mnPlayerGlobalPosition % 100;
                             int lLastDigit = mnPlayerGlobalPosition % 10;
-						    string lStr = null;
+						    string lOrdinalSuffix = null;
 						    if(lLastTwoDigits == 11 || lLastTwoDigits == 12 || lLastTwoDigits == 13)
 						    {
-								lStr = "th";
+								lOrdinalSuffix = "th";
 						    }
 						    else if(lLastDigit == 1)
 						    {
-								lStr = "st";
+								lOrdinalSuffix = "st";
 						    }
 						    else if(lLastDigit == 2)
 						    {
-								lStr = "nd";
+								lOrdinalSuffix = "nd";
 						    }
 						    else if(lLastDigit == 3)
 						    {
-								lStr = "rd";
+								lOrdinalSuffix = "rd";
 						    }
 						    else 
 						    {
-								lStr = "th";
+								lOrdinalSuffix = "th";
 						    }
 
-                            mGame.mTooltip.Activate(5, "Welcome to Rate My Avatar,", "the app that lets you view and", "rate avatars from around the", "world! You're currently ranked", mnPlayerGlobalPosition.ToString() + lStr + " in the world! Keep", "up the good work!");
+                            mGame.mTooltip.Activate(5, "Welcome to Rate My Avatar,", "the app that lets you view and", "rate avatars from around the", "world! You're currently ranked", mnPlayerGlobalPosition.ToString() + lOrdinalSuffix + " in the world! Keep", "up the good work!");
                         }
                         else
                         {
@@ -2541,15 +2541,15 @@ namespace BasicXNAProject
                 // Look for our friend
                 if (Gamer.SignedInGamers[i].PlayerIndex == mnPlayerIndex)
                 {
-                    foreach (Gamer g in Gamer.SignedInGamers[i].GetFriends())
+                    foreach (Gamer friend in Gamer.SignedInGamers[i].GetFriends())
                     {
-                        if (g.Gamertag == mPromptSpecificFriendRecommendationName)
+                        if (friend.Gamertag == mPromptSpecificFriendRecommendationName)
                         {
-                            List <Gamer> lList = new List<Gamer>();
-                            lList.Add(g);
+                            List <Gamer> lRecipients = new List<Gamer>();
+                            lRecipients.Add(friend);
                             Guide.ShowComposeMessage(mnPlayerIndex,
                                     "Hey - I'm playing Rate My Avatar - only 80pts on Xbox Live Indie Games. If we both get it, then we can rate each other's avatars! :)",
-                                     lList);
+                                     lRecipients);
                             return;
                         }
                     }
@@ -2611,9 +2611,9 @@ namespace BasicXNAProject
         private void UpdateCameraAndAvatars(float lrStep)
         {
             // Update the avatar bouncing, etc
-            Vector3 lp = mGame.mAvatar.GetPos();
-            lp.Y += lrStep;
-            mGame.mAvatar.SetPos(lp);
+            Vector3 lLoadingAvatarPos = mGame.mAvatar.GetPos();
+            lLoadingAvatarPos.Y += lrStep;
+            mGame.mAvatar.SetPos(lLoadingAvatarPos);
 
             if (mGame.mAvatars.Count == 0 || (meState == eState.Loading && mUpdates < mnTotalIntroUpdates/2 ))
             {
