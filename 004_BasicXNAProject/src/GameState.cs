@@ -1072,8 +1072,7 @@ namespace BasicXNAProject
         /// </summary>
         private void UpdateState(float lrStep, GameTime lGameTime)
         {
-            GamePadState lGamepadState = GamePad.GetState(mnPlayerIndex);
-            float lrTriggerPull = lGamepadState.Triggers.Right;
+            float lrTriggerPull = GamePad.GetState(mnPlayerIndex).Triggers.Right;
 
             if (meState == eState.None)
             {
@@ -2643,8 +2642,7 @@ namespace BasicXNAProject
 
                 mrBaseSpin += GamePad.GetState(mnPlayerIndex).ThumbSticks.Right.X * lrStep * 3;
 
-                GamePadState gamepad = GamePad.GetState(mnPlayerIndex);
-                float lrZoom = gamepad.Triggers.Right;
+                float lrZoom = GamePad.GetState(mnPlayerIndex).Triggers.Right;
                 if (meState == eState.RatingAvatar)
                 {
                     lrZoom = 1.0f;
