@@ -636,13 +636,13 @@ namespace BasicXNAProject
                         }
                         else
                         {
-                            string lStr = "times";
+                            string lTimesWord = "times";
                             int lnNumRatings = lRating.mRatingList.Count();
                             if (lnNumRatings == 1)
                             {
-                                lStr = "time";
+                                lTimesWord = "time";
                             }
-                            mGame.mTooltip.Activate(6f, "Look - it's you! You've been", "rated " + lnNumRatings.ToString() + " " + lStr + "! If you update", "your avatar, then people will", "be prompted to re-rate you!",
+                            mGame.mTooltip.Activate(6f, "Look - it's you! You've been", "rated " + lnNumRatings.ToString() + " " + lTimesWord + "! If you update", "your avatar, then people will", "be prompted to re-rate you!",
                             "Try to improve your look in ", "order to get a better rating!");
                         }
                     }
