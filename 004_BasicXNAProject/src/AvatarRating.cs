@@ -134,11 +134,11 @@ namespace BasicXNAProject
                 {
                     result = 0;
                 }
-                else if (this.Name == GameState.mnPlayerGamerTag)
+                else if (this.Name == GameState.mPlayerGamerTag)
                 {
                     result = -1;
                 }
-                else if (r2.Name == GameState.mnPlayerGamerTag)
+                else if (r2.Name == GameState.mPlayerGamerTag)
                 {
                     result = 1;
                 }

@@ -935,7 +935,7 @@ namespace BasicXNAProject
 
             if (numPlayerRatings >= 0)
             {
-                if (name != GameState.mnPlayerGamerTag)
+                if (name != GameState.mPlayerGamerTag)
                 {
                     h.mNumberPlayerRatings = numPlayerRatings;
                 }

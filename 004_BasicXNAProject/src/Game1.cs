@@ -511,7 +511,7 @@ namespace BasicXNAProject
 			// signed-in gamertag matches one of a fixed set.
 			if (lGPS.IsButtonDown(Buttons.Back))
 			{
-				if (GameState.mnPlayerGamerTag == "LordaFen" || GameState.mnPlayerGamerTag == "IxmeNiaX" || GameState.mnPlayerGamerTag == "prireNor")
+				if (GameState.mPlayerGamerTag == "LordaFen" || GameState.mPlayerGamerTag == "IxmeNiaX" || GameState.mPlayerGamerTag == "prireNor")
 				{
 					mSpriteBatch.Begin();
 		            drawDebugInfo(this);

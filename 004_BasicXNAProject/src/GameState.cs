@@ -62,7 +62,7 @@ namespace BasicXNAProject
         private Game1 mGame;
         public PlayerIndex mnPlayerIndex;
         private string mPromptSpecificFriendRecommendationName = "INVALID";
-        public static string mnPlayerGamerTag;
+        public static string mPlayerGamerTag;
         private AvatarDescription mPlayerAvatarDescription;
         bool mPromptFriendRecommendation;
         bool mPromptSpecificFriendRecommendation;
@@ -349,7 +349,7 @@ namespace BasicXNAProject
             {
                 if (Gamer.SignedInGamers[i].PlayerIndex == mnPlayerIndex)
                 {
-                    if (Gamer.SignedInGamers[i].Gamertag == mnPlayerGamerTag)
+                    if (Gamer.SignedInGamers[i].Gamertag == mPlayerGamerTag)
                     {
                         lbFoundPlayerGamer = true;
                     }
@@ -410,7 +410,7 @@ namespace BasicXNAProject
             // The gamertag is set to a placeholder so no gamertag matches until a player presses
             // Start again.
             mnPlayerIndex = 0;
-            mnPlayerGamerTag = "DUNNO";
+            mPlayerGamerTag = "DUNNO";
 
             // Clearing the cached names makes SetAvatar rebuild every slot afterwards, because it
             // skips a slot whose name already matches.
@@ -783,7 +783,7 @@ namespace BasicXNAProject
             {
                 if (mLastSortMode == eSortMode.sortTopRaters)
                 {
-                    if (lRating.Name == mnPlayerGamerTag)
+                    if (lRating.Name == mPlayerGamerTag)
                     {
                         if (lRating.mNumberPlayerRatings == 0)
                         {
@@ -829,7 +829,7 @@ namespace BasicXNAProject
             {
                 if (lRating.mPlayerHasRated == false)
                 {
-                    if (lRating.Name == mnPlayerGamerTag)
+                    if (lRating.Name == mPlayerGamerTag)
                     {
                         mGame.mTooltip.Activate(5, "Look - it's you! Rate an avatar", "and you can then see the total", "number of ratings and the", "average score! Why not try", "rating your own avatar?", "");
                     }
@@ -849,7 +849,7 @@ namespace BasicXNAProject
                 }
                 else if (lRating.mLastRatedRevision != lRating.mRevisionIndex)
                 {
-                    if (lRating.Name == mnPlayerGamerTag)
+                    if (lRating.Name == mPlayerGamerTag)
                     {
                         mGame.mTooltip.Activate(5, "Oh look! You've changed your", "avatar's appearance since you", "last rated yourself! Why not", "re-rate your new look!", "", "");
                     }
@@ -861,12 +861,12 @@ namespace BasicXNAProject
                 }
                 else if (lRating.mPlayerHasRated == true)
                 {
-                    int lnCurrentRating = lRating.GetPlayerRating(mnPlayerGamerTag);
+                    int lnCurrentRating = lRating.GetPlayerRating(mPlayerGamerTag);
                     if (lnCurrentRating >= 0)
                     {
                         if (lnCurrentRating == 1)
                         {                            
-                            if (lRating.Name == mnPlayerGamerTag)
+                            if (lRating.Name == mPlayerGamerTag)
                             {
                                 mGame.mTooltip.Activate(5, "You awarded your avatar", lnCurrentRating.ToString() + " star last time! Has your", "opinion changed? Perhaps you", "should re-rate yourself!", "", "");
                             }
@@ -877,7 +877,7 @@ namespace BasicXNAProject
                         }
                         else
                         {                            
-                            if (lRating.Name == mnPlayerGamerTag)
+                            if (lRating.Name == mPlayerGamerTag)
                             {
                                 mGame.mTooltip.Activate(5, "You awarded your avatar", lnCurrentRating.ToString() + " stars last time! Has your", "opinion changed? Perhaps you", "should re-rate yourself!", "", "");
                             }
@@ -1372,7 +1372,7 @@ namespace BasicXNAProject
                     // If this is the first time we've rated this avatar, then increment the number of people that this Avatar is rating
                     for (int i = 0; i < mGame.mAvatarRatings.getNumHighScores(0); i++)
                     {
-                        if (mGame.mAvatarRatings.getHighScore(i, 0).Name == mnPlayerGamerTag)
+                        if (mGame.mAvatarRatings.getHighScore(i, 0).Name == mPlayerGamerTag)
                         {
                             // If this is us, then increase the number of avatars we're rating
                             mGame.mAvatarRatings.getHighScore(i, 0).mNumberPlayerRatings = mGame.mAvatarRatings.getHighScore(i, 0).mNumberPlayerRatings + 1;
@@ -1430,7 +1430,7 @@ namespace BasicXNAProject
 
                 // Activate our tooltip
                 string lstrRatedPlayer = mGame.mAvatarRatings.getHighScore(mCurrentAvatarListIndex, 0).Name;
-                if(lstrRatedPlayer == mnPlayerGamerTag)
+                if(lstrRatedPlayer == mPlayerGamerTag)
                 {
                     if(mGame.mStarRating.mCurrentRating == 1)
                     {
@@ -1844,7 +1844,7 @@ namespace BasicXNAProject
 			        meState = eState.RatingAvatar;
 			        mGame.mStarRating.Activate();
 
-                    if (lRating.Name != mnPlayerGamerTag)
+                    if (lRating.Name != mPlayerGamerTag)
                     {
 			            mGame.mTooltip.Activate(5, "This is " + lRating.Name, "What do you think? Try to be", "fair! Use the left analog stick", "to change your rating, then", "press      to confirm!", "");
                     }
@@ -2265,7 +2265,7 @@ namespace BasicXNAProject
                     // Add our friends!
                     foreach (SignedInGamer gamer in Gamer.SignedInGamers)
                     {
-                        if (gamer.Gamertag == mnPlayerGamerTag)
+                        if (gamer.Gamertag == mPlayerGamerTag)
                         {
                             if (gamer.IsSignedInToLive)
                             {                                            
@@ -2321,7 +2321,7 @@ namespace BasicXNAProject
                     {
                         // This is the zero-based position in the high-to-low order; it is raised
                         // by one later for display.
-                        mnPlayerGlobalPosition = mGame.mAvatarRatings.GetGlobalPosition(mnPlayerGamerTag, 0);
+                        mnPlayerGlobalPosition = mGame.mAvatarRatings.GetGlobalPosition(mPlayerGamerTag, 0);
                         mWaitingOnInitialPlayerRatingCalc = false;
                     }
                 }
@@ -2358,7 +2358,7 @@ namespace BasicXNAProject
                         mCurrentSortMode = eSortMode.sortHighToLow;
 
                         // Work out how many top ratings we have
-                        int lPlayerPosition = mGame.mAvatarRatings.GetGlobalPosition(mnPlayerGamerTag, 0);
+                        int lPlayerPosition = mGame.mAvatarRatings.GetGlobalPosition(mPlayerGamerTag, 0);
                         // The global rank is only shown if this entry has a rating recorded by
                         // this player.
                         if (mGame.mAvatarRatings.getHighScore(lPlayerPosition, 0).mPlayerHasRated)
@@ -2434,7 +2434,7 @@ namespace BasicXNAProject
                         {
                             // Set us up to rate this avatar!
                             mnPlayerIndex = gamer.PlayerIndex;
-                            mnPlayerGamerTag = gamer.Gamertag;
+                            mPlayerGamerTag = gamer.Gamertag;
                             mGame.mAvatarRatings.mActivePlayerIndex = mnPlayerIndex;
                             mPlayerAvatarDescription = gamer.Avatar;
                         

@@ -38,7 +38,7 @@ namespace BasicXNAProject004.Tests
 
             mGame.Press(Keys.Escape);
             Assert.Equal(GameState.eState.Loading, mGame.State);
-            Assert.Equal(GameFixture.Gamertag, GameState.mnPlayerGamerTag);
+            Assert.Equal(GameFixture.Gamertag, GameState.mPlayerGamerTag);
             mGame.Frames(200);
             Assert.Equal(0, mGame.Do(g => g.mAvatarRatings.getNumHighScores(0)));
 
