@@ -85,7 +85,7 @@ namespace BasicXNAProject
         public DepthStencilBuffer mDepthStencilBuffer;
         public IceGround mIceGround;
 
-        public InfoButton mComfirmRatingButton;
+        public InfoButton mConfirmRatingButton;
         public InfoButton mCancelRatingButton;
         public InfoButton mMenuConfirmButton;
         public InfoButton mMenuCancelButton;
@@ -255,7 +255,7 @@ namespace BasicXNAProject
             mGameState.meState = GameState.eState.Credits;
             mMenu.enable(false);
             mMenu.mDrawMenuItems = false;
-            mComfirmRatingButton.mActive = false;
+            mConfirmRatingButton.mActive = false;
             mCancelRatingButton.mActive = false;
             mBeginRatingButton.mActive = false;
             mPromptJoinButton.mActive = false;
@@ -316,7 +316,7 @@ namespace BasicXNAProject
             mMenuConfirmButton.mActive = false;
             mMenuCancelButton.mActive = false;
 
-            mComfirmRatingButton = new InfoButton(this, mRenderObjects.mAButtonTexture, "Confirm Rating", new Vector2(500, 630));
+            mConfirmRatingButton = new InfoButton(this, mRenderObjects.mAButtonTexture, "Confirm Rating", new Vector2(500, 630));
             mCancelRatingButton = new InfoButton(this, mRenderObjects.mBButtonTexture, "Cancel", new Vector2(720, 630));
             mBeginRatingButton = new InfoButton(this, mRenderObjects.mAButtonTexture, "Rate Avatar", new Vector2(315, 630));
             mPromptJoinButton = new InfoButton(this, mRenderObjects.mAButtonTexture, "Ask To Join", new Vector2(315, 630));
@@ -390,7 +390,7 @@ namespace BasicXNAProject
             // be touched before that flag is set.
             if (mLoadContentComplete)
             {
-                mComfirmRatingButton.Update(lrStep);
+                mConfirmRatingButton.Update(lrStep);
                 mCancelRatingButton.Update(lrStep);
                 mBeginRatingButton.Update(lrStep);
                 mPromptJoinButton.Update(lrStep);
@@ -759,7 +759,7 @@ namespace BasicXNAProject
             if(mLoadContentComplete)
             {
                 mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-                mComfirmRatingButton.Render();
+                mConfirmRatingButton.Render();
                 mCancelRatingButton.Render();
                 mBeginRatingButton.Render();
                 mPromptJoinButton.Render();

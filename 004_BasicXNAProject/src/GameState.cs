@@ -388,7 +388,7 @@ namespace BasicXNAProject
             meState = eState.PressStart;
             mUpdates = 0;
             mTotalFriends = 0;
-            mGame.mComfirmRatingButton.mActive = false;
+            mGame.mConfirmRatingButton.mActive = false;
             mGame.mCancelRatingButton.mActive = false;
             mGame.mBeginRatingButton.mActive = false;
             mGame.mPromptJoinButton.mActive = false;
@@ -1332,7 +1332,7 @@ namespace BasicXNAProject
                 mGame.mTooltip.Deactivate();
                 meState = eState.SelectingAvatarToRate;
                 mGame.mStarRating.Deactivate(true);
-                mGame.mComfirmRatingButton.mActive = false;
+                mGame.mConfirmRatingButton.mActive = false;
                 mGame.mCancelRatingButton.mActive = false;
             }
             else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BUTTON_A, (int)mnPlayerIndex))
@@ -1425,7 +1425,7 @@ namespace BasicXNAProject
 
                 meState = eState.SelectingAvatarToRate;
                 mGame.mStarRating.Deactivate(false);
-                mGame.mComfirmRatingButton.mActive = false;
+                mGame.mConfirmRatingButton.mActive = false;
                 mGame.mCancelRatingButton.mActive = false;
 
                 // Activate our tooltip
@@ -1879,7 +1879,7 @@ namespace BasicXNAProject
 				        mGame.mStarRating.mCurrentRating = 0;
 			        }
 
-			        mGame.mComfirmRatingButton.mActive = true;
+			        mGame.mConfirmRatingButton.mActive = true;
 			        mGame.mCancelRatingButton.mActive = true;
 
 			        mGame.mAvatars[mCurrentVisualListIndex].SetAnimation(23);
