@@ -10,7 +10,8 @@ namespace BasicXNAProject
         private Game1 mGame;
 
         /// <summary>
-        /// Seconds; the overlay stays active for mTotalActiveTime (3 s) before closing itself.
+        /// Seconds that must pass after the overlay closes before it shows again; while shown it
+        /// stays active for mTotalActiveTime (3 s) before closing itself.
         /// </summary>
         private float mMinTimeSpanBetweenActivates = 30.0f;
         private float mTimeSinceLastActivate = 30.0f;

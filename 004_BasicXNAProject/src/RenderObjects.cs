@@ -248,7 +248,7 @@ namespace BasicXNAProject
 			// Volatile so the main thread's polling read sees this write and the asset fields
 			// written before it on this thread.
 			mbLoadComplete = true;
-			// Cleared so the Exiting handler finds no thread to abort once loading is done.
+			// Cleared so the Exiting handler finds no loading thread once loading is done.
 			mLoadingThread = null;
             // lThreadTimer.tmr refers to this same Timer, so the next line disposes it a second
             // time; Timer.Dispose accepts repeated calls.
