@@ -259,8 +259,8 @@ namespace BasicXNAProject
             mCancelRatingButton.mActive = false;
             mBeginRatingButton.mActive = false;
             mPromptJoinButton.mActive = false;
-            mFindMeButton.mActive = false;
             mNextUnratedButton.mActive = false;
+            mFindMeButton.mActive = false;
             mSortListButton.mActive = false;
             mPurchaseGameButton.mActive = false;
             mZoomButton.mActive = false;

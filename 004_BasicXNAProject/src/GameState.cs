@@ -392,8 +392,8 @@ namespace BasicXNAProject
             mGame.mCancelRatingButton.mActive = false;
             mGame.mBeginRatingButton.mActive = false;
             mGame.mPromptJoinButton.mActive = false;
-            mGame.mFindMeButton.mActive = false;
             mGame.mNextUnratedButton.mActive = false;
+            mGame.mFindMeButton.mActive = false;
             mGame.mSortListButton.mActive = false;
             mGame.mPurchaseGameButton.mActive = false;
             mGame.mZoomButton.mActive = false;
@@ -1612,8 +1612,8 @@ namespace BasicXNAProject
 
                 mGame.mBeginRatingButton.mActive = false;
                 mGame.mPromptJoinButton.mActive = false;
-                mGame.mFindMeButton.mActive = false;
                 mGame.mNextUnratedButton.mActive = false;
+                mGame.mFindMeButton.mActive = false;
                 mGame.mSortListButton.mActive = false;
                 mGame.mZoomButton.mActive = false;
                 mGame.mOptionsButton.mActive = false;
@@ -1642,8 +1642,8 @@ namespace BasicXNAProject
                     mGame.mBeginRatingButton.mActive = true;
                     mGame.mPromptJoinButton.mActive = false;
                 }
-                mGame.mFindMeButton.mActive = true;
                 mGame.mNextUnratedButton.mActive = true;
+                mGame.mFindMeButton.mActive = true;
                 mGame.mSortListButton.mActive = true;
                 mGame.mZoomButton.mActive = true;
                 mGame.mOptionsButton.mActive = true;       
@@ -1886,8 +1886,8 @@ namespace BasicXNAProject
 
 			        mGame.mBeginRatingButton.mActive = false;
                     mGame.mPromptJoinButton.mActive = false;
-			        mGame.mFindMeButton.mActive = false;
 			        mGame.mNextUnratedButton.mActive = false;
+			        mGame.mFindMeButton.mActive = false;
 			        mGame.mSortListButton.mActive = false;
 			        mGame.mZoomButton.mActive = false;
 			        mGame.mOptionsButton.mActive = false;
